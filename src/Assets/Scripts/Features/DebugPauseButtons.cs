@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DebugPauseButtons : MonoBehaviour
+{
+    public void WinLevelButtonWasPressed() {
+    }
+
+    public void AdvanceTurnButtonWasPressed() {
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class DemoItem : MonoBehaviour
+{
+    void Awake()
+    {
+        DestroyImmediate(this.gameObject);
+    }
+
+    void Start()
+    {
+        DestroyImmediate(this.gameObject);
+    }
+
+    void OnEnable()
+    {
+        DestroyImmediate(this.gameObject);
+    }
+}

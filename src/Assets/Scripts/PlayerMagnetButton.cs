@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public sealed class PlayerMagnetButton: MonoBehaviour
+{
+	public void pullBackBalls()
+	{
+		NotificationServer.instance.postNotification("PullBackPiffleButtonWasPressed");
+
+		PlaytimeOverseer.instance.characterBallLauncher.pullBackAllBalls();
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using SVGImporter;
+
+public sealed class PlayfieldTheme : MonoBehaviour
+{
+    public SVGAsset svgAsset;
+    
+    public SVGAsset backdropCutoutFrame;
+}

@@ -1,0 +1,9 @@
+ using UnityEngine;
+
+ public sealed class MapEventController : SingletonMono<MapController>
+ {
+     public void Start()
+     {
+
+     }
+ }

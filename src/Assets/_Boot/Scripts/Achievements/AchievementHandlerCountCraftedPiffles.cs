@@ -1,0 +1,23 @@
+public sealed class AchievementHandlerCountCraftedPiffles : AchievementHandler
+{
+  public override string behaviourKey()
+  {
+    return "CountCraftedPiffles";
+  }
+  
+  protected override void startCheckingForProgress()
+  {
+    NotificationServer.instance.addObserver(gameObject, "PatternUpdated", updateCount);
+    updateCount();
+  }
+
+  protected override void stopCheckingForProgress()
+  {
+    NotificationServer.instance.removeObserver(this.gameObject, "PatternUpdated");
+  }
+
+  private void updateCount()
+  {
+    setSpecificCount(SingletonMono<CraftingController>.instance.craftedPatternCount());
+  }
+}

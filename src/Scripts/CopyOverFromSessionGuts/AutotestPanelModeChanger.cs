@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public sealed class AutotestPanelModeChanger : MonoBehaviour
+{
+	public AutotestMode					changeTo = AutotestMode.scripted;
+
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public sealed class AdUnavailableErrorPanel : MonoBehaviour
+{
+	private System.Action completion;
+    private bool debounce;
+
+    public static void showAdUnavailableError(System.Action completion)
+    {
+        MenuController.showUI("AdUnavailableError", completion);
+    }
+
+    public void setPanelContext(System.Object context)
+    {
+        this.completion = context as System.Action;
+        debounce = false;
+    }
+
+    public void panelDidMoveOut()
+    {
+        if (completion != null)
+        {
+            completion();
+        }
+        this.completion = null;
+    }
+
+    public void panelDidTap()
+    {
+        if (debounce)
+        {
+            return;
+        }
+        debounce = true;
+
+        MDebug.LogBlue("[AdUnavailableErrorPanel] Panel did tap");
+        MenuController.popUI();
+    }
+}

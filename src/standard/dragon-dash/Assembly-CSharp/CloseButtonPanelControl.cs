@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public sealed class CloseButtonPanelControl : MonoBehaviour
+{
+	private void panelWillMoveIn()
+	{
+		CloseButton.show(true);
+	}
+}

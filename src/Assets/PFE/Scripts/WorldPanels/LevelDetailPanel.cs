@@ -392,7 +392,7 @@ public sealed class LevelDetailPanel : MonoBehaviour
         BoostMeta boostMeta = PowerupController.instance.boostWithType(boostToCallout);
         string pressInstructions = LocalizationController.stringForKey("tutorialv3_press_" + boostMeta.boostID);
         string stringPostNotificationObserverName = "PowerupButtonWasPressedNotification";
-        NotificationServer.instance.addObserver(gameObject, stringPostNotificationObserverName, delegate
+        NotificationServer.instance.addObserver(gameObject, stringPostNotificationObserverName, delegate()
         {
             NotificationServer.instance.removeObserver(gameObject, stringPostNotificationObserverName);
             boostButton.powerupButtonWasPressed();

@@ -287,7 +287,7 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		private void logActionNotification(string notificationKey)
 		{
-				NotificationServer.instance.addObserver(gameObject, notificationKey, delegate
+				NotificationServer.instance.addObserver(gameObject, notificationKey, delegate()
 				{
 						logAction("(" + notificationKey + ")");
 				});

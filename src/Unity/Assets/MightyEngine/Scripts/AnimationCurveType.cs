@@ -1,0 +1,8 @@
+public enum AnimationCurveType
+{
+    Linear,
+    EaseIn,
+    EaseOut,
+    EaseInOutMedium,
+    Overshoot
+}

@@ -1,0 +1,6 @@
+public interface IPauseable
+{
+    void prepareForPause();
+
+    void appDidReturnFromPause();
+}

@@ -1,0 +1,72 @@
+// Stand-in for UnityEngine.Animator and Font (Unity is not on this machine): plain, they keep what is set and record what is played.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        readonly HashSet<string> triggers = new HashSet<string>();
+
+        public string currentState { get; private set; }
+        public float speed { get; set; } = 1f;
+        public bool isInitialized { get { return owner != null && owner.activeInHierarchy; } }
+        public int layerCount { get { return 1; } }
+
+        public void Play(string stateName) { Play(stateName, -1, 0f); }
+        public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
+        public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
+        public void CrossFade(string stateName, float normalizedTransitionDuration) { currentState = stateName; }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { currentState = stateName; }
+        public void SetTrigger(string name) { triggers.Add(name); }
+        public void ResetTrigger(string name) { triggers.Remove(name); }
+        public bool isTriggerSet(string name) { return triggers.Contains(name); }
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool)v; }
+        public void SetFloat(string name, float value) { parameters[name] = value; }
+        public float GetFloat(string name) { object v; return parameters.TryGetValue(name, out v) ? (float)v : 0f; }
+        public void SetInteger(string name, int value) { parameters[name] = value; }
+        public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) ? (int)v : 0; }
+        public void SetLayerWeight(int layerIndex, float weight) { }
+        public void StopPlayback() { }
+        public void Update(float deltaTime) { }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(currentState); }
+    }
+
+    public partial struct AnimatorStateInfo
+    {
+        readonly string stateName;
+
+        internal AnimatorStateInfo(string stateName)
+        {
+            this.stateName = stateName;
+        }
+
+        public bool IsName(string name) { return stateName == name; }
+        public float normalizedTime { get { return 1f; } }
+        public float length { get { return 0f; } }
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
+    }
+
+    public partial class Font : Object
+    {
+        public readonly List<(string characters, int size, FontStyle style)> requestedCharacters = new List<(string, int, FontStyle)>();
+
+        public void RequestCharactersInTexture(string characters, int size, FontStyle style)
+        {
+            requestedCharacters.Add((characters, size, style));
+        }
+
+        public void RequestCharactersInTexture(string characters, int size)
+        {
+            RequestCharactersInTexture(characters, size, FontStyle.Normal);
+        }
+    }
+}

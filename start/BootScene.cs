@@ -39,6 +39,9 @@ public static class BootScene
 		scaler.referenceResolution = new Vector2(1080f, 1920f);
 		SimpleAnimator fade = panelObject.AddComponent<SimpleAnimator>();
 		fade.duration = 0.5f;
+		SimpleAnimationCanvasGroupAlpha fadeAlpha = panelObject.AddComponent<SimpleAnimationCanvasGroupAlpha>();
+		fadeAlpha.canvasGroup = root.AddComponent<CanvasGroup>();
+		fadeAlpha.alpha = AnimationCurve.Linear(0f, 1f, 0.5f, 0f);
 
 		BootLoadingPanel panel = panelObject.AddComponent<BootLoadingPanel>();
 		panel.fadeAnimation = fade;

@@ -113,6 +113,7 @@ namespace UnityEngine
             running.Clear();
             pendingDestroys.Clear();
             exceptionCount = 0;
+            Views.clear();
             Time.reset();
         }
 

@@ -11,6 +11,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> allObjects = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         bool isActiveSelf = true;
+        internal bool isPrefab;
         Transform theTransform;
 
         public GameObject() : this("New Game Object")
@@ -62,7 +63,7 @@ namespace UnityEngine
 
         public bool activeInHierarchy
         {
-            get { return isActiveSelf && !destroyed && (theTransform.parent == null || theTransform.parent.gameObject.activeInHierarchy); }
+            get { return isActiveSelf && !destroyed && (theTransform.parent == null ? !isPrefab : theTransform.parent.gameObject.activeInHierarchy); }
         }
 
         public bool CompareTag(string tag)

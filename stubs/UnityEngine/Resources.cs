@@ -39,6 +39,10 @@ namespace UnityEngine
             {
                 return null;
             }
+            if (file.EndsWith(".json") && (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance)))
+            {
+                return Views.load(file, path, systemTypeInstance);
+            }
             if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
             {
                 return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };

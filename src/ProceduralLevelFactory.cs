@@ -962,7 +962,7 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
     /// <summary>
     /// This is used ONLY in the editor and the debug level builder
     /// </summary>
-    public BlockController instantInsertBlockAt(BlockType newType, int hp, int rowInPlayfield, int column, bool randomiseRotation)
+    public BlockController instantInsertBlockAt(BlockType newType, int hp, int rowInPlayfield, int column, bool randomiseRotation = false, bool isSilent = false)
     {
         if (newType == BlockType.none)
         {
@@ -982,6 +982,7 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
         theBlock.setHitPoints(BlockController.blockTypeIsSolid(newType)? hp: 1);
         theBlock.setStarLife(rowInPlayfield);
         theBlock.setBlockAngle(randomiseRotation);
+        if (!isSilent && theBlock.spawnBlockEffect != null) { theBlock.spawnBlockEffect.Play(); }
 
         Vector3 toPosition = zeroPosition;
         toPosition.x += blockSize * column;

@@ -406,7 +406,7 @@ public sealed class CharacterAnimator : MonoBehaviour
 
     #region Animation Trigger
 
-    public void aimAnimation(bool isAiming)
+    public void aimAnimation(bool isAiming = true)
     {
         if (IsAnimatorReady())
         {
@@ -436,7 +436,7 @@ public sealed class CharacterAnimator : MonoBehaviour
         }
     }
 
-    public void idleAnimation(bool lowBlocks)
+    public void idleAnimation(bool lowBlocks = false)
     {
         if (IsAnimatorReady())
         {

@@ -611,7 +611,7 @@ public sealed class LevelController : SingletonMono<LevelController>
     #endregion
 
     #region Level Query Interface
-    public LevelMeta levelWithNumber(int levelNumber, string rev, string mapId)
+    public LevelMeta levelWithNumber(int levelNumber, string rev = null, string mapId = null)
     {
         if (levelNumber == 0)
         {
@@ -1114,7 +1114,7 @@ public sealed class LevelController : SingletonMono<LevelController>
     #endregion
     #region Level Name Utils
 
-    public static LevelObjectiveMode fastParseLevelObjective(string raw, LevelObjectiveMode defaultType)
+    public static LevelObjectiveMode fastParseLevelObjective(string raw, LevelObjectiveMode defaultType = LevelObjectiveMode.none)
     {
         if (raw[0] == 'c')
         {

@@ -11,7 +11,11 @@ namespace UnityEngine
         public string currentState { get; private set; }
         public float speed { get; set; } = 1f;
         public bool isInitialized { get { return owner != null && owner.activeInHierarchy; } }
-        public int layerCount { get { return 1; } }
+        [SerializeField] List<string> m_Layers = new List<string> { "Base Layer" };
+
+        public int layerCount { get { return m_Layers.Count; } }
+        public int GetLayerIndex(string layerName) { return m_Layers.IndexOf(layerName); }
+
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }

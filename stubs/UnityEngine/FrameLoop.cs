@@ -236,6 +236,10 @@ namespace UnityEngine
                     c.finish();
                     return;
                 }
+                if (c.finished)
+                {
+                    return;
+                }
                 if (!more)
                 {
                     c.stack.Pop();

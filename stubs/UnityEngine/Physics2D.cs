@@ -86,6 +86,8 @@ namespace UnityEngine
     {
         public Collider2D collider { get; set; }
         public Vector2 normal { get; set; }
+        public Vector2 centroid { get; set; }
+        public float distance { get; set; }
     }
 
     public static partial class Physics2D

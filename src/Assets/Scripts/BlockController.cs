@@ -286,7 +286,7 @@ public sealed class BlockController : MonoBehaviour
         }
     }
 
-    public void setBlockAngle(bool random, float angle, bool secondary = false)
+    public void setBlockAngle(bool random, float angle = 0f, bool secondary = false)
     {
         if (secondary)
         {

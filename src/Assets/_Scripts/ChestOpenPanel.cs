@@ -180,7 +180,7 @@ public sealed class ChestOpenPanel : MonoBehaviour
         }
 
         // The reward is no longer valid because the pattern is unlocked
-        return PowerupController.chestLootDrop(compatible: true, spentLast: true, onlyPowerup: "bouncevision");
+        return PowerupController.chestLootDrop(true, true, "bouncevision");
     }
 
     public void panelDidMoveIn()

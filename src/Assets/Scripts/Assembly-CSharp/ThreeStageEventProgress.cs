@@ -116,7 +116,7 @@ public sealed class ThreeStageEventProgress : MonoBehaviour
 			}
 			if (i < list.Count)
 			{
-				items[i].setItem(list[i], showCoins: true);
+				items[i].setItem(list[i], true);
 			}
 		}
 	}

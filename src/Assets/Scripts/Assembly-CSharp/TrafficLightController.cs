@@ -112,7 +112,7 @@ public sealed class TrafficLightController : MonoBehaviour
 	private void allowRowsToAdvance()
 	{
 		isPowerupActive = false;
-		SingletonMono<PlaytimeOverseer>.instance.characterAnimator.equipTrafficOutfitAnimation(isEquipping: false);
+		SingletonMono<PlaytimeOverseer>.instance.characterAnimator.equipTrafficOutfitAnimation(false);
 		if (!boomGateAnimator.isAtFront())
 		{
 			boomGateAnimator.goReverse();

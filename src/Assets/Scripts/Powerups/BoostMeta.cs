@@ -108,7 +108,7 @@ public sealed class BoostMeta {
     }
 
     // fastparse which doesn't throw exceptions
-    public static BoostType fastParseBoostType(string raw, BoostType defaultType) {
+    public static BoostType fastParseBoostType(string raw, BoostType defaultType = BoostType.none) {
         BoostType value;
         if (BoostMeta.boostTypeMap.TryGetValue(raw.ToLower(), out value))
             return value;

@@ -188,9 +188,9 @@ public sealed class DragInput : SingletonMono<DragInput>, IBeginDragHandler, IDr
         }
     }
 
-	public static void tryEnableDragInput(bool isEnabled)
+	public static void tryEnableDragInput(bool try_enable)
 	{
-        instance.enableDragInput(isEnabled);
+        instance.enableDragInput(try_enable);
 	}
 
 	public static void overrideDragInputForTutorial(bool allowInput)

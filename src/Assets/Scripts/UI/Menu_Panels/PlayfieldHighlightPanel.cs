@@ -86,7 +86,7 @@ public sealed class PlayfieldHighlightPanel : MonoBehaviour
         MenuController.showUI("PlayfieldHighlightPanel", dict);
     }
 
-    public static void highlightElement(RectTransform element, string content, HighlightInfoPlacement placement, bool isMap, Action completion)
+    public static void highlightElement(RectTransform element, string content, HighlightInfoPlacement placement, bool isMap = false, Action completion = null)
     {
         if (element == null)
         {
@@ -104,7 +104,7 @@ public sealed class PlayfieldHighlightPanel : MonoBehaviour
         MenuController.showUI("PlayfieldHighlightPanel", dict);
     }
 
-    public static void highlightElementWithArrow(RectTransform element, string content, HighlightInfoPlacement placement, bool isMap, Action completion)
+    public static void highlightElementWithArrow(RectTransform element, string content, HighlightInfoPlacement placement, bool isMap = false, Action completion = null)
     {
         if (element == null)
         {

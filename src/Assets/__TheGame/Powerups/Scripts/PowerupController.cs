@@ -261,7 +261,7 @@ public sealed class PowerupController : SingletonMono<PowerupController>
 		return null;
 	}
 
-	public void unlockPowerupsIfRequired(int currentLevelNumber, string map)
+	public void unlockPowerupsIfRequired(int currentLevelNumber, string map = null)
 	{
 		if (!LevelController.isMainMap(map)) {
 			return;

@@ -9,7 +9,7 @@ public sealed class AreYouSurePopup : MonoBehaviour
     private System.Action yesAction;
     private System.Action noAction;
 
-    public static void showAreYouSure(string contentKey, string replacement1, string replacement2, string replacement3, System.Action yesAction, System.Action noAction)
+    public static void showAreYouSure(string contentKey, string replacement1 = null, string replacement2 = null, string replacement3 = null, System.Action yesAction = null, System.Action noAction = null)
     {
         Dictionary<string, System.Object> d = new Dictionary<string, System.Object>();
         d["contentkey"] = contentKey;

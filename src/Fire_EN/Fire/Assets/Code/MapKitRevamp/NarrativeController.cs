@@ -160,7 +160,7 @@ public sealed class NarrativeController : SingletonMono<NarrativeController> {
 		this.mapChests.Add(newChest, newChest.chestID);
 	}
 
-	public NarrativeHolder mapChestForLevel(int level, string mapID) {
+	public NarrativeHolder mapChestForLevel(int level, string mapID = null) {
 		for (int i = 0; i < mapChests.Count; i++) {
 			var chest = mapChests[i];
 			if (chest.levelNumber == level) {
@@ -217,7 +217,7 @@ public sealed class NarrativeController : SingletonMono<NarrativeController> {
 		return chatNarratives[index];
 	}
 
-	public NarrativeChatHolder narrativeChatForLevel(int theLevel, string map) {
+	public NarrativeChatHolder narrativeChatForLevel(int theLevel, string map = null) {
 		if (!string.IsNullOrEmpty(map)) {
 			return narrativeChatForEventStart(theLevel);
 		}

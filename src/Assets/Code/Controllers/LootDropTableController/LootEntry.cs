@@ -1,0 +1,14 @@
+using System;
+
+[Serializable]
+public sealed class LootEntry
+{
+    public string itemID;
+    public int weight;
+
+    public LootEntry(string itemID, int weight)
+    {
+        this.itemID = itemID;
+        this.weight = weight;
+    }
+}

@@ -1,0 +1,6 @@
+public enum CraftingRarity
+{
+    common,
+    uncommon,
+    rare
+}

@@ -1,0 +1,6 @@
+public enum NarrativeChatType
+{
+	Piffle,
+	FriendText,
+	FriendEmoji
+}

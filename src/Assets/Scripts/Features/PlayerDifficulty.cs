@@ -1,0 +1,8 @@
+public enum PlayerDifficulty
+{
+    veryEasy,
+    easy,
+    normal,
+    hard,
+    veryHard
+}

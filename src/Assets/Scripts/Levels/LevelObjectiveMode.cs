@@ -1,0 +1,10 @@
+public enum LevelObjectiveMode
+{
+    none,
+    clearAll,
+    gems,
+    pinatas,
+    pineapples,
+    oozes,
+    painting
+}

@@ -1,0 +1,6 @@
+public enum BallType
+{
+	bomb,
+	standard,
+	super
+}

@@ -1,0 +1,7 @@
+public enum BoostType
+{
+    none,
+    canOfPiffles,
+    bounceVision,
+    superPiffle
+}

@@ -1,0 +1,12 @@
+public enum TilesetType
+{
+    defaultTiles,
+    beachTiles,
+    dessertTiles,
+    foodTiles,
+    forestTiles,
+    fruitTiles,
+    nightTiles,
+    snowTiles,
+    vikingTiles
+}

@@ -1,0 +1,7 @@
+public enum HighlightInfoPlacement
+{
+    above,
+    below,
+    left,
+    right
+}

@@ -1,0 +1,7 @@
+public enum HighlightMode
+{
+    tutorial,
+    continueFrame,
+    continueRaise,
+    arrowRaise
+}

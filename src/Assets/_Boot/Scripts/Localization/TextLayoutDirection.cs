@@ -1,0 +1,5 @@
+public enum TextLayoutDirection
+{
+	leftToRight,
+	rightToLeft
+}

@@ -1,0 +1,7 @@
+public enum BoxType
+{
+    standard,
+    star,
+    map,
+    eventChest
+}

@@ -1,0 +1,7 @@
+public enum CalloutType
+{
+	mallet,
+	bomb,
+	shuffler,
+	freeze
+}

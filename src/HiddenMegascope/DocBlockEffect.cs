@@ -1,0 +1,6 @@
+public enum DocBlockEffect
+{
+    healing,
+    blockTransformation,
+    addBlocks
+}

@@ -1,0 +1,6 @@
+public enum CharacterOutfit
+{
+    Mallet,
+    Sunglasses,
+    TrafficPerson
+}

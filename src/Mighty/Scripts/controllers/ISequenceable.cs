@@ -1,0 +1,6 @@
+public interface ISequenceable
+{
+    bool requiresRealTime();
+
+    void setTicks(int ticks);
+}

@@ -1,0 +1,5 @@
+public enum PlayerSegment
+{
+    buyer,
+    hasFailedAtLeastOneLevel
+}

@@ -1,0 +1,7 @@
+public enum AnimatedTutorialTrigger
+{
+	onscreen,
+	survive,
+	damaged,
+	destroy
+}

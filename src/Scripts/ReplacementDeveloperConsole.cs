@@ -1,0 +1,4 @@
+public static class ReplacementDeveloperConsole
+{
+	public static bool overrideConsole;
+}

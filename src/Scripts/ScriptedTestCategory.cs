@@ -1,0 +1,7 @@
+public enum ScriptedTestCategory
+{
+	any,
+	levels,
+	events,
+	ui
+}

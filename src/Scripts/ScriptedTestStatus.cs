@@ -1,0 +1,7 @@
+public enum ScriptedTestStatus
+{
+	idle,
+	running,
+	passed,
+	failed
+}

@@ -1,0 +1,7 @@
+public enum AutotestMode
+{
+    none,
+    autoplay,
+    scripted,
+    scriptedAutoplay
+}

@@ -1,0 +1,7 @@
+public enum VisionType
+{
+		normal,
+		protanopia,
+		deuteranopia,
+		tritanopia
+}

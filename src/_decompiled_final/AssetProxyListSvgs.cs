@@ -1,0 +1,5 @@
+using SVGImporter;
+
+public sealed class AssetProxyListSvgs : AssetProxyList<SVGAsset>
+{
+}

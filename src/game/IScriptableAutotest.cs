@@ -1,0 +1,10 @@
+public interface IScriptableAutotest
+{
+    void resetTest();
+
+    void processNextStep();
+
+    bool testIsComplete();
+
+    string testStatus();
+}

@@ -12,22 +12,52 @@ public static class BootScene
 		made.Clear();
 		make("AnimationHelper").AddComponent<AnimationHelper>();
 		make("ApplicationPauseController").AddComponent<ApplicationPauseController>();
+		make("ConfigurationController").AddComponent<ConfigurationController>();
+		make("LocalizationController").AddComponent<LocalizationController>();
+		make("SoundController").AddComponent<SoundController>();
+		make("SegmentController").AddComponent<SegmentController>();
+		make("GlobalSimpleSpinner").AddComponent<GlobalSimpleSpinner>();
 
 		ObjectFactory factory = make("ObjectFactory").AddComponent<ObjectFactory>();
 		factory.listOfPrefabs = new List<GameObject>();
 
+		buildMenu();
 		buildBootUI();
 
 		Bootstrapper bootstrapper = make("Bootstrapper").AddComponent<Bootstrapper>();
 		Transform booters = bootstrapper.transform;
+		bootstrapper.booters.Add(make("GameStateController", booters).AddComponent<GameStateController>());
 		bootstrapper.booters.Add(make("FontBooter", booters).AddComponent<FontBooter>());
 		bootstrapper.booters.Add(make("ObjectFactoryBooter", booters).AddComponent<ObjectFactoryBooter>());
+		bootstrapper.booters.Add(make("SoundBooter", booters).AddComponent<SoundBooter>());
+		bootstrapper.booters.Add(make("ResolutionController", booters).AddComponent<ResolutionController>());
+		bootstrapper.booters.Add(make("SegmentControllerBooter", booters).AddComponent<SegmentControllerBooter>());
 
 		foreach (GameObject go in made)
 		{
 			go.SetActive(true);
 		}
 		return bootstrapper;
+	}
+
+	static void buildMenu()
+	{
+		GameObject menu = make("MenuCanvas", null, true);
+		((RectTransform)menu.transform).sizeDelta = new Vector2(1080f, 1920f);
+		menu.AddComponent<Canvas>();
+		menu.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080f, 1920f);
+		MenuController menuController = menu.AddComponent<MenuController>();
+		RectTransform safe = rect("ScreenSafe", menu.transform);
+		safe.sizeDelta = new Vector2(1080f, 1920f);
+		menuController.screenSafeController = safe.gameObject.AddComponent<ScreenSafeController>();
+
+		CloseButton closeButton = make("CloseButton", menu.transform, true).AddComponent<CloseButton>();
+		closeButton.closeButton = make("Close", closeButton.transform, true);
+		closeButton.closeButton.SetActive(false);
+		closeButton.closeButton.AddComponent<Button>().onClick.AddPersistentListener(closeButton, "closeButtonWasPressed", null);
+		closeButton.pauseButton = make("Pause", closeButton.transform, true);
+		MenuGoForward pause = closeButton.pauseButton.AddComponent<MenuGoForward>();
+		closeButton.pauseButton.AddComponent<Button>().onClick.AddPersistentListener(pause, "showUIGroup", "PausePanel");
 	}
 
 	static void buildBootUI()

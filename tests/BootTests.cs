@@ -6,20 +6,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public sealed class BootTests : IDisposable
+public sealed class BootTests : Scene
 {
 	readonly List<string> log = new List<string>();
 
 	public BootTests()
 	{
-		FrameLoop.Reset();
 		Application.logMessageReceived += record;
-	}
-
-	public void Dispose()
-	{
-		Application.logMessageReceived -= record;
-		FrameLoop.Reset();
 	}
 
 	void record(string message, string stackTrace, LogType type)
@@ -38,8 +31,8 @@ public sealed class BootTests : IDisposable
 		RectTransform zipperTop = UnityEngine.Object.FindObjectOfType<BootLoadingPanel>().zipperTop;
 
 		Assert.True(FrameLoop.RunUntil(() => bootstrapper.hasBooted, 10f));
-		Assert.Equal(new[] { "FontBooter", "ObjectFactoryBooter", "FontBooter", "ObjectFactoryBooter" },
-			log.Where(l => l.StartsWith("[Bootstrapper] bootstrap")).Select(l => l.Split(' ').Last()));
+		string[] booters = bootstrapper.booters.Select(b => b.GetType().Name).ToArray();
+		Assert.Equal(booters.Concat(booters), log.Where(l => l.StartsWith("[Bootstrapper] bootstrap")).Select(l => l.Split(' ').Last()));
 		Assert.Equal(progress.OrderBy(p => p), progress);
 		Assert.Equal(1f, progress.Last());
 		Assert.Equal(-1340f, zipperTop.anchoredPosition.y, 3);
@@ -48,6 +41,7 @@ public sealed class BootTests : IDisposable
 		FrameLoop.Run(1f);
 		Assert.Null(GameObject.Find("BootUI"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
+		Application.logMessageReceived -= record;
 	}
 
 	sealed class SlowBooter : BootableMonoBehaviour
@@ -82,5 +76,6 @@ public sealed class BootTests : IDisposable
 		Assert.True(FrameLoop.RunUntil(() => bootstrapper.hasBooted, 2f));
 		Assert.True(slow.completed);
 		Assert.Contains("[ObjectFactoryBooter] Cannot find ObjectFactory to boot it.", log);
+		Application.logMessageReceived -= record;
 	}
 }

@@ -938,7 +938,7 @@ public sealed class AutotestScriptController : SingletonMono<AutotestScriptContr
 		theTest.addAction ("InteractionPanel", "AutoThrowSingle", this.longWait);
 		theTest.addAction ("GameViewDelegate", .5f, () => {
 			PowerupController powerupController = SingletonMono<PowerupController>.instance;
-			Powerup bombPowerup = powerupController.getPowerup ("bomb", false);
+			PowerupMeta bombPowerup = powerupController.getPowerup ("bomb", false);
 			int bombCount = bombPowerup.currentCount;
 			if (bombCount != 4)
 				this.testFail ("Did not get the expected number of bombs");
@@ -980,7 +980,7 @@ public sealed class AutotestScriptController : SingletonMono<AutotestScriptContr
 		theTest.addAction ("InteractionPanel", "pickInteractionPoint", 6);
 		theTest.addAction ("GameViewDelegate", .5f, () => {
 				PowerupController powerupController = SingletonMono<PowerupController>.instance;
-			Powerup malletPowerup = powerupController.getPowerup ("mallet", false);
+			PowerupMeta malletPowerup = powerupController.getPowerup ("mallet", false);
 			int malletCount = malletPowerup.currentCount;
 			if (malletCount != 4)
 				this.testFail ("Did not get the expected number of mallets");
@@ -1028,7 +1028,7 @@ public sealed class AutotestScriptController : SingletonMono<AutotestScriptContr
 		theTest.addAction ("GameViewDelegate", "AutoThrowSingle", this.longWait);
 		theTest.addAction ("GameViewDelegate", .5f, () => {
 				PowerupController powerupController = SingletonMono<PowerupController>.instance;
-			Powerup freezePowerup = powerupController.getPowerup ("freeze", false);
+			PowerupMeta freezePowerup = powerupController.getPowerup ("freeze", false);
 			int freezeCount = freezePowerup.currentCount;
 			if (freezeCount != 4)
 				this.testFail ("Did not get the expected number of freezes");
@@ -1084,7 +1084,7 @@ public sealed class AutotestScriptController : SingletonMono<AutotestScriptContr
 		theTest.addAction ("GameViewDelegate", "AutoThrowSingle", this.longWait);
 		theTest.addAction ("GameViewDelegate", .5f, () => {
 				PowerupController powerupController = SingletonMono<PowerupController>.instance;
-			Powerup shufflerPowerup = powerupController.getPowerup ("shuffler", false);
+			PowerupMeta shufflerPowerup = powerupController.getPowerup ("shuffler", false);
 			int shufflerCount = shufflerPowerup.currentCount;
 			if (shufflerCount != 4)
 				this.testFail ("Did not get the expected number of freezes");

@@ -151,7 +151,7 @@ public sealed class CraftingController : SingletonMono<CraftingController>
         int ingredientCount = stateList.nextInt(0);
         for (int i = 0; i < ingredientCount; i++)
         {
-            string[] info = (stateList.nextString(string.Empty) ?? string.Empty).Split(':');
+            string[] info = stateList.nextString(string.Empty).Split(':');
             if (info.Length != 2)
             {
                 continue;
@@ -170,7 +170,7 @@ public sealed class CraftingController : SingletonMono<CraftingController>
         int patternCount = stateList.nextInt(0);
         for (int i = 0; i < patternCount; i++)
         {
-            string[] info = (stateList.nextString(string.Empty) ?? string.Empty).Split(':');
+            string[] info = stateList.nextString(string.Empty).Split(':');
             if (info.Length != 3)
             {
                 continue;

@@ -21,6 +21,10 @@ public sealed class Bootstrapper : MonoBehaviour
 
 		for (int phase = 0; phase < 2; phase++)
 		{
+			if (phase == 1)
+			{
+				CommandDispatch.bootstrapScripts();
+			}
 			for (int i = 0; i < booters.Count; i++)
 			{
 				BootableMonoBehaviour booter = booters[i];

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// Each test starts from an empty scene, a new clock and a player with no saved state.
+public abstract class Scene : IDisposable
+{
+	readonly string dataPath = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+
+	protected Scene()
+	{
+		FrameLoop.Reset();
+		Application.persistentDataPath = dataPath;
+		PlayerPrefs.Reload();
+	}
+
+	protected static void restart()
+	{
+		PlayerPrefs.Save();
+		FrameLoop.Reset();
+		PlayerPrefs.Reload();
+	}
+
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		if (Directory.Exists(dataPath))
+		{
+			Directory.Delete(dataPath, true);
+		}
+	}
+}

@@ -17,6 +17,8 @@ public static class BootScene
 		make("SoundController").AddComponent<SoundController>();
 		make("SegmentController").AddComponent<SegmentController>();
 		make("GlobalSimpleSpinner").AddComponent<GlobalSimpleSpinner>();
+		make("CraftingController").AddComponent<CraftingController>();
+		make("SvgLibrary").AddComponent<SvgLibrary>().svgs = new AssetProxy { assetPath = "Svgs/SvgLibrary" };
 
 		ObjectFactory factory = make("ObjectFactory").AddComponent<ObjectFactory>();
 		factory.listOfPrefabs = new List<GameObject>();
@@ -29,6 +31,8 @@ public static class BootScene
 		bootstrapper.booters.Add(make("GameStateController", booters).AddComponent<GameStateController>());
 		bootstrapper.booters.Add(make("FontBooter", booters).AddComponent<FontBooter>());
 		bootstrapper.booters.Add(make("ObjectFactoryBooter", booters).AddComponent<ObjectFactoryBooter>());
+		bootstrapper.booters.Add(make("SvgLibraryBooter", booters).AddComponent<SvgLibraryBooter>());
+		bootstrapper.booters.Add(make("CraftingControllerBooter", booters).AddComponent<CraftingControllerBooter>());
 		bootstrapper.booters.Add(make("SoundBooter", booters).AddComponent<SoundBooter>());
 		bootstrapper.booters.Add(make("ResolutionController", booters).AddComponent<ResolutionController>());
 		bootstrapper.booters.Add(make("SegmentControllerBooter", booters).AddComponent<SegmentControllerBooter>());

@@ -824,4 +824,14 @@ public sealed class CraftingController : SingletonMono<CraftingController>
     {
         return currentPiffleSvgWithSuffix(crateSvgSuffix);
     }
+
+    public void updatePiffleCrateIcon(BlockController theBlock)
+    {
+        if (theBlock == null || theBlock.collisionDelegate == null || theBlock.collisionDelegate.theSVG == null)
+        {
+            return;
+        }
+
+        theBlock.collisionDelegate.theSVG.vectorGraphics = currentPiffleSVGCrate();
+    }
 }

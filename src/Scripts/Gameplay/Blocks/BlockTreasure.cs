@@ -31,4 +31,24 @@ public sealed class BlockTreasure : MonoBehaviour
         currentTreasure = theTreasure;
         return blockForTreasure(theTreasure);
     }
+
+    public void dropLoot()
+    {
+        if (currentTreasure == BlockTreasureType.none)
+        {
+            return;
+        }
+
+        BlockTreasureType droppedTreasure = currentTreasure;
+        currentTreasure = BlockTreasureType.none;
+
+        TreasureDropper dropper = SingletonMono<TreasureDropper>.instance;
+        if (dropper == null)
+        {
+            MDebug.LogError(string.Format("[BlockTreasure] No TreasureDropper to drop '{0}' from {1}", droppedTreasure, name));
+            return;
+        }
+
+        dropper.dropTreasure(droppedTreasure, transform, 0f);
+    }
 }

@@ -13,6 +13,10 @@ public sealed class RestoreCompletePanel : MonoBehaviour
     public void setPanelContext(System.Object context)
     {
         completion = context as System.Action;
+    }
+
+    public void panelWillMoveIn()
+    {
         debounce = false;
     }
 

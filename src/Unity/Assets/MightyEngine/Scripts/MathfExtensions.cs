@@ -25,6 +25,11 @@ public static class MathfExtensions
         return defaultValue;
     }
 
+    public static int parseInt(object value, int defaultValue = 0)
+    {
+        return value == null ? defaultValue : parseInt(value.ToString(), defaultValue);
+    }
+
     public static float parseFloat(this string text, float defaultValue = 0f)
     {
         if (string.IsNullOrEmpty(text))

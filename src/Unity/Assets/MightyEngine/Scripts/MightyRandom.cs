@@ -9,6 +9,21 @@ public static class MightyRandom
         seededRandom = new System.Random(seed);
     }
 
+    public static void Init(ulong seed)
+    {
+        Init(unchecked((int)(seed ^ (seed >> 32))));
+    }
+
+    public static void Init(string seed)
+    {
+        uint hash = 2166136261;
+        for (int i = 0; i < seed.Length; i++)
+        {
+            hash = unchecked((hash ^ seed[i]) * 16777619);
+        }
+        Init(unchecked((int)hash));
+    }
+
     public static void Clear()
     {
         seededRandom = null;

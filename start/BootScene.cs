@@ -19,6 +19,35 @@ public static class BootScene
 		make("GlobalSimpleSpinner").AddComponent<GlobalSimpleSpinner>();
 		make("CraftingController").AddComponent<CraftingController>();
 		make("SvgLibrary").AddComponent<SvgLibrary>().svgs = new AssetProxy { assetPath = "Svgs/SvgLibrary" };
+		make("EconomyController").AddComponent<EconomyController>().bundleImageLibrary = new AssetProxy { assetPath = "Svgs/SvgLibrary" };
+		make("PowerupController").AddComponent<PowerupController>();
+		make("LevelController").AddComponent<LevelController>();
+		make("DifficultyController").AddComponent<DifficultyController>();
+		make("HeroesJourneyController").AddComponent<HeroesJourneyController>();
+		EventsController events = make("EventsController").AddComponent<EventsController>();
+		events.eventPreviewImageLibrary.assetPath = "Svgs/SvgLibrary";
+		events.stickerImageLibrary.assetPath = "Svgs/SvgLibrary";
+		NarrativeController narrative = make("NarrativeController").AddComponent<NarrativeController>();
+		narrative.chatNarrativesProxy.assetPath = "Narrative/ChatNarratives";
+		narrative.chatNarrativesForEventsProxy.assetPath = "Narrative/ChatNarratives";
+		make("ParticleController").AddComponent<ParticleController>().particleLibraryPrefab.assetPath = "Particles/ParticleLibrary";
+		GameObject particleCamera = make("ParticleCamera");
+		particleCamera.tag = "ParticleCamera";
+		particleCamera.AddComponent<Camera>();
+		make("LifeController").AddComponent<LifeController>();
+		make("PushNotificationController").AddComponent<PushNotificationController>();
+		make("AchievementController").AddComponent<AchievementController>();
+		make("HintsController").AddComponent<HintsController>();
+		make("LocalNotificationController").AddComponent<LocalNotificationController>();
+		make("SpecialOfferController").AddComponent<SpecialOfferController>();
+		make("RateMeController").AddComponent<RateMeController>();
+		make("PiffleAnalyticsController").AddComponent<PiffleAnalyticsController>();
+		GameObject autotest = make("AutotestController");
+		autotest.AddComponent<AutotestController>().fingerMover = make("Finger", autotest.transform);
+		autotest.AddComponent<AutotestGifCapture>();
+		autotest.AddComponent<AutotestScreenCapture>();
+		MapScene.build(make("MapController").AddComponent<MapController>());
+		PlayfieldScene.build(make("Playfield"));
 
 		ObjectFactory factory = make("ObjectFactory").AddComponent<ObjectFactory>();
 		factory.listOfPrefabs = new List<GameObject>();
@@ -27,15 +56,31 @@ public static class BootScene
 		buildBootUI();
 
 		Bootstrapper bootstrapper = make("Bootstrapper").AddComponent<Bootstrapper>();
+		bootstrapper.gameFlowController = make("GameFlowController").AddComponent<GameFlowController>();
 		Transform booters = bootstrapper.transform;
 		bootstrapper.booters.Add(make("GameStateController", booters).AddComponent<GameStateController>());
+		bootstrapper.booters.Add(make("TimeController", booters).AddComponent<TimeController>());
 		bootstrapper.booters.Add(make("FontBooter", booters).AddComponent<FontBooter>());
 		bootstrapper.booters.Add(make("ObjectFactoryBooter", booters).AddComponent<ObjectFactoryBooter>());
 		bootstrapper.booters.Add(make("SvgLibraryBooter", booters).AddComponent<SvgLibraryBooter>());
 		bootstrapper.booters.Add(make("CraftingControllerBooter", booters).AddComponent<CraftingControllerBooter>());
 		bootstrapper.booters.Add(make("SoundBooter", booters).AddComponent<SoundBooter>());
+		bootstrapper.booters.Add(make("ParticleControllerBooter", booters).AddComponent<ParticleControllerBooter>());
 		bootstrapper.booters.Add(make("ResolutionController", booters).AddComponent<ResolutionController>());
 		bootstrapper.booters.Add(make("SegmentControllerBooter", booters).AddComponent<SegmentControllerBooter>());
+		bootstrapper.booters.Add(make("EconomyBooter", booters).AddComponent<EconomyBooter>());
+		bootstrapper.booters.Add(make("PowerupControllerBooter", booters).AddComponent<PowerupControllerBooter>());
+		bootstrapper.booters.Add(make("LevelControllerBooter", booters).AddComponent<LevelControllerBooter>());
+		bootstrapper.booters.Add(make("EventsControllerBooter", booters).AddComponent<EventsControllerBooter>());
+		bootstrapper.booters.Add(make("NarrativeControllerBooter", booters).AddComponent<NarrativeControllerBooter>());
+		bootstrapper.booters.Add(make("AchievementControllerBooter", booters).AddComponent<AchievementControllerBooter>());
+		bootstrapper.booters.Add(make("HintsControllerBooter", booters).AddComponent<HintsControllerBooter>());
+		bootstrapper.booters.Add(make("LocalNotificationControllerBooter", booters).AddComponent<LocalNotificationControllerBooter>());
+		bootstrapper.booters.Add(make("SpecialOfferControllerBooter", booters).AddComponent<SpecialOfferControllerBooter>());
+		bootstrapper.booters.Add(make("RateMeControllerBooter", booters).AddComponent<RateMeControllerBooter>());
+		bootstrapper.booters.Add(make("DeepLinkController", booters).AddComponent<DeepLinkController>());
+		bootstrapper.booters.Add(make("TenjinController", booters).AddComponent<TenjinController>());
+		bootstrapper.booters.Add(make("AutotestControllerBooter", booters).AddComponent<AutotestControllerBooter>());
 
 		foreach (GameObject go in made)
 		{
@@ -100,11 +145,12 @@ public static class BootScene
 	static GameObject make(string name, Transform parent = null, bool isUI = false)
 	{
 		GameObject go = isUI ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-		go.SetActive(false);
 		if (parent != null)
 		{
 			go.transform.SetParent(parent, false);
+			return go;
 		}
+		go.SetActive(false);
 		made.Add(go);
 		return go;
 	}

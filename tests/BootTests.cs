@@ -15,13 +15,19 @@ public sealed class BootTests : Scene
 		Application.logMessageReceived += record;
 	}
 
+	public override void Dispose()
+	{
+		Application.logMessageReceived -= record;
+		base.Dispose();
+	}
+
 	void record(string message, string stackTrace, LogType type)
 	{
 		log.Add(message);
 	}
 
 	[Fact]
-	public void bootRunsTheBootersInOrderFillsTheLoadingPanelAndClosesTheBootUI()
+	public void bootRunsGameFlowAndTheBootersInOrderFillsTheLoadingPanelAndAsksForTheFirstPanel()
 	{
 		var progress = new List<float>();
 		var listener = new GameObject("listener");
@@ -33,15 +39,30 @@ public sealed class BootTests : Scene
 		Assert.True(FrameLoop.RunUntil(() => bootstrapper.hasBooted, 10f));
 		string[] booters = bootstrapper.booters.Select(b => b.GetType().Name).ToArray();
 		Assert.Equal(booters.Concat(booters), log.Where(l => l.StartsWith("[Bootstrapper] bootstrap")).Select(l => l.Split(' ').Last()));
+		Assert.True(log.IndexOf("[GameFlowController] Pre boot") < log.IndexOf("[Bootstrapper] bootstrap GameStateController"));
 		Assert.Equal(progress.OrderBy(p => p), progress);
 		Assert.Equal(1f, progress.Last());
 		Assert.Equal(-1340f, zipperTop.anchoredPosition.y, 3);
-		Assert.NotNull(SingletonMono<ObjectFactory>.instance);
 
-		FrameLoop.Run(1f);
+		FrameLoop.Run(2f);
 		Assert.Null(GameObject.Find("BootUI"));
+		Assert.Contains("[GameFlowController] finalBootStep", log);
+		Assert.True(PlaytimeOverseer.gameHasBooted());
+		Assert.Contains(log, l => l.Contains("'OnboardingV3Panel'"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
-		Application.logMessageReceived -= record;
+	}
+
+	[Fact]
+	public void bootAfterTheFirstPlaythroughAsksForTheMap()
+	{
+		boot();
+		GameStateController.unlockItem(GameStateLocks.firstLevelTutorialComplete);
+		restart();
+		log.Clear();
+
+		boot();
+		Assert.DoesNotContain(log, l => l.Contains("'OnboardingV3Panel'"));
+		Assert.Contains(log, l => l.Contains("'MapPanel'"));
 	}
 
 	sealed class SlowBooter : BootableMonoBehaviour
@@ -59,23 +80,28 @@ public sealed class BootTests : Scene
 		}
 	}
 
+	sealed class SilentBooter : BootableMonoBehaviour
+	{
+		public override void bootstrap(Action completion)
+		{
+		}
+	}
+
 	[Fact]
 	public void bootWaitsForABooterThatNeedsCompletionButNotForOneThatNeverCompletes()
 	{
-		new GameObject("AnimationHelper").AddComponent<AnimationHelper>();
-		var bootstrapper = new GameObject("Bootstrapper").AddComponent<Bootstrapper>();
+		Bootstrapper bootstrapper = BootScene.build();
 		SlowBooter slow = new GameObject("SlowBooter").AddComponent<SlowBooter>();
-		ObjectFactoryBooter withoutFactory = new GameObject("ObjectFactoryBooter").AddComponent<ObjectFactoryBooter>();
-		bootstrapper.booters.Add(slow);
-		bootstrapper.booters.Add(withoutFactory);
+		bootstrapper.booters.Insert(0, slow);
+		bootstrapper.booters.Insert(1, new GameObject("SilentBooter").AddComponent<SilentBooter>());
+		string next = "[Bootstrapper] bootstrap " + bootstrapper.booters[2].GetType().Name;
 
 		FrameLoop.Run(0.25f);
 		Assert.False(slow.completed);
-		Assert.DoesNotContain("[Bootstrapper] bootstrap ObjectFactoryBooter", log);
+		Assert.DoesNotContain(next, log);
 
-		Assert.True(FrameLoop.RunUntil(() => bootstrapper.hasBooted, 2f));
+		Assert.True(FrameLoop.RunUntil(() => bootstrapper.hasBooted, 10f));
 		Assert.True(slow.completed);
-		Assert.Contains("[ObjectFactoryBooter] Cannot find ObjectFactory to boot it.", log);
-		Application.logMessageReceived -= record;
+		Assert.Contains(next, log);
 	}
 }

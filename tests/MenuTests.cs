@@ -13,8 +13,7 @@ public sealed class MenuTests : Scene
 	[Fact]
 	public void areYouSurePanelIsShownWithItsContextAndPoppedByItsButton()
 	{
-		Bootstrapper bootstrapper = BootScene.build();
-		FrameLoop.RunUntil(() => bootstrapper.hasBooted, 10f);
+		boot();
 		bool saidYes = false;
 
 		AreYouSurePopup.showAreYouSure("menu_ok", yesAction: () => saidYes = true);
@@ -35,8 +34,7 @@ public sealed class MenuTests : Scene
 	[Fact]
 	public void localizedTextFollowsALanguageSwitchAndTheChoiceIsRemembered()
 	{
-		Bootstrapper bootstrapper = BootScene.build();
-		FrameLoop.RunUntil(() => bootstrapper.hasBooted, 10f);
+		boot();
 		AreYouSurePopup.showAreYouSure("menu_ok");
 		FrameLoop.Run(1f);
 		GameObject panel = MenuController.instance.panelWithName("AreYouSure").gameObject;

@@ -14,6 +14,13 @@ public abstract class Scene : IDisposable
 		PlayerPrefs.Reload();
 	}
 
+	protected static Bootstrapper boot()
+	{
+		Bootstrapper bootstrapper = BootScene.build();
+		FrameLoop.RunUntil(() => bootstrapper.hasBooted && GameObject.Find("BootUI") == null, 20f);
+		return bootstrapper;
+	}
+
 	protected static void restart()
 	{
 		PlayerPrefs.Save();
@@ -21,7 +28,7 @@ public abstract class Scene : IDisposable
 		PlayerPrefs.Reload();
 	}
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		FrameLoop.Reset();
 		if (Directory.Exists(dataPath))

@@ -266,7 +266,7 @@ public sealed class LifeController : SingletonMono<LifeController>
             nextLifeTime = DateTime.MinValue;
         }
 
-        MDebug.Log("[LifeController] " + regenerated + " life regenerated: " + lives + "/" + max);
+        MDebug.Log("[LifeController] Lives regenerated: +" + regenerated + ", " + lives + "/" + max);
         saveState();
     }
 

@@ -188,6 +188,7 @@ public sealed class PlaytimeOverseer : SingletonMono<PlaytimeOverseer>, IPauseab
 
 		loadState();
 		findRequiredObjects();
+		levelBuilder.bootstrap();
 
 		// assume we are at 0,0,0
 		transform.position = Vector3.zero;

@@ -179,6 +179,7 @@ namespace UnityEngine
                 return theTransform;
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.initSerializedDefaults(c);
             attachSilently(c);
             foreach (RequireComponent r in componentType.GetCustomAttributes<RequireComponent>(true))
             {

@@ -26,6 +26,10 @@ public sealed class SimpleAnimator : MonoBehaviour
 
 	public void goForward(Action onComplete = null)
 	{
+		if (currentTime >= duration)
+		{
+			moveToFront();
+		}
 		startPlaying(true, onComplete);
 	}
 

@@ -47,7 +47,6 @@ public sealed class SelfieAwardPanel : MonoBehaviour
         }
 
         completion = contextSetup["completion"] as Action;
-        debounce = false;
         forceWorldChange(contextSetup["worldID"] as string);
     }
 
@@ -73,6 +72,7 @@ public sealed class SelfieAwardPanel : MonoBehaviour
 
     public void panelWillMoveIn()
     {
+        debounce = false;
         CloseButton.show(false);
         SoundController.playSoundEvent("UI_Whoosh_Reward");
     }

@@ -4,6 +4,8 @@ using UnityEngine;
 
 public sealed class Bootstrapper : MonoBehaviour
 {
+	public GameFlowController gameFlowController;
+
 	public List<BootableMonoBehaviour> booters = new List<BootableMonoBehaviour>();
 
 	public bool hasBooted { get; private set; }
@@ -18,6 +20,7 @@ public sealed class Bootstrapper : MonoBehaviour
 		int totalSteps = booters.Count * 2;
 		int stepsDone = 0;
 		postProgress(0, totalSteps);
+		gameFlowController.preBoot();
 
 		for (int phase = 0; phase < 2; phase++)
 		{
@@ -51,7 +54,7 @@ public sealed class Bootstrapper : MonoBehaviour
 
 		MDebug.LogGreen("[Bootstrapper] boot complete");
 		hasBooted = true;
-		BootLoadingPanel.closeBootUI();
+		gameFlowController.gameStartAfterLoad();
 	}
 
 	void postProgress(int stepsDone, int totalSteps)

@@ -1,4 +1,3 @@
-// Stand-in for the game's DownloadHelper, which downloads a file from a URL on a MonoBehaviour's coroutine: downloads through the UnityEngine.WWW stand-in (a real HTTP request) and calls back with the answer, or with the error or a time-out.
 using System;
 using System.Collections;
 using System.Diagnostics;

@@ -293,7 +293,7 @@ public sealed class GameStateController : BootableMonoBehaviour, IPauseable
         setRawValue(key, value.ToBinary().ToString(CultureInfo.InvariantCulture));
     }
 
-    private static DateTime dateFromRaw(string raw, DateTime defaultValue)
+    internal static DateTime dateFromRaw(string raw, DateTime defaultValue)
     {
         long binary;
         if (raw != null && long.TryParse(raw, NumberStyles.Integer, CultureInfo.InvariantCulture, out binary))

@@ -72,21 +72,7 @@ public sealed class GameStateList
 
     public DateTime nextDate(DateTime defaultValue)
     {
-        string raw = nextRaw();
-        long binary;
-        if (raw != null && long.TryParse(raw, NumberStyles.Integer, CultureInfo.InvariantCulture, out binary))
-        {
-            try
-            {
-                return DateTime.FromBinary(binary);
-            }
-            catch (ArgumentException)
-            {
-                return defaultValue;
-            }
-        }
-
-        return defaultValue;
+        return GameStateController.dateFromRaw(nextRaw(), defaultValue);
     }
 
     public void pushState(int value)

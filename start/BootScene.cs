@@ -20,7 +20,7 @@ public static class BootScene
 		make("CraftingController").AddComponent<CraftingController>();
 		make("SvgLibrary").AddComponent<SvgLibrary>().svgs = new AssetProxy { assetPath = "Svgs/SvgLibrary" };
 		make("EconomyController").AddComponent<EconomyController>().bundleImageLibrary = new AssetProxy { assetPath = "Svgs/SvgLibrary" };
-		make("PowerupController").AddComponent<PowerupController>();
+		make("PowerupController").AddComponent<PowerupController>().iconSvgs.AddRange(Resources.Load<AssetProxyListSvgs>("Svgs/SvgLibrary").Items);
 		make("LevelController").AddComponent<LevelController>();
 		make("DifficultyController").AddComponent<DifficultyController>();
 		make("HeroesJourneyController").AddComponent<HeroesJourneyController>();
@@ -30,13 +30,18 @@ public static class BootScene
 		NarrativeController narrative = make("NarrativeController").AddComponent<NarrativeController>();
 		narrative.chatNarrativesProxy.assetPath = "Narrative/ChatNarratives";
 		narrative.chatNarrativesForEventsProxy.assetPath = "Narrative/ChatNarratives";
+		narrative.chestNarrativeHolderPrefab = make("ChestNarrativeHolder", narrative.transform).AddComponent<NarrativeChestHolder>();
 		make("ParticleController").AddComponent<ParticleController>().particleLibraryPrefab.assetPath = "Particles/ParticleLibrary";
 		GameObject particleCamera = make("ParticleCamera");
 		particleCamera.tag = "ParticleCamera";
 		particleCamera.AddComponent<Camera>();
 		make("LifeController").AddComponent<LifeController>();
 		make("PushNotificationController").AddComponent<PushNotificationController>();
-		make("AchievementController").AddComponent<AchievementController>();
+		AchievementController achievements = make("AchievementController").AddComponent<AchievementController>();
+		GameObject handlerPrefabs = make("AchievementHandlerPrefabs", achievements.transform);
+		handlerPrefabs.SetActive(false);
+		achievements.handlerPrefabs.Add(make("CountBlocks", handlerPrefabs.transform).AddComponent<AchievementHandlerCountBlocks>());
+		achievements.handlerPrefabs.Add(make("CountIngredients", handlerPrefabs.transform).AddComponent<AchievementHandlerCountIngredients>());
 		make("HintsController").AddComponent<HintsController>();
 		make("LocalNotificationController").AddComponent<LocalNotificationController>();
 		make("SpecialOfferController").AddComponent<SpecialOfferController>();

@@ -982,7 +982,6 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
         theBlock.setHitPoints(BlockController.blockTypeIsSolid(newType)? hp: 1);
         theBlock.setStarLife(rowInPlayfield);
         theBlock.setBlockAngle(randomiseRotation);
-        if (!isSilent && theBlock.spawnBlockEffect != null) { theBlock.spawnBlockEffect.Play(); }
 
         Vector3 toPosition = zeroPosition;
         toPosition.x += blockSize * column;

@@ -21,6 +21,13 @@ public abstract class Scene : IDisposable
 		return bootstrapper;
 	}
 
+	protected static Bootstrapper bootControllers()
+	{
+		Bootstrapper bootstrapper = BootScene.build();
+		FrameLoop.RunUntil(() => bootstrapper.hasBooted, 20f);
+		return bootstrapper;
+	}
+
 	protected static void restart()
 	{
 		PlayerPrefs.Save();

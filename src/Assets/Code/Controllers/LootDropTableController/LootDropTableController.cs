@@ -20,6 +20,7 @@ public sealed class LootDropTableController
 
     public void registerConfigsMethods()
     {
+        tables.Clear();
         CommandDispatch.dispatcher.registerFunction("defineLootEntry", defineLootEntry);
     }
 

@@ -1,0 +1,39 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public sealed class EconomyTests : Scene
+{
+	static string topPanel()
+	{
+		return MenuController.instance.currentPanels().First().name;
+	}
+
+	[Fact]
+	public void withTheStoreUnpaidAPurchaseFailsShowsTheErrorAndGrantsNothing()
+	{
+		boot();
+		PlaytimeOverseer overseer = SingletonMono<PlaytimeOverseer>.instance;
+		int coins = overseer.coinCount;
+		MenuController.showUI("ShopPanel");
+		FrameLoop.Run(1f);
+		Assert.True(Taps.tap("ShopPanel/Scroll/Content/PromotedButton(Clone)"));
+		FrameLoop.Run(1f);
+		Assert.Equal("PurchaseError", topPanel());
+		Assert.True(Taps.tap("PurchaseError"));
+		FrameLoop.Run(1f);
+		Assert.Equal("ShopPanel", topPanel());
+
+		string failed = null;
+		bool paid = false;
+		EconomyController.startPurchaseWithWaitUI("coins_small", id => paid = true, id => failed = id);
+		FrameLoop.Run(1f);
+		Assert.False(paid);
+		Assert.Equal("coins_small", failed);
+		Assert.False(MenuController.panelIsShowing("PleaseWait"));
+		Assert.Equal("PurchaseError", topPanel());
+		Assert.Equal(coins, overseer.coinCount);
+		Assert.Equal(0, EconomyController.instance.economyItemPurchaseCount("coins_small"));
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+}

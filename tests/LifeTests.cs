@@ -1,0 +1,36 @@
+using System;
+using Xunit;
+
+public sealed class LifeTests : Scene
+{
+	[Fact]
+	public void livesAreLostDownToZeroOneComesBackAfterTheRegenerationTimeAndTheCountSurvivesARestart()
+	{
+		bootControllers();
+		LifeController lives = LifeController.instance;
+		Assert.Equal(5, lives.livesLeft);
+		for (int i = 0; i < 6; i++)
+		{
+			LifeController.removeLife();
+		}
+		Assert.Equal(0, lives.livesLeft);
+		Assert.False(LifeController.hasLivesLeft());
+
+		GameStateList saved = new GameStateList("lifes");
+		int savedLives = saved.nextInt(-1);
+		DateTime nextLife = saved.nextDate(DateTime.MinValue);
+		DateTime infiniteLivesEnd = saved.nextDate(DateTime.MinValue);
+		Assert.Equal(0, savedLives);
+		Assert.InRange((nextLife - DateTime.UtcNow).TotalMinutes, 29.9, 30.0);
+
+		saved.reset();
+		saved.pushState(savedLives);
+		saved.pushState(nextLife.AddSeconds(-lives.lifeRegenerationTime));
+		saved.pushState(infiniteLivesEnd);
+		saved.save();
+		restart();
+		bootControllers();
+		Assert.Equal(1, LifeController.instance.livesLeft);
+		Assert.True(LifeController.hasLivesLeft());
+	}
+}

@@ -26,6 +26,11 @@ public static class Taps
 			Debug.Log("[start] nothing to tap at " + path);
 			return false;
 		}
+		return tap(target);
+	}
+
+	public static bool tap(GameObject target)
+	{
 		var pointer = new PointerEventData(EventSystem.current) { position = target.transform.position, pointerPress = target };
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);

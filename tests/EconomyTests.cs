@@ -36,4 +36,33 @@ public sealed class EconomyTests : Scene
 		Assert.Equal(0, EconomyController.instance.economyItemPurchaseCount("coins_small"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
+
+	[Fact]
+	public void onAPhoneWhoseStorePaysAPurchaseIsCountedOnlyOnceThePaymentArrives()
+	{
+		Application.platform = RuntimePlatform.Android;
+		UnityEngine.Purchasing.UnityPurchasing.TestOpenStore();
+		try
+		{
+			boot();
+			MenuController.showUI("ShopPanel");
+			FrameLoop.Run(1f);
+			ShopBundleButton coinsButton = Object.FindObjectsOfType<ShopBundleButton>().First(b => b.theItem.itemID == "coins_small");
+			Assert.True(Taps.tap(coinsButton.gameObject));
+			FrameLoop.Run(0.5f);
+			Assert.Equal(0, EconomyController.instance.economyItemPurchaseCount("coins_small"));
+
+			UnityEngine.Purchasing.UnityPurchasing.TestCompletePurchase("coins_small");
+			FrameLoop.Run(1f);
+			Assert.Equal(1, EconomyController.instance.economyItemPurchaseCount("coins_small"));
+			Assert.False(MenuController.panelIsShowing("PleaseWait"));
+			Assert.False(MenuController.panelIsShowing("PurchaseError"));
+			Assert.Equal(0, FrameLoop.exceptionCount);
+		}
+		finally
+		{
+			UnityEngine.Purchasing.UnityPurchasing.TestCloseStore();
+			Application.platform = RuntimePlatform.LinuxPlayer;
+		}
+	}
 }

@@ -241,6 +241,11 @@ namespace UnityEngine.Purchasing
 
         public void InitiatePurchase(Product product)
         {
+            if (!UnityPurchasing.canMakePayments)
+            {
+                listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable);
+                return;
+            }
             Debug.Log("[UnityPurchasing] Test store: purchase of " + product.definition.id + " waits for the test to pay (UnityPurchasing.TestCompletePurchase)");
         }
 

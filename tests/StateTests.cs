@@ -4,17 +4,10 @@ using Xunit;
 
 public sealed class StateTests : Scene
 {
-	static void bootDifficulty()
-	{
-		new GameObject("GameStateController").AddComponent<GameStateController>().bootstrap(() => { });
-		new GameObject("DifficultyController").AddComponent<DifficultyController>().bootstrap();
-		CommandDispatch.bootstrapScripts();
-	}
-
 	[Fact]
 	public void difficultyComesFromItsConfigCommandDropsAfterFailuresAndSurvivesARestart()
 	{
-		bootDifficulty();
+		bootControllers();
 		Assert.Equal(PlayerDifficulty.normal, DifficultyController.currentDifficultyInformation().difficultyLevel);
 		GameStateController.unlockItem(GameStateLocks.dynamicDifficulty);
 
@@ -27,7 +20,7 @@ public sealed class StateTests : Scene
 		Assert.Equal(1.15f, easier.ballDropAdjust);
 
 		restart();
-		bootDifficulty();
+		bootControllers();
 		Assert.Equal(PlayerDifficulty.easy, DifficultyController.instance.currentDifficulty);
 		Assert.True(GameStateController.itemIsUnlocked(GameStateLocks.dynamicDifficulty));
 	}
@@ -87,7 +80,7 @@ public sealed class StateTests : Scene
 	[Fact]
 	public void aConfigLineRunsItsCommandWithItsTabbedArgumentsAndAnUnknownCommandIsSkipped()
 	{
-		bootDifficulty();
+		bootControllers();
 		CommandDispatch.dispatcher.splitAndExecute("// comment\n\nnoSuchCommand\tnormal\t9\nDefinePlayerDifficulty\tNormal\t1.5\t0.5\t2\r\n");
 
 		PlayerDifficultyMeta normal = DifficultyController.currentDifficultyInformation();
@@ -100,7 +93,7 @@ public sealed class StateTests : Scene
 	[Fact]
 	public void lockedDynamicDifficultyIgnoresFailures()
 	{
-		bootDifficulty();
+		bootControllers();
 		for (int i = 0; i < 5; i++)
 		{
 			DifficultyController.levelWasFailed();

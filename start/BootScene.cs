@@ -47,6 +47,7 @@ public static class BootScene
 		make("SpecialOfferController").AddComponent<SpecialOfferController>();
 		make("RateMeController").AddComponent<RateMeController>();
 		make("PiffleAnalyticsController").AddComponent<PiffleAnalyticsController>();
+		make("BackButtonHandler").AddComponent<BackButtonHandler>();
 		GameObject autotest = make("AutotestController");
 		autotest.AddComponent<AutotestController>().fingerMover = make("Finger", autotest.transform);
 		autotest.AddComponent<AutotestGifCapture>();

@@ -1,14 +1,21 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
-// The host: boots the game as the Unity player does, frame by frame, prints the log, then plays what is typed on standard input:
-//   tap <object name or path>   a tap on that object on screen
-//   wait <seconds>              let time run
-//   panels                      print the panels showing, top first
+// The host: boots the game as the Unity player does on a phone, frame by frame, prints the log, then plays what is typed on standard input:
+//   tap <object> [x y]             a tap on that object, at a screen point (pixels of a 1080 x 1920 screen, origin bottom-left)
+//   drag <object> x1 y1 x2 y2      a drag on that object from one screen point to another, over several frames
+//   key <KeyCode>                  a key pressed and released (Escape is the phone's back button)
+//   pause, resume                  the phone sends the game to the background and back
+//   open <url>                     the game is opened by a link, as the phone's native side hands it over, then resumed
+//   wait <seconds>                 let time run
+//   panels                         the panels showing, top first
+//   look                           what the screen shows: panels, texts of the top panel and the bars, the blocks on the playfield
 public static class Program
 {
 	public static int Main(string[] args)
 	{
+		Application.platform = RuntimePlatform.Android;
 		Bootstrapper bootstrapper = BootScene.build();
 		if (!FrameLoop.RunUntil(() => bootstrapper.hasBooted, 30f))
 		{
@@ -21,15 +28,49 @@ public static class Program
 		string line;
 		while ((line = Console.In.ReadLine()) != null)
 		{
-			string[] words = line.Trim().Split(new[] { ' ' }, 2);
+			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
+			{
+				continue;
+			}
+			Console.WriteLine("[start] > " + line.Trim());
 			switch (words[0])
 			{
 				case "tap":
-					Taps.tap(words[1]);
+					if (words.Length >= 4)
+					{
+						Taps.tap(words[1], new Vector2(number(words[2]), number(words[3])));
+					}
+					else
+					{
+						Taps.tap(words[1]);
+					}
+					FrameLoop.Run(0.5f);
+					break;
+				case "drag":
+					Taps.drag(words[1], new Vector2(number(words[2]), number(words[3])), new Vector2(number(words[4]), number(words[5])));
+					FrameLoop.Run(0.5f);
+					break;
+				case "key":
+					Input.DeliverKeyUp((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+					FrameLoop.Run(0.5f);
+					break;
+				case "pause":
+					Application.DeliverPause(true);
+					FrameLoop.Run(0.5f);
+					break;
+				case "resume":
+					Application.DeliverPause(false);
+					FrameLoop.Run(0.5f);
+					break;
+				case "open":
+					PlayerPrefs.SetString("mightyurl", words[1]);
+					PlayerPrefs.Save();
+					Application.DeliverPause(false);
 					FrameLoop.Run(0.5f);
 					break;
 				case "wait":
-					FrameLoop.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+					FrameLoop.Run(number(words[1]));
 					break;
 				case "panels":
 					foreach (PanelMover panel in MenuController.instance.currentPanels())
@@ -37,7 +78,8 @@ public static class Program
 						Console.WriteLine("[start] showing " + panel.name);
 					}
 					break;
-				case "":
+				case "look":
+					Look.print();
 					break;
 				default:
 					Console.WriteLine("[start] unknown command " + words[0]);
@@ -46,5 +88,10 @@ public static class Program
 		}
 		PlayerPrefs.Save();
 		return FrameLoop.exceptionCount == 0 ? 0 : 1;
+	}
+
+	static float number(string word)
+	{
+		return float.Parse(word, CultureInfo.InvariantCulture);
 	}
 }

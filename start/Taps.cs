@@ -2,18 +2,18 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-// The touch screen: a tap on an object shown on screen reaches its pointer handlers, as Unity's input module would deliver it.
+// The touch screen: a tap or a drag on an object shown on screen reaches its pointer and drag handlers, as Unity's input module would deliver them.
 public static class Taps
 {
 	public static GameObject find(string path)
 	{
 		return Object.FindObjectsOfType<Transform>()
-			.Where(t => t.gameObject.activeInHierarchy && pathOf(t).EndsWith(path) && (pathOf(t) == path || pathOf(t).EndsWith("/" + path)))
+			.Where(t => t.gameObject.activeInHierarchy && (pathOf(t) == path || pathOf(t).EndsWith("/" + path)))
 			.Select(t => t.gameObject)
 			.LastOrDefault();
 	}
 
-	static string pathOf(Transform t)
+	public static string pathOf(Transform t)
 	{
 		return t.parent == null ? t.name : pathOf(t.parent) + "/" + t.name;
 	}
@@ -31,9 +31,58 @@ public static class Taps
 
 	public static bool tap(GameObject target)
 	{
-		var pointer = new PointerEventData(EventSystem.current) { position = target.transform.position, pointerPress = target };
+		return tap(target, target.transform.position);
+	}
+
+	public static bool tap(string path, Vector2 screenPoint)
+	{
+		GameObject target = find(path);
+		if (target == null)
+		{
+			Debug.Log("[start] nothing to tap at " + path);
+			return false;
+		}
+		return tap(target, screenPoint);
+	}
+
+	public static bool tap(GameObject target, Vector2 screenPoint)
+	{
+		var pointer = new PointerEventData(EventSystem.current) { position = screenPoint, pressPosition = screenPoint, pointerPress = target };
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);
 		return ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerClickHandler) != null;
+	}
+
+	public static bool drag(string path, Vector2 from, Vector2 to)
+	{
+		GameObject target = find(path);
+		if (target == null)
+		{
+			Debug.Log("[start] nothing to drag at " + path);
+			return false;
+		}
+		drag(target, from, to);
+		return true;
+	}
+
+	public static void drag(GameObject target, Vector2 from, Vector2 to, int steps = 12)
+	{
+		var pointer = new PointerEventData(EventSystem.current) { position = from, pressPosition = from, pointerPress = target, pointerDrag = target };
+		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
+		FrameLoop.Step();
+		pointer.dragging = true;
+		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.beginDragHandler);
+		for (int i = 1; i <= steps; i++)
+		{
+			Vector2 next = Vector2.Lerp(from, to, (float)i / steps);
+			pointer.delta = next - pointer.position;
+			pointer.position = next;
+			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.dragHandler);
+			FrameLoop.Step();
+		}
+		pointer.delta = Vector2.zero;
+		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);
+		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.endDragHandler);
+		pointer.dragging = false;
 	}
 }

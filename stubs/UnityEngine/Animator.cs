@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.Animator and Font (Unity is not on this machine): plain, they keep what is set and record what is played.
+// Stand-in for UnityEngine.Animator and Font (Unity is not on this machine): plain, they keep what is set and record what is played; no clip plays, but
+// the clip events that a view gives an Animator (state or trigger, time, method) are sent to its object after that state is played or triggered.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,6 +14,8 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool isInitialized { get { return owner != null && owner.activeInHierarchy; } }
         [SerializeField] List<string> m_Layers = new List<string> { "Base Layer" };
+        [SerializeField] List<AnimatorClipEvent> m_ClipEvents = new List<AnimatorClipEvent>();
+        int enteredCount;
 
         public int layerCount { get { return m_Layers.Count; } }
         public int GetLayerIndex(string layerName) { return m_Layers.IndexOf(layerName); }
@@ -19,10 +23,10 @@ namespace UnityEngine
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
-        public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { currentState = stateName; }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { currentState = stateName; }
-        public void SetTrigger(string name) { triggers.Add(name); }
+        public void Play(string stateName, int layer, float normalizedTime) { enter(stateName); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration) { enter(stateName); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { enter(stateName); }
+        public void SetTrigger(string name) { triggers.Add(name); sendClipEvents(name); }
         public void ResetTrigger(string name) { triggers.Remove(name); }
         public bool isTriggerSet(string name) { return triggers.Contains(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
@@ -34,7 +38,43 @@ namespace UnityEngine
         public void SetLayerWeight(int layerIndex, float weight) { }
         public void StopPlayback() { }
         public void Update(float deltaTime) { }
+
+        void enter(string stateName)
+        {
+            currentState = stateName;
+            sendClipEvents(stateName);
+        }
+
+        void sendClipEvents(string stateOrTrigger)
+        {
+            int entered = ++enteredCount;
+            foreach (AnimatorClipEvent e in m_ClipEvents)
+            {
+                if (e.state != stateOrTrigger)
+                {
+                    continue;
+                }
+                AnimatorClipEvent clipEvent = e;
+                FrameLoop.after(clipEvent.time / (speed > 0f ? speed : 1f), () =>
+                {
+                    if (entered == enteredCount && !destroyed && isActiveAndEnabled)
+                    {
+                        owner.SendMessage(clipEvent.method, clipEvent.argument);
+                    }
+                });
+            }
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(currentState); }
+    }
+
+    [Serializable]
+    public class AnimatorClipEvent
+    {
+        public string state;
+        public float time;
+        public string method;
+        public string argument;
     }
 
     public partial struct AnimatorStateInfo

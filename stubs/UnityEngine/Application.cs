@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Application and Screen (Unity is not on this machine): this machine as the player's device.
+// Stand-in for UnityEngine.Application and Screen (Unity is not on this machine): this machine as the player's device; the host or a test
+// sends the app to the background and back (Application.DeliverPause), which reaches OnApplicationFocus and OnApplicationPause.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -44,8 +46,8 @@ namespace UnityEngine
 
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isFocused { get { return true; } }
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+        public static bool isFocused { get; private set; } = true;
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string dataPath { get { return AppContext.BaseDirectory; } }
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
@@ -65,6 +67,32 @@ namespace UnityEngine
         internal static void raiseLog(string message, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(message, stackTrace, type);
+        }
+
+        public static void DeliverPause(bool paused)
+        {
+            isFocused = !paused;
+            if (paused)
+            {
+                sendToAll("OnApplicationFocus", false);
+                sendToAll("OnApplicationPause", true);
+            }
+            else
+            {
+                sendToAll("OnApplicationPause", false);
+                sendToAll("OnApplicationFocus", true);
+            }
+        }
+
+        static void sendToAll(string message, bool value)
+        {
+            foreach (GameObject go in GameObject.allObjects.ToArray())
+            {
+                if (!go.destroyed && go.activeInHierarchy)
+                {
+                    go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
+                }
+            }
         }
 
         public static void OpenURL(string url)

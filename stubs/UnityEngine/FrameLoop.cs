@@ -1,4 +1,5 @@
 // Stand-in for Unity's player loop (Unity is not on this machine): start/ and the tests call FrameLoop to move time on, frame by frame.
+// Time is kept in double and handed out as floats; a frame is 1/64 s, so that frame times add up exactly.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,9 @@ namespace UnityEngine
         static readonly List<Behaviour> behaviours = new List<Behaviour>();
         static readonly List<Coroutine> running = new List<Coroutine>();
         static readonly List<(Object target, float time)> pendingDestroys = new List<(Object, float)>();
+        static readonly List<(float time, Action action)> pendingActions = new List<(float, Action)>();
+
+        public const float frameTime = 1f / 64f;
 
         public static int exceptionCount { get; private set; }
 
@@ -36,7 +40,12 @@ namespace UnityEngine
             pendingDestroys.Add((target, Time.time + delay));
         }
 
-        public static void Step(float deltaTime = 1f / 60f)
+        internal static void after(float delay, Action action)
+        {
+            pendingActions.Add((Time.time + delay, action));
+        }
+
+        public static void Step(float deltaTime = frameTime)
         {
             Time.advance(deltaTime);
             Behaviour[] current = behaviours.ToArray();
@@ -63,6 +72,7 @@ namespace UnityEngine
                 }
             }
             runInvokes();
+            runPendingActions();
             resumeCoroutines(false);
             foreach (Behaviour b in current)
             {
@@ -75,7 +85,7 @@ namespace UnityEngine
             flushDestroys();
         }
 
-        public static void Run(float seconds, float deltaTime = 1f / 60f)
+        public static void Run(float seconds, float deltaTime = frameTime)
         {
             float end = Time.unscaledTime + seconds - deltaTime * 0.5f;
             do
@@ -85,7 +95,7 @@ namespace UnityEngine
             while (Time.unscaledTime < end);
         }
 
-        public static bool RunUntil(Func<bool> condition, float maxSeconds, float deltaTime = 1f / 60f)
+        public static bool RunUntil(Func<bool> condition, float maxSeconds, float deltaTime = frameTime)
         {
             float end = Time.unscaledTime + maxSeconds;
             while (!condition())
@@ -112,6 +122,7 @@ namespace UnityEngine
             behaviours.Clear();
             running.Clear();
             pendingDestroys.Clear();
+            pendingActions.Clear();
             exceptionCount = 0;
             Views.clear();
             Time.reset();
@@ -125,6 +136,26 @@ namespace UnityEngine
                 {
                     pendingDestroys.Remove(pending);
                     Object.DestroyImmediate(pending.target);
+                }
+            }
+        }
+
+        static void runPendingActions()
+        {
+            foreach (var pending in pendingActions.ToArray())
+            {
+                if (pending.time > Time.time)
+                {
+                    continue;
+                }
+                pendingActions.Remove(pending);
+                try
+                {
+                    pending.action();
+                }
+                catch (Exception e)
+                {
+                    reportException(e);
                 }
             }
         }
@@ -274,13 +305,17 @@ namespace UnityEngine
 
     public static partial class Time
     {
-        public static float time { get; private set; }
+        static double timeD;
+        static double unscaledTimeD;
+        static double timeSinceLevelLoadD;
+
+        public static float time { get { return (float)timeD; } }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
+        public static float unscaledTime { get { return (float)unscaledTimeD; } }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get; private set; }
-        public static float fixedTime { get; private set; }
+        public static float realtimeSinceStartup { get { return (float)unscaledTimeD; } }
+        public static float timeSinceLevelLoad { get { return (float)timeSinceLevelLoadD; } }
+        public static float fixedTime { get { return (float)timeD; } }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
@@ -293,16 +328,15 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
-            time += deltaTime;
-            fixedTime = time;
-            timeSinceLevelLoad += deltaTime;
-            unscaledTime += dt;
-            realtimeSinceStartup += dt;
+            timeD += (double)dt * timeScale;
+            timeSinceLevelLoadD += (double)dt * timeScale;
+            unscaledTimeD += dt;
         }
 
         internal static void reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = timeSinceLevelLoad = fixedTime = 0f;
+            timeD = unscaledTimeD = timeSinceLevelLoadD = 0d;
+            deltaTime = unscaledDeltaTime = 0f;
             frameCount = 0;
             timeScale = 1f;
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -52,7 +53,14 @@ namespace UnityEngine.Events
                     continue;
                 }
                 object[] callArgs = m.GetParameters().Length == 0 ? null : new[] { call.argument ?? (args.Length > 0 ? args[0] : null) };
-                m.Invoke(target, callArgs);
+                try
+                {
+                    m.Invoke(target, callArgs);
+                }
+                catch (TargetInvocationException e)
+                {
+                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
             }
         }
 

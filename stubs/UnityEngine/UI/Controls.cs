@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's controls (Dropdown, Slider, InputField, ScrollRect, Navigation) (Unity is not on this machine): plain, nothing is drawn; controls keep their values and call their onValueChanged listeners when a value changes.
+// Stand-in for UnityEngine.UI's controls (Dropdown, Slider, InputField, ScrollRect, Navigation) (Unity is not on this machine): plain, nothing is drawn; controls keep their values and call their onValueChanged listeners when a value changes; a drag on a ScrollRect moves its content.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -157,7 +157,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class ScrollRect : EventSystems.UIBehaviour
+    public partial class ScrollRect : EventSystems.UIBehaviour, EventSystems.IDragHandler
     {
         [Serializable]
         public partial class ScrollRectEvent : UnityEvent<Vector2>
@@ -165,6 +165,7 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] RectTransform m_Content;
+        [SerializeField] bool m_Horizontal;
         [SerializeField] bool m_Vertical = true;
         [SerializeField] bool m_Inertia = true;
         [SerializeField] float m_Elasticity = 0.1f;
@@ -192,8 +193,43 @@ namespace UnityEngine.UI
                     return;
                 }
                 normalizedPosition.y = value;
+                if (m_Content != null)
+                {
+                    m_Content.anchoredPosition = new Vector2(m_Content.anchoredPosition.x, (1f - value) * scrollableHeight());
+                }
                 m_OnValueChanged.Invoke(normalizedPosition);
             }
+        }
+
+        float scrollableHeight()
+        {
+            return Mathf.Max(0f, m_Content.rect.height - ((RectTransform)transform).rect.height);
+        }
+
+        float scrollableWidth()
+        {
+            return Mathf.Max(0f, m_Content.rect.width - ((RectTransform)transform).rect.width);
+        }
+
+        public void OnDrag(EventSystems.PointerEventData eventData)
+        {
+            if (m_Content == null)
+            {
+                return;
+            }
+            Vector2 position = m_Content.anchoredPosition;
+            if (m_Horizontal)
+            {
+                position.x = Mathf.Clamp(position.x + eventData.delta.x, -scrollableWidth(), 0f);
+                normalizedPosition.x = scrollableWidth() > 0f ? -position.x / scrollableWidth() : 0f;
+            }
+            if (m_Vertical)
+            {
+                position.y = Mathf.Clamp(position.y + eventData.delta.y, 0f, scrollableHeight());
+                normalizedPosition.y = scrollableHeight() > 0f ? 1f - position.y / scrollableHeight() : 1f;
+            }
+            m_Content.anchoredPosition = position;
+            m_OnValueChanged.Invoke(normalizedPosition);
         }
     }
 }

@@ -1,0 +1,48 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+// What the screen shows: the panels, each active text under the top panel and the bars, and the blocks on the playfield with their numbers.
+public static class Look
+{
+	public static void print()
+	{
+		var panels = MenuController.instance.currentPanels();
+		Console.WriteLine("[look] panels: " + string.Join(", ", panels.Select(p => p.name)));
+		if (panels.Count > 0)
+		{
+			texts(panels[0].transform);
+		}
+		foreach (MonoBehaviour bar in new MonoBehaviour[] { UnityEngine.Object.FindObjectOfType<TopBar>(), UnityEngine.Object.FindObjectOfType<BottomBar>() })
+		{
+			if (bar != null)
+			{
+				texts(bar.transform);
+			}
+		}
+		PlaytimeOverseer overseer = UnityEngine.Object.FindObjectOfType<PlaytimeOverseer>();
+		ProceduralBlockPool pool = overseer == null ? null : overseer.GetComponent<ProceduralBlockPool>();
+		if (pool == null || !overseer.isActiveAndEnabled)
+		{
+			return;
+		}
+		foreach (BlockLayout block in pool.activeBlocks.Where(b => b != null && b.gameObject.activeInHierarchy).OrderByDescending(b => b.transform.position.y).ThenBy(b => b.transform.position.x))
+		{
+			Vector3 p = block.transform.position;
+			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[look] block {0} at ({1:0.##}, {2:0.##}): {3}", block.blockType, p.x, p.y, block.controller.currentHitPoints));
+		}
+	}
+
+	static void texts(Transform root)
+	{
+		foreach (Text text in root.GetComponentsInChildren<Text>())
+		{
+			if (text.isActiveAndEnabled && text.text.Length > 0)
+			{
+				Console.WriteLine("[look] " + Taps.pathOf(text.transform) + ": " + text.text.Replace("\n", " "));
+			}
+		}
+	}
+}

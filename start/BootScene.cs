@@ -31,7 +31,9 @@ public static class BootScene
 		narrative.chatNarrativesProxy.assetPath = "Narrative/ChatNarratives";
 		narrative.chatNarrativesForEventsProxy.assetPath = "Narrative/ChatNarratives";
 		narrative.chestNarrativeHolderPrefab = make("ChestNarrativeHolder", narrative.transform).AddComponent<NarrativeChestHolder>();
-		make("ParticleController").AddComponent<ParticleController>().particleLibraryPrefab.assetPath = "Particles/ParticleLibrary";
+		ParticleController particles = make("ParticleController").AddComponent<ParticleController>();
+		particles.particleLibraryPrefab.assetPath = "Particles/ParticleLibrary";
+		particles.uiParticleCamPrefab = Resources.Load<GameObject>("Prefabs/UIParticleCamera").GetComponent<UIParticleCamera>();
 		GameObject particleCamera = make("ParticleCamera");
 		particleCamera.tag = "ParticleCamera";
 		particleCamera.AddComponent<Camera>();
@@ -57,6 +59,10 @@ public static class BootScene
 
 		ObjectFactory factory = make("ObjectFactory").AddComponent<ObjectFactory>();
 		factory.listOfPrefabs = new List<GameObject>();
+		foreach (string prefab in new[] { "TreasureItem", "PolymorphBlockBullet", "KnockBlockBullet", "DocBlockAddBlockBullet", "DocBlockPolymorphBullet", "PolymorphTransformEffect" })
+		{
+			factory.listOfPrefabs.Add(Resources.Load<GameObject>("Prefabs/" + prefab));
+		}
 
 		buildMenu();
 		buildBootUI();
@@ -106,13 +112,14 @@ public static class BootScene
 		safe.sizeDelta = new Vector2(1080f, 1920f);
 		menuController.screenSafeController = safe.gameObject.AddComponent<ScreenSafeController>();
 
+		TopBar topBar = view("Bars/TopBar", menu.transform).GetComponent<TopBar>();
+		view("Bars/BottomBar", menu.transform);
+
 		CloseButton closeButton = make("CloseButton", menu.transform, true).AddComponent<CloseButton>();
 		closeButton.closeButton = make("Close", closeButton.transform, true);
 		closeButton.closeButton.SetActive(false);
 		closeButton.closeButton.AddComponent<Button>().onClick.AddPersistentListener(closeButton, "closeButtonWasPressed", null);
-		closeButton.pauseButton = make("Pause", closeButton.transform, true);
-		MenuGoForward pause = closeButton.pauseButton.AddComponent<MenuGoForward>();
-		closeButton.pauseButton.AddComponent<Button>().onClick.AddPersistentListener(pause, "showUIGroup", "PausePanel");
+		closeButton.pauseButton = topBar.pauseButton.gameObject;
 	}
 
 	static void buildBootUI()
@@ -141,6 +148,13 @@ public static class BootScene
 		panel.mightyTargetRotation = new Vector3(0f, 0f, 10f);
 		panel.rotationCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 		panel.logoAnimations = new[] { make("PiffleLogo", panel.companyLogos, true).AddComponent<Animator>() };
+	}
+
+	static GameObject view(string path, Transform parent)
+	{
+		GameObject go = Object.Instantiate(Resources.Load<GameObject>(path), parent, false);
+		go.name = go.name.Replace("(Clone)", "");
+		return go;
 	}
 
 	static RectTransform rect(string name, Transform parent)

@@ -1,17 +1,18 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// The map's scene objects, under the MapController's object (made inactive by BootScene, activated with it): the map camera, its canvas with the
-// scroll input, the scroll parent that the map sections (Resources/Map/Section*) are spawned into, and the screen edges that the scrolling snaps to.
+// The map's scene objects, under the MapController's object (made inactive by BootScene, activated with it): the map object that
+// MapController.enableMap shows and hides, holding the map camera, its canvas with the scroll input, the scroll parent that the map
+// sections (Resources/Map/Section*) are spawned into, and the screen edges that the scrolling snaps to.
 // Map units are canvas pixels: the camera shows 1080 x 1920 of them.
 public static class MapScene
 {
 	public static void build(MapController mapController)
 	{
 		Transform root = mapController.transform;
-		mapController.mapObject = make("MapBackdrop", root);
+		mapController.mapObject = make("Map", root);
 
-		mapController.mapCamera = make("MapCamera", root).AddComponent<Camera>();
+		mapController.mapCamera = make("MapCamera", mapController.mapObject.transform).AddComponent<Camera>();
 		mapController.mapCamera.orthographicSize = 960f;
 
 		RectTransform canvas = rect("MapCanvas", mapController.mapCamera.transform, 1080f);

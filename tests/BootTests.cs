@@ -48,21 +48,16 @@ public sealed class BootTests : Scene
 		Assert.Null(GameObject.Find("BootUI"));
 		Assert.Contains("[GameFlowController] finalBootStep", log);
 		Assert.True(PlaytimeOverseer.gameHasBooted());
-		Assert.Contains(log, l => l.Contains("'OnboardingV3Panel'"));
+		Assert.True(MenuController.panelIsShowing("OnboardingV3Panel"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
 	[Fact]
 	public void bootAfterTheFirstPlaythroughAsksForTheMap()
 	{
-		boot();
-		GameStateController.unlockItem(GameStateLocks.firstLevelTutorialComplete);
-		restart();
-		log.Clear();
-
-		boot();
-		Assert.DoesNotContain(log, l => l.Contains("'OnboardingV3Panel'"));
-		Assert.Contains(log, l => l.Contains("'MapPanel'"));
+		bootToMap();
+		Assert.False(MenuController.panelIsShowing("OnboardingV3Panel"));
+		Assert.Equal("MapPanel", MenuController.instance.currentPanels().Single().name);
 	}
 
 	sealed class SlowBooter : BootableMonoBehaviour

@@ -90,7 +90,7 @@ public sealed class MenuTests : Scene
 	[Fact]
 	public void poppingOrClearingToMainReShowsThePanelBelowAndAPanelWithoutAViewLeavesTheStack()
 	{
-		boot();
+		bootToMap();
 		MenuController.switchMainGroup("ShopPanel");
 		MenuController.showUI("PurchaseError");
 		FrameLoop.Run(1f);

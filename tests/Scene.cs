@@ -21,6 +21,14 @@ public abstract class Scene : IDisposable
 		return bootstrapper;
 	}
 
+	protected static Bootstrapper bootToMap()
+	{
+		boot();
+		GameStateController.unlockItem(GameStateLocks.firstLevelTutorialComplete);
+		restart();
+		return boot();
+	}
+
 	protected static Bootstrapper bootControllers()
 	{
 		Bootstrapper bootstrapper = BootScene.build();

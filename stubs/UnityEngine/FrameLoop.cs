@@ -56,6 +56,7 @@ namespace UnityEngine
                     b.callMessage("FixedUpdate");
                 }
             }
+            Physics2D.simulate(Time.deltaTime);
             foreach (Behaviour b in current)
             {
                 if (!b.started && !b.destroyed && b.isActiveAndEnabled)
@@ -125,6 +126,7 @@ namespace UnityEngine
             pendingActions.Clear();
             exceptionCount = 0;
             Views.clear();
+            Physics2D.reset();
             Time.reset();
         }
 

@@ -62,7 +62,7 @@ public sealed class PanelUIButtonTwiddler : MonoBehaviour
         MapController mapController = SingletonMono<MapController>.instance;
         if (mapController != null && mapController.mapCamera != null)
         {
-            mapController.mapCamera.enabled = showMapCamera;
+            mapController.enableMap(showMapCamera);
         }
     }
 }

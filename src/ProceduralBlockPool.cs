@@ -157,7 +157,7 @@ public sealed class ProceduralBlockPool : MonoBehaviour
         }
 
         layout.blockIsActive = false;
-        if (layout.controller != null)
+        if (layout.controller != null && layout.gameObject.activeSelf)
         {
             layout.controller.resetBlock();
         }

@@ -10,6 +10,7 @@ public abstract class Scene : IDisposable
 	protected Scene()
 	{
 		FrameLoop.Reset();
+		UnityEngine.Random.InitState(1);
 		Application.persistentDataPath = dataPath;
 		PlayerPrefs.Reload();
 	}
@@ -21,10 +22,14 @@ public abstract class Scene : IDisposable
 		return bootstrapper;
 	}
 
-	protected static Bootstrapper bootToMap()
+	protected static Bootstrapper bootToMap(int levelsCompleted = 0)
 	{
 		boot();
 		GameStateController.unlockItem(GameStateLocks.firstLevelTutorialComplete);
+		for (int level = 1; level <= levelsCompleted; level++)
+		{
+			LevelController.instance.levelWasCompleted(LevelController.instance.levelWithNumber(level), 0);
+		}
 		restart();
 		return boot();
 	}

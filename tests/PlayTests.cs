@@ -1,0 +1,160 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public sealed class PlayTests : Scene
+{
+	static bool levelEnded()
+	{
+		return MenuController.panelIsShowing("GameSuccessPanel") || MenuController.panelIsShowing("GameFailPanel");
+	}
+
+	static Vector3 highest(BlockLayout[] blocks)
+	{
+		return blocks.OrderByDescending(b => b.transform.position.y).First().transform.position;
+	}
+
+	static bool unlocked(int level)
+	{
+		return LevelController.instance.levelIsUnlocked(level, MapController.instance.mapID());
+	}
+
+	[Fact]
+	public void theFirstRunPlaysTheOnboardingLevelThroughTypedThrowsAndTheNextBootShowsTheMap()
+	{
+		boot();
+		Assert.True(MenuController.panelIsShowing("OnboardingV3Panel"));
+		Player.play(Player.lowest, levelEnded);
+
+		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
+		Assert.False(MenuController.panelIsShowing("OnboardingV3Panel"));
+		Assert.True(GameStateController.itemIsUnlocked(GameStateLocks.firstLevelTutorialComplete));
+		Assert.Equal(0, FrameLoop.exceptionCount);
+
+		restart();
+		boot();
+		Assert.Equal("MapPanel", MenuController.instance.currentPanels().Single().name);
+	}
+
+	[Fact]
+	public void aLevelFromTheMapIsWonWithStarsAndUnlocksTheNextAndALossKeepsTheLifeLost()
+	{
+		UnityEngine.Random.InitState(2);
+		bootToMap(1);
+		int lives = LifeController.instance.livesLeft;
+		Assert.False(unlocked(3));
+		Player.startLevel(2);
+		Assert.Equal(lives - 1, LifeController.instance.livesLeft);
+		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
+		BlockController target = Player.blocks().OrderBy(b => b.transform.position.y).First().controller;
+		int hitPoints = target.currentHitPoints;
+		Player.aimAt(target.transform.position);
+		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 30f);
+		Assert.True(!target.gameObject.activeInHierarchy || target.currentHitPoints < hitPoints);
+
+		Player.play(Player.lowest, levelEnded);
+		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
+		Assert.True(LevelController.instance.starForLevel(2, MapController.instance.mapID(), 1));
+		Assert.True(unlocked(3));
+		Assert.Equal(lives, LifeController.instance.livesLeft);
+
+		Player.tap("GameSuccessPanel/Frame/MapButton");
+		Assert.True(MenuController.panelIsShowing("MapPanel"));
+		Player.startLevel(2);
+		Player.play(highest, levelEnded);
+		Assert.True(MenuController.panelIsShowing("GameFailPanel"));
+		Assert.Equal(lives - 1, LifeController.instance.livesLeft);
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
+	public void thePausePanelResumesTheLevelOrQuitsItBackToTheMap()
+	{
+		bootToMap(1);
+		Player.startLevel(2);
+		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
+		Player.tap("TopBar/Pause");
+		Assert.True(MenuController.panelIsShowing("PausePanel"));
+		Player.tap("PausePanel/Frame/ResumeButton");
+		Assert.False(MenuController.panelIsShowing("PausePanel"));
+		Assert.True(DragInput.isActiveAndWaitingForDragInput());
+
+		Player.tap("TopBar/Pause");
+		Player.tap("PausePanel/Frame/MainMenuButton");
+		Player.tap("AreYouSure/Frame/YesButton");
+		Assert.Equal("MapPanel", MenuController.instance.currentPanels().Single().name);
+		Assert.True(MapController.instance.isEnabled);
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
+	public void theMapChestAfterLevelFiveGrantsItsRewardsThroughTheChestPanelAndUnlocksLevelSix()
+	{
+		bootToMap(5);
+		Assert.False(unlocked(6));
+		int coins = PlaytimeOverseer.instance.coinCount;
+
+		Player.tap("MapChestButton-[5]");
+		Assert.True(MenuController.panelIsShowing("ChestOpenPanel"));
+		Player.tap("openButton");
+		FrameLoop.Run(3f);
+		Player.tap("claimButton");
+
+		Assert.False(MenuController.panelIsShowing("ChestOpenPanel"));
+		Assert.Equal(coins + 100, PlaytimeOverseer.instance.coinCount);
+		Assert.True(unlocked(6));
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
+	public void theMalletBreaksATappedBlockAndSpendsOneAndWithNoneLeftCoinsBuyThree()
+	{
+		bootToMap(2);
+		PlaytimeOverseer.instance.awardCoins(500, false, "test");
+		Player.startLevel(3);
+		FrameLoop.Run(3f);
+		Player.tap("claimButton");
+		FrameLoop.Run(1f);
+		PowerupMeta mallet = PowerupController.instance.getPowerup("mallet");
+		Assert.Equal(3, mallet.currentCount);
+
+		BlockLayout block = Player.blocks().Where(b => b.controller.blockIsSolid()).OrderBy(b => b.transform.position.y).First();
+		Vector3 p = block.transform.position;
+		Player.tap("MalletButton");
+		Assert.True(MenuController.panelIsShowing("InteractionPanel"));
+		Player.tap("InteractionPanel", new Vector2(540f + 60f * p.x, 960f + 60f * p.y));
+		FrameLoop.Run(2f);
+		Assert.False(block.gameObject.activeInHierarchy);
+		Assert.Equal(2, mallet.currentCount);
+
+		mallet.currentCount = 0;
+		Player.tap("MalletButton");
+		Assert.True(MenuController.panelIsShowing("BuyPowerupPanel"));
+		Player.tap("buyButton");
+		Assert.Equal(3, mallet.currentCount);
+		Assert.Equal(400, PlaytimeOverseer.instance.coinCount);
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
+	public void starsComeFromTheLevelsScoreThresholdsAndABeatenLevelKeepsAtLeastOne()
+	{
+		bootControllers();
+		LevelController levels = LevelController.instance;
+		LevelMeta level = levels.levelWithNumber(2);
+		int two = level.scoreNeededForStar(2);
+		int three = level.scoreNeededForStar(3);
+		Assert.True(two < three);
+		Assert.Equal(1, levels.starsForScoreOnLevel(level, 0));
+		Assert.Equal(0, levels.starsForScoreOnLevel(level, 0, false));
+		Assert.Equal(2, levels.starsForScoreOnLevel(level, two));
+		Assert.Equal(2, levels.starsForScoreOnLevel(level, three - 1));
+		Assert.Equal(3, levels.starsForScoreOnLevel(level, three));
+
+		levels.levelWasCompleted(level, two);
+		Assert.True(levels.starForLevel(2, null, 2));
+		Assert.False(levels.starForLevel(2, null, 3));
+		levels.levelWasCompleted(level, 0);
+		Assert.True(levels.starForLevel(2, null, 2));
+	}
+}

@@ -48,7 +48,6 @@ public static class BootScene
 		make("LocalNotificationController").AddComponent<LocalNotificationController>();
 		make("SpecialOfferController").AddComponent<SpecialOfferController>();
 		make("RateMeController").AddComponent<RateMeController>();
-		make("PiffleAnalyticsController").AddComponent<PiffleAnalyticsController>();
 		make("BackButtonHandler").AddComponent<BackButtonHandler>();
 		GameObject autotest = make("AutotestController");
 		autotest.AddComponent<AutotestController>().fingerMover = make("Finger", autotest.transform);
@@ -64,13 +63,18 @@ public static class BootScene
 			factory.listOfPrefabs.Add(Resources.Load<GameObject>("Prefabs/" + prefab));
 		}
 
-		buildMenu();
+		Transform menu = buildMenu();
+		EconomyScene.build(make("EconomyScene"), menu);
+		EventsScene.build(make("EventsScene"), menu);
+		MetaScene.build(make("MetaScene"), menu);
+		ToolsScene.build(make("ToolsScene"), menu);
 		buildBootUI();
 
 		Bootstrapper bootstrapper = make("Bootstrapper").AddComponent<Bootstrapper>();
 		bootstrapper.gameFlowController = make("GameFlowController").AddComponent<GameFlowController>();
 		Transform booters = bootstrapper.transform;
 		bootstrapper.booters.Add(make("GameStateController", booters).AddComponent<GameStateController>());
+		bootstrapper.booters.Add(make("PiffleAnalyticsController", booters).AddComponent<PiffleAnalyticsController>());
 		bootstrapper.booters.Add(make("TimeController", booters).AddComponent<TimeController>());
 		bootstrapper.booters.Add(make("FontBooter", booters).AddComponent<FontBooter>());
 		bootstrapper.booters.Add(make("ObjectFactoryBooter", booters).AddComponent<ObjectFactoryBooter>());
@@ -101,7 +105,7 @@ public static class BootScene
 		return bootstrapper;
 	}
 
-	static void buildMenu()
+	static Transform buildMenu()
 	{
 		GameObject menu = make("MenuCanvas", null, true);
 		((RectTransform)menu.transform).sizeDelta = new Vector2(1080f, 1920f);
@@ -120,6 +124,7 @@ public static class BootScene
 		closeButton.closeButton.SetActive(false);
 		closeButton.closeButton.AddComponent<Button>().onClick.AddPersistentListener(closeButton, "closeButtonWasPressed", null);
 		closeButton.pauseButton = topBar.pauseButton.gameObject;
+		return menu.transform;
 	}
 
 	static void buildBootUI()

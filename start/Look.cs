@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-// What the screen shows: the panels, each active text under the top panel and the bars, and the blocks on the playfield with their numbers.
+// What the screen shows: the panels, each active text under the top panel and the bars, and on the playfield Piffle and the blocks with their numbers.
 public static class Look
 {
 	public static void print()
@@ -28,6 +28,8 @@ public static class Look
 		{
 			return;
 		}
+		Vector3 piffle = overseer.characterBallLauncher.transform.position;
+		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[look] piffle at ({0:0.##}, {1:0.##})", piffle.x, piffle.y));
 		foreach (BlockLayout block in pool.activeBlocks.Where(b => b != null && b.gameObject.activeInHierarchy).OrderByDescending(b => b.transform.position.y).ThenBy(b => b.transform.position.x))
 		{
 			Vector3 p = block.transform.position;

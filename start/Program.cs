@@ -11,12 +11,20 @@ using UnityEngine;
 //   wait <seconds>                 let time run
 //   panels                         the panels showing, top first
 //   look                           what the screen shows: panels, texts of the top panel and the bars, the blocks on the playfield
+// With the argument "editor" it loads the level editor's scene instead, which also reads:
+//   choose <dropdown> <entry>      pick a dropdown's entry;  type <input field> <text>   type text into an input field
+//   dragonto <object> <target>     drag an object onto another;  export   print the level in the baked format
 public static class Program
 {
 	public static int Main(string[] args)
 	{
 		Application.platform = RuntimePlatform.Android;
-		Bootstrapper bootstrapper = BootScene.build();
+		string seed = Environment.GetEnvironmentVariable("RANDOM_SEED");
+		if (seed != null)
+		{
+			UnityEngine.Random.InitState(int.Parse(seed));
+		}
+		Bootstrapper bootstrapper = args.Length > 0 && args[0] == "editor" ? EditorScene.build() : BootScene.build();
 		if (!FrameLoop.RunUntil(() => bootstrapper.hasBooted, 30f))
 		{
 			Console.WriteLine("[start] the boot did not complete");
@@ -80,6 +88,21 @@ public static class Program
 					break;
 				case "look":
 					Look.print();
+					break;
+				case "choose":
+					EditorInput.choose(words[1], string.Join(" ", words, 2, words.Length - 2));
+					FrameLoop.Run(0.5f);
+					break;
+				case "type":
+					EditorInput.type(words[1], string.Join(" ", words, 2, words.Length - 2));
+					FrameLoop.Run(0.5f);
+					break;
+				case "dragonto":
+					EditorInput.dragOnto(words[1], words[2]);
+					FrameLoop.Run(0.5f);
+					break;
+				case "export":
+					EditorInput.export();
 					break;
 				default:
 					Console.WriteLine("[start] unknown command " + words[0]);

@@ -903,6 +903,7 @@ public sealed class PlaytimeOverseer : SingletonMono<PlaytimeOverseer>, IPauseab
 			else if (EventsController.isDailySeededLevel(theLevel))
 			{
 				starsEarnedThisLevel = 0;
+				SingletonMono<EventsController>.instance.markTodaysDailySeededAsComplete();
 			}
 			else
 			{

@@ -1,4 +1,4 @@
-// Stand-in for Simple Android Notifications (Assets.SimpleAndroidNotifications) (there is no Android notification tray here): notifications the game schedules are kept until cancelled, none is ever shown, so none was ever tapped.
+// Stand-in for Simple Android Notifications (Assets.SimpleAndroidNotifications) (there is no Android notification tray here): notifications the game schedules are printed and kept until cancelled, none is ever shown, so none was ever tapped.
 using System;
 using System.Collections.Generic;
 using Assets.SimpleAndroidNotifications.Data;
@@ -14,6 +14,7 @@ namespace Assets.SimpleAndroidNotifications
         public static void SendCustom(NotificationParams notificationParams)
         {
             scheduled.Add(notificationParams);
+            Debug.Log("[NotificationManager] Scheduled '" + (notificationParams.Title ?? notificationParams.ChannelName) + "': " + notificationParams.Message + " in " + notificationParams.Delay.ToString(@"d\.hh\:mm\:ss"));
         }
 
         public static void CancelAll()

@@ -49,6 +49,10 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
+        Material()
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;

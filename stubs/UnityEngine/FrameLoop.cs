@@ -127,6 +127,7 @@ namespace UnityEngine
             exceptionCount = 0;
             Views.clear();
             Physics2D.reset();
+            Input.reset();
             Time.reset();
         }
 

@@ -60,6 +60,13 @@ namespace UnityEngine
             return keysUpFrame == Time.frameCount && keysUp.Contains(key);
         }
 
+        internal static void reset()
+        {
+            touches.Clear();
+            keysUp.Clear();
+            touchesFrame = keysUpFrame = -1;
+        }
+
         public static void DeliverTouch(Touch touch)
         {
             if (touchesFrame != Time.frameCount + 1)

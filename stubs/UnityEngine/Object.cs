@@ -135,7 +135,10 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return findAll(type, false).ToArray();
+            Object[] found = findAll(type, false).ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
 
         static IEnumerable<Object> findAll(Type type, bool includeInactive)

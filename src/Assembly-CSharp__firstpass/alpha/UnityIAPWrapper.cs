@@ -113,6 +113,7 @@ public sealed class UnityIAPWrapper : IAPWrapper, IStoreListener
         if (isInitialized() == false)
         {
             Debug.LogError("[UnityIAPWrapper] RestorePurchases FAIL. Not initialized.");
+            completion(false);
             return;
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Analytics and UnityEngine.Analytics.Experimental (Unity is not on this machine): plain; there is no analytics server, each call answers AnalyticsResult.Ok at once.
+// Stand-in for UnityEngine.Analytics and UnityEngine.Analytics.Experimental (Unity is not on this machine): there is no analytics server; each custom event and transaction it is given is printed, and each call answers AnalyticsResult.Ok at once.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Analytics
 {
@@ -19,11 +20,13 @@ namespace UnityEngine.Analytics
 
         public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature)
         {
+            Debug.Log("[Analytics] Transaction " + productId + " " + amount + " " + currency);
             return AnalyticsResult.Ok;
         }
 
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
+            Debug.Log("[Analytics] " + customEventName + (eventData == null ? "" : " " + string.Join(", ", eventData.Select(e => e.Key + "=" + e.Value))));
             return AnalyticsResult.Ok;
         }
 

@@ -52,7 +52,8 @@ namespace UnityEngine.Events
                     Debug.LogError("[UnityEvent] " + target.GetType().Name + " has no method " + call.methodName);
                     continue;
                 }
-                object[] callArgs = m.GetParameters().Length == 0 ? null : new[] { call.argument ?? (args.Length > 0 ? args[0] : null) };
+                object argument = call.argument is IConvertible && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsPrimitive ? Convert.ChangeType(call.argument, m.GetParameters()[0].ParameterType) : call.argument;
+                object[] callArgs = m.GetParameters().Length == 0 ? null : new[] { argument ?? (args.Length > 0 ? args[0] : null) };
                 try
                 {
                     m.Invoke(target, callArgs);

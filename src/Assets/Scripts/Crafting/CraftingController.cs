@@ -302,7 +302,7 @@ public sealed class CraftingController : SingletonMono<CraftingController>
     public CraftingPattern patternWithID(string patternID)
     {
         CraftingPattern pattern;
-        if (patternID != null && patternsByID.TryGetValue(patternID, out pattern))
+        if (patternID != null && patternsByID.TryGetValue(withoutCount(patternID), out pattern))
         {
             return pattern;
         }
@@ -313,12 +313,18 @@ public sealed class CraftingController : SingletonMono<CraftingController>
     public CraftingIngredient ingredientWithID(string ingredientID)
     {
         CraftingIngredient ingredient;
-        if (ingredientID != null && ingredientsByID.TryGetValue(ingredientID, out ingredient))
+        if (ingredientID != null && ingredientsByID.TryGetValue(withoutCount(ingredientID), out ingredient))
         {
             return ingredient;
         }
 
         return null;
+    }
+
+    private static string withoutCount(string itemID)
+    {
+        int separator = itemID.IndexOf(':');
+        return separator >= 0 ? itemID.Substring(0, separator) : itemID;
     }
 
     public List<string> allPatternIDs()

@@ -52,7 +52,7 @@ public sealed class NarrativeChatPanel : MonoBehaviour
         scrollRect.vertical = false;
     }
 
-    public void panelWasTapped()
+    public void panelDidTap()
     {
         inputRegistered = true;
     }

@@ -6,6 +6,10 @@ public sealed class LootEntry
     public string itemID;
     public int weight;
 
+    public LootEntry()
+    {
+    }
+
     public LootEntry(string itemID, int weight)
     {
         this.itemID = itemID;

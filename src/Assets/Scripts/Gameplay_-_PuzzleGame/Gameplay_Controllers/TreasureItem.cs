@@ -133,16 +133,8 @@ public sealed class TreasureItem : MonoBehaviourThatPools
             }
         }
 
-        if (noteAnimator == null)
-        {
-            returnSelfToPool();
-            return;
-        }
-
-        noteAnimator.goForward(() =>
-        {
-            returnSelfToPool();
-        });
+        LootPickupNotes.showNote(treasureType, transform.position);
+        returnSelfToPool();
     }
 
     void deregister()

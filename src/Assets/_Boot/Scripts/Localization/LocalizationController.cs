@@ -11,7 +11,7 @@ public sealed class LocalizationController : SingletonMono<LocalizationControlle
 		public Font font;
 	}
 
-	private const string languagePrefsKey = "LocalizationController_language";
+	private const string languagePrefsKey = "MIGHTY_PLAYER_LANGUAGE";
 
 	private const string languageDidUpdateNotification = "LanguageDidUpdateNotification";
 
@@ -209,6 +209,7 @@ public sealed class LocalizationController : SingletonMono<LocalizationControlle
 	{
 		MDebug.Log("[LocalizationController] user asked for " + language);
 		setLanguage(language, true);
+		PiffleAnalyticsController.instance.logEventLanguageUpdated(currentLanguage.ToString());
 	}
 
 	public void setLanguage(SystemLanguage language, bool rememberChoice)

@@ -437,6 +437,10 @@ public sealed class GameStateController : BootableMonoBehaviour, IPauseable
     {
         cloudState = decodeEncodedState(PlatformSpecificCloudSave.instance.stringForKey(cloudStateKey));
         MDebug.Log("[GameStateController] Cloud store updated: " + (cloudState == null ? "no saved game" : "saved game at level " + highestLevelIn(cloudState)));
+        if (highestLevelIn(cloudState) > highestLevelIn(state))
+        {
+            MenuController.showUI("SaveGamePanel");
+        }
     }
 
     public void switchToCloudSave()

@@ -204,7 +204,7 @@ public sealed class SpecialOfferController : SingletonMono<SpecialOfferControlle
 			CraftingController.instance.beginIngredientLootBag();
 			
 			theItem.expandedNonCoinRewards = null;
-			var awards = AwardPanelController.expandRandomDropItemsInList(theItem.rewards());
+			var awards = AwardPanelController.expandRandomDropItemsInList(theItem.rewards(false));
 			specialOfferAwards = string.Join(" ", awards.ToArray());
 			
 			CraftingController.instance.endIngredientLootBag();

@@ -10,8 +10,6 @@ public sealed class MenuController : SingletonMono<MenuController>
 
 	public Camera uiCamera;
 
-	public GameObject buttonMask;
-
 	public float lastTimePanelChanged;
 
 	private string mainGroupName = string.Empty;
@@ -205,9 +203,9 @@ public sealed class MenuController : SingletonMono<MenuController>
 
 	public void hideButtonMask()
 	{
-		if (buttonMask != null)
+		if (panelIsShowing("PlayfieldHighlightPanel"))
 		{
-			buttonMask.SetActive(false);
+			hideUI("PlayfieldHighlightPanel");
 		}
 	}
 

@@ -24,7 +24,7 @@ public static class Look
 		}
 		PlaytimeOverseer overseer = UnityEngine.Object.FindObjectOfType<PlaytimeOverseer>();
 		ProceduralBlockPool pool = overseer == null ? null : overseer.GetComponent<ProceduralBlockPool>();
-		if (pool == null || !overseer.isActiveAndEnabled)
+		if (pool == null || !MenuController.panelIsShowing("GameViewDelegate"))
 		{
 			return;
 		}

@@ -55,10 +55,10 @@ public sealed class EventsJobTests : Scene
 		Player.tap("PlayEventButton_springfest");
 		Assert.True(MenuController.panelIsShowing("MapPanel"));
 		Assert.Equal("springfest", MapController.instance.mapID());
-		Assert.True(Player.shows("EventMapSpring/Levels/Level1/Button"));
-		Assert.False(Player.shows("EventMapSpring/Levels/Level2/Button"));
+		Assert.True(Player.shows("EventMapSpring/Levels/Level1/LevelButton-[1]"));
+		Assert.False(Player.shows("EventMapSpring/Levels/Level2/LevelButton-[2]"));
 
-		Player.tap("EventMapSpring/Levels/Level1/Button");
+		Player.tap("EventMapSpring/Levels/Level1/LevelButton-[1]");
 		Player.tap("playButton");
 		Player.play(Player.lowest, levelEnded);
 		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
@@ -67,7 +67,7 @@ public sealed class EventsJobTests : Scene
 		Assert.Equal(0, LevelController.instance.scoreForLevel(LevelController.instance.levelWithNumber(1)));
 		Assert.False(LevelController.instance.starForLevel(1, null, 2));
 		Player.tap("GameSuccessPanel/Frame/MapButton");
-		Assert.True(Player.shows("EventMapSpring/Levels/Level2/Button"));
+		Assert.True(Player.shows("EventMapSpring/Levels/Level2/LevelButton-[2]"));
 		for (int level = 2; level <= 5; level++)
 		{
 			LevelController.instance.levelWasCompleted(LevelController.instance.levelWithNumber(level, null, "springfest"), 0);
@@ -86,7 +86,7 @@ public sealed class EventsJobTests : Scene
 		boot();
 		Assert.Equal("MapPanel", MenuController.instance.currentPanels().Single().name);
 		Assert.Equal("springfest", MapController.instance.mapID());
-		Assert.True(Player.shows("EventMapSpring/Levels/Level2/Button"));
+		Assert.True(Player.shows("EventMapSpring/Levels/Level2/LevelButton-[2]"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

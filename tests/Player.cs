@@ -27,7 +27,7 @@ static class Player
 
 	public static void startLevel(int level)
 	{
-		tap("Level" + level + "/Button");
+		tap("Level" + level + "/LevelButton-[" + level + "]");
 		Assert.True(MenuController.panelIsShowing("LevelDetailPanel"));
 		tap("playButton");
 	}

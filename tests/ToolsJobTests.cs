@@ -40,7 +40,7 @@ public sealed class ToolsJobTests : Scene
 	public void theBackKeyClosesTheTopPanelAsksToQuitOnTheMapAndPausesALevel()
 	{
 		bootToMap(1);
-		Player.tap("Level2/Button");
+		Player.tap("Level2/LevelButton-[2]");
 		Assert.True(MenuController.panelIsShowing("LevelDetailPanel"));
 
 		back();

@@ -116,8 +116,8 @@ public static class BootScene
 		safe.sizeDelta = new Vector2(1080f, 1920f);
 		menuController.screenSafeController = safe.gameObject.AddComponent<ScreenSafeController>();
 
-		TopBar topBar = view("Bars/TopBar", menu.transform).GetComponent<TopBar>();
-		view("Bars/BottomBar", menu.transform);
+		TopBar topBar = SceneObjects.view("Bars/TopBar", menu.transform).GetComponent<TopBar>();
+		SceneObjects.view("Bars/BottomBar", menu.transform);
 
 		CloseButton closeButton = make("CloseButton", menu.transform, true).AddComponent<CloseButton>();
 		closeButton.closeButton = make("Close", closeButton.transform, true);
@@ -153,13 +153,6 @@ public static class BootScene
 		panel.mightyTargetRotation = new Vector3(0f, 0f, 10f);
 		panel.rotationCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 		panel.logoAnimations = new[] { make("PiffleLogo", panel.companyLogos, true).AddComponent<Animator>() };
-	}
-
-	static GameObject view(string path, Transform parent)
-	{
-		GameObject go = Object.Instantiate(Resources.Load<GameObject>(path), parent, false);
-		go.name = go.name.Replace("(Clone)", "");
-		return go;
 	}
 
 	static RectTransform rect(string name, Transform parent)

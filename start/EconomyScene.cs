@@ -7,12 +7,9 @@ public static class EconomyScene
 {
 	public static void build(GameObject root, Transform menu)
 	{
-		GameObject notes = new GameObject("LootPickupNotes", typeof(RectTransform));
-		notes.transform.SetParent(menu, false);
-		LootPickupNotes lootPickupNotes = notes.AddComponent<LootPickupNotes>();
+		LootPickupNotes lootPickupNotes = SceneObjects.make("LootPickupNotes", menu, true).AddComponent<LootPickupNotes>();
 
-		GameObject note = new GameObject("LootNote", typeof(RectTransform));
-		note.transform.SetParent(notes.transform, false);
+		GameObject note = SceneObjects.make("LootNote", lootPickupNotes.transform, true);
 		((RectTransform)note.transform).sizeDelta = new Vector2(400f, 100f);
 		LootNote lootNote = note.AddComponent<LootNote>();
 		lootNote.theLabel = note.AddComponent<Text>();

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // The level editor's input beyond the game's taps and drags, typed on standard input:
@@ -53,24 +52,7 @@ public static class EditorInput
 			Debug.Log("[start] nothing to drag at " + (from == null ? fromPath : ontoPath));
 			return false;
 		}
-		Vector2 start = from.transform.position;
-		Vector2 end = onto.transform.position;
-		var pointer = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, pointerPress = from, pointerDrag = from };
-		ExecuteEvents.ExecuteHierarchy(from, pointer, ExecuteEvents.pointerDownHandler);
-		FrameLoop.Step();
-		pointer.dragging = true;
-		ExecuteEvents.ExecuteHierarchy(from, pointer, ExecuteEvents.beginDragHandler);
-		FrameLoop.Step();
-		pointer.position = end;
-		pointer.delta = end - start;
-		ExecuteEvents.ExecuteHierarchy(from, pointer, ExecuteEvents.dragHandler);
-		pointer.pointerEnter = onto;
-		ExecuteEvents.ExecuteHierarchy(onto, pointer, ExecuteEvents.pointerEnterHandler);
-		FrameLoop.Step();
-		pointer.delta = Vector2.zero;
-		ExecuteEvents.ExecuteHierarchy(from, pointer, ExecuteEvents.pointerUpHandler);
-		ExecuteEvents.ExecuteHierarchy(from, pointer, ExecuteEvents.endDragHandler);
-		pointer.dragging = false;
+		Taps.drag(from, from.transform.position, onto.transform.position, 2, onto);
 		return true;
 	}
 

@@ -7,9 +7,7 @@ public static class EventsScene
 {
 	public static void build(GameObject root, Transform menu)
 	{
-		GameObject gameSparks = new GameObject("GameSparksController");
-		gameSparks.transform.SetParent(root.transform, false);
-		gameSparks.AddComponent<GameSparksController>();
+		SceneObjects.make("GameSparksController", root.transform).AddComponent<GameSparksController>();
 		Object.FindObjectOfType<EventsController>(true).eventMapSections = new[] { new AssetProxy { assetPath = "Map/EventMapSpring" } };
 	}
 }

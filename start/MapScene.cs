@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneObjects;
 
 // The map's scene objects, under the MapController's object (made inactive by BootScene, activated with it): the map object that
 // MapController.enableMap shows and hides, holding the map camera, its canvas with the scroll input, the scroll parent that the map
@@ -66,12 +67,5 @@ public static class MapScene
 			t.sizeDelta = new Vector2(width, 1920f);
 		}
 		return t;
-	}
-
-	static GameObject make(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
 	}
 }

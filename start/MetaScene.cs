@@ -1,6 +1,7 @@
 using SVGImporter;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneObjects;
 
 // The boot scene's objects for achievements, narrative, options, cloud save, notifications, support codes, rate me, share and analytics, under their own root (made inactive by BootScene, activated with it):
 // the CodeRedeemController that DeepLinkController finds, posting to the local redeem server (stubs/RedeemServer, started once a process on this machine's loopback) in place of its fixed URL,
@@ -38,12 +39,5 @@ public static class MetaScene
 		t.SetParent(parent, false);
 		t.sizeDelta = new Vector2(size, size);
 		return t;
-	}
-
-	static GameObject make(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
 	}
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using SVGImporter;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneObjects;
 
 // The playfield's scene objects, under the Playfield object (made inactive by BootScene, activated with it): the level factory with its block pool,
 // the PlaytimeOverseer, the game camera, the tilesets and themes, the backdrop, the character with its ball launcher, aiming arrow and power-up
@@ -248,13 +249,6 @@ public static class PlayfieldScene
 		view("Prefabs/ScreenClearMessage", canvas.transform);
 	}
 
-	static GameObject view(string path, Transform parent)
-	{
-		GameObject go = Object.Instantiate(Resources.Load<GameObject>(path), parent, false);
-		go.name = go.name.Replace("(Clone)", "");
-		return go;
-	}
-
 	static GameObject svg(string name, Transform parent, string asset)
 	{
 		GameObject go = make(name, parent);
@@ -265,19 +259,5 @@ public static class PlayfieldScene
 	static SVGAsset blank(string name)
 	{
 		return new SVGAsset { name = name };
-	}
-
-	static GameObject make(string name, Transform parent, float x, float y)
-	{
-		GameObject go = make(name, parent);
-		go.transform.localPosition = new Vector3(x, y, 0f);
-		return go;
-	}
-
-	static GameObject make(string name, Transform parent, bool isUI = false)
-	{
-		GameObject go = isUI ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
 	}
 }

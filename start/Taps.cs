@@ -65,7 +65,7 @@ public static class Taps
 		return true;
 	}
 
-	public static void drag(GameObject target, Vector2 from, Vector2 to, int steps = 12)
+	public static void drag(GameObject target, Vector2 from, Vector2 to, int steps = 12, GameObject onto = null)
 	{
 		var pointer = new PointerEventData(EventSystem.current) { position = from, pressPosition = from, pointerPress = target, pointerDrag = target };
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
@@ -79,6 +79,11 @@ public static class Taps
 			pointer.position = next;
 			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.dragHandler);
 			FrameLoop.Step();
+		}
+		if (onto != null)
+		{
+			pointer.pointerEnter = onto;
+			ExecuteEvents.ExecuteHierarchy(onto, pointer, ExecuteEvents.pointerEnterHandler);
 		}
 		pointer.delta = Vector2.zero;
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);

@@ -1,6 +1,7 @@
 using InControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using static SceneObjects;
 
 // The boot scene's objects for the back button, controller, debug panel and testbot, under their own root (made inactive by BootScene, activated with it):
 // the event system with the controller's input module on the ControllerSupportManager's object (no controller is connected), the testbot's
@@ -24,12 +25,5 @@ public static class ToolsScene
 		aimHelper.transform.position = new Vector3(540f, 900f, 0f);
 		aimHelper.aimPoint = make("AimPoint", aimHelper.transform).transform;
 		aimHelper.aimPoint.localPosition = new Vector3(0f, -400f, 0f);
-	}
-
-	static GameObject make(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
 	}
 }

@@ -8,24 +8,6 @@ using Xunit;
 
 public sealed class BootTests : Scene
 {
-	readonly List<string> log = new List<string>();
-
-	public BootTests()
-	{
-		Application.logMessageReceived += record;
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= record;
-		base.Dispose();
-	}
-
-	void record(string message, string stackTrace, LogType type)
-	{
-		log.Add(message);
-	}
-
 	[Fact]
 	public void bootRunsGameFlowAndTheBootersInOrderFillsTheLoadingPanelAndAsksForTheFirstPanel()
 	{

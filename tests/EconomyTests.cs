@@ -4,11 +4,6 @@ using Xunit;
 
 public sealed class EconomyTests : Scene
 {
-	static string topPanel()
-	{
-		return MenuController.instance.currentPanels().First().name;
-	}
-
 	[Fact]
 	public void withTheStoreUnpaidAPurchaseFailsShowsTheErrorAndGrantsNothing()
 	{
@@ -19,10 +14,10 @@ public sealed class EconomyTests : Scene
 		FrameLoop.Run(1f);
 		Assert.True(Taps.tap("ShopPanel/Scroll/Content/PromotedButton(Clone)"));
 		FrameLoop.Run(1f);
-		Assert.Equal("PurchaseError", topPanel());
+		Assert.Equal("PurchaseError", Player.topPanel());
 		Assert.True(Taps.tap("PurchaseError"));
 		FrameLoop.Run(1f);
-		Assert.Equal("ShopPanel", topPanel());
+		Assert.Equal("ShopPanel", Player.topPanel());
 
 		string failed = null;
 		bool paid = false;
@@ -31,7 +26,7 @@ public sealed class EconomyTests : Scene
 		Assert.False(paid);
 		Assert.Equal("coins_small", failed);
 		Assert.False(MenuController.panelIsShowing("PleaseWait"));
-		Assert.Equal("PurchaseError", topPanel());
+		Assert.Equal("PurchaseError", Player.topPanel());
 		Assert.Equal(coins, overseer.coinCount);
 		Assert.Equal(0, EconomyController.instance.economyItemPurchaseCount("coins_small"));
 		Assert.Equal(0, FrameLoop.exceptionCount);

@@ -13,11 +13,6 @@ public sealed class EventsJobTests : Scene
 			|| MenuController.panelIsShowing("ThreeStageEventProgress") || MenuController.panelIsShowing("ThreeStageEventSuccess") || MenuController.panelIsShowing("ThreeStageEventLostProgress");
 	}
 
-	static string textAt(string path)
-	{
-		return Taps.find(path).GetComponent<Text>().text;
-	}
-
 	static void openEvents()
 	{
 		Player.tap("BottomBar/NavButtons/EventsButton");
@@ -31,17 +26,17 @@ public sealed class EventsJobTests : Scene
 		bootToMap(18);
 		openEvents();
 		Assert.False(Player.shows("EventsListPanel/EventsList"));
-		Assert.Equal("Events open at level 20", textAt("EventsListPanel/Locked/Note"));
+		Assert.Equal("Events open at level 20", Player.textAt("EventsListPanel/Locked/Note"));
 
 		LevelController.instance.levelWasCompleted(LevelController.instance.levelWithNumber(19), 0);
 		Player.tap("BottomBar/NavButtons/MapButton");
 		openEvents();
 		Assert.False(Player.shows("EventsListPanel/Locked"));
-		Assert.Equal("Spring Festival", textAt("EventsListItem_springfest/Header"));
-		Assert.Matches(@"^\d+d \d\d:\d\d$", textAt("EventsListItem_springfest/Active/Timer"));
+		Assert.Equal("Spring Festival", Player.textAt("EventsListItem_springfest/Header"));
+		Assert.Matches(@"^\d+d \d\d:\d\d$", Player.textAt("EventsListItem_springfest/Active/Timer"));
 		Assert.True(Player.shows("PlayEventButton_discoparty"));
 		Assert.True(Player.shows("DailyChallengeItem/DailyChallengeButton"));
-		Assert.Matches(@"^\d+:\d\d:\d\d$", textAt("DailyChallengeItem/TimerFrame/Timer"));
+		Assert.Matches(@"^\d+:\d\d:\d\d$", Player.textAt("DailyChallengeItem/TimerFrame/Timer"));
 		Assert.False(Player.shows("HeroesJourneyItem"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
@@ -135,7 +130,7 @@ public sealed class EventsJobTests : Scene
 		for (int stage = 1; stage <= 3; stage++)
 		{
 			UnityEngine.Random.InitState(new[] { 1, 3, 3 }[stage - 1]);
-			Assert.Equal("Stage " + stage, textAt("ThreeStageEventStart/Frame/Title"));
+			Assert.Equal("Stage " + stage, Player.textAt("ThreeStageEventStart/Frame/Title"));
 			Player.tap("ThreeStageEventStart/Frame/PlayButton");
 			Assert.True(EventsController.isThreeStageLevel(PlaytimeOverseer.instance.currentLevel()));
 			Player.play(Player.lowest, levelEnded);
@@ -176,7 +171,7 @@ public sealed class EventsJobTests : Scene
 		Player.tap("PlayEventButton_discoparty");
 		Assert.True(MenuController.panelIsShowing("ThreeStageEventProgress"));
 		Player.tap("ThreeStageEventProgress/Frame/ContinueButton");
-		Assert.Equal("Stage 2", textAt("ThreeStageEventStart/Frame/Title"));
+		Assert.Equal("Stage 2", Player.textAt("ThreeStageEventStart/Frame/Title"));
 
 		Player.tap("ThreeStageEventStart/Frame/PlayButton");
 		Player.play(blocks => blocks.OrderByDescending(b => b.transform.position.y).First().transform.position, levelEnded);
@@ -190,7 +185,7 @@ public sealed class EventsJobTests : Scene
 		Assert.Empty(EventsController.threeStageRewardItems());
 		Player.tap("ThreeStageEventLostProgress/Frame/ContinueButton");
 		Assert.True(MenuController.panelIsShowing("ThreeStageEventStart"));
-		Assert.Equal("Stage 1", textAt("ThreeStageEventStart/Frame/Title"));
+		Assert.Equal("Stage 1", Player.textAt("ThreeStageEventStart/Frame/Title"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
@@ -223,7 +218,7 @@ public sealed class EventsJobTests : Scene
 		Assert.True(HeroesJourneyController.instance.hasHeroStarForLevel(1));
 		Player.tap("GameSuccessPanel/Frame/MapButton");
 		Assert.True(MenuController.panelIsShowing("HeroesJourneyPanel"));
-		Assert.Equal("1/10", textAt("HeroesJourneyPanel/Scroll/Content/WorldFrame(Clone)/HeroStars/Count"));
+		Assert.Equal("1/10", Player.textAt("HeroesJourneyPanel/Scroll/Content/WorldFrame(Clone)/HeroStars/Count"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
@@ -246,7 +241,7 @@ public sealed class EventsJobTests : Scene
 
 		Player.tap("DailySeededSuccessPanel/Frame/MapButton");
 		Assert.True(MenuController.panelIsShowing("ProgressPanel"));
-		Assert.Equal("No scores yet", textAt("LeaderboardsTab/NoScores"));
+		Assert.Equal("No scores yet", Player.textAt("LeaderboardsTab/NoScores"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

@@ -6,27 +6,6 @@ using Xunit;
 
 public sealed class MenuTests : Scene
 {
-	readonly List<string> errors = new List<string>();
-
-	public MenuTests()
-	{
-		Application.logMessageReceived += record;
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= record;
-		base.Dispose();
-	}
-
-	void record(string message, string stackTrace, LogType type)
-	{
-		if (type == LogType.Error)
-		{
-			errors.Add(message);
-		}
-	}
-
 	sealed class ReShows : MonoBehaviour
 	{
 		public int count;

@@ -6,39 +6,15 @@ using Xunit;
 // The meta jobs on a phone: achievements, the narrative, the language, support codes and deep links, the rate prompt, notifications and analytics.
 public sealed class MetaJobTests : Scene
 {
-	readonly List<string> log = new List<string>();
-
 	public MetaJobTests()
 	{
 		Application.platform = RuntimePlatform.Android;
-		Application.logMessageReceived += record;
 	}
 
 	public override void Dispose()
 	{
-		Application.logMessageReceived -= record;
 		Application.platform = RuntimePlatform.LinuxPlayer;
 		base.Dispose();
-	}
-
-	void record(string message, string stackTrace, LogType type)
-	{
-		log.Add(message);
-	}
-
-	static bool levelEnded()
-	{
-		return MenuController.panelIsShowing("GameSuccessPanel") || MenuController.panelIsShowing("GameFailPanel");
-	}
-
-	static string topPanel()
-	{
-		return MenuController.instance.currentPanels().First().name;
-	}
-
-	static string textAt(string path)
-	{
-		return Taps.find(path).GetComponent<UnityEngine.UI.Text>().text;
 	}
 
 	static int messagesShown()
@@ -57,7 +33,7 @@ public sealed class MetaJobTests : Scene
 		Assert.False(badge.activeSelf);
 
 		Player.startLevel(2);
-		Player.play(Player.lowest, levelEnded);
+		Player.play(Player.lowest, Player.levelEnded);
 		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
 		Assert.True(blocks.needsToBeCollected());
 		Player.tap("GameSuccessPanel/Frame/MapButton");
@@ -65,25 +41,25 @@ public sealed class MetaJobTests : Scene
 		while (Player.followTips())
 		{
 		}
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 		Assert.True(badge.activeSelf);
 
 		int coins = PlaytimeOverseer.instance.coinCount;
 		Player.tap("ProgressButton");
-		Assert.Equal("ProgressPanel", topPanel());
-		Assert.Equal("Block Breaker", textAt("achievement_blocks_1/Title"));
+		Assert.Equal("ProgressPanel", Player.topPanel());
+		Assert.Equal("Block Breaker", Player.textAt("achievement_blocks_1/Title"));
 		Player.tap("achievement_blocks_1/CollectButtonParent/Collect");
-		Assert.Equal("ChestOpenPanel", topPanel());
+		Assert.Equal("ChestOpenPanel", Player.topPanel());
 		Player.tap("openButton");
 		FrameLoop.Run(3f);
 		Player.tap("claimButton");
 
-		Assert.Equal("ProgressPanel", topPanel());
+		Assert.Equal("ProgressPanel", Player.topPanel());
 		Assert.Equal(coins + 50, PlaytimeOverseer.instance.coinCount);
 		Assert.True(blocks.isCompleteAndCollected());
 		Assert.True(AchievementController.instance.handlerWithID("achievement_blocks_2").isActive());
-		Assert.Equal("Block Smasher", textAt("achievement_blocks_2/Title"));
-		Assert.Equal("of 1000", textAt("achievement_blocks_2/Count/OfTotal"));
+		Assert.Equal("Block Smasher", Player.textAt("achievement_blocks_2/Title"));
+		Assert.Equal("of 1000", Player.textAt("achievement_blocks_2/Count/OfTotal"));
 		Assert.False(badge.activeSelf);
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
@@ -93,8 +69,8 @@ public sealed class MetaJobTests : Scene
 	{
 		bootToMap(3);
 		Player.tap("MapNarrativeButton-[3]");
-		Assert.Equal("narrativeChatPanel", topPanel());
-		Assert.Equal("Waffles", textAt("narrativeChatPanel/Chat/Top/Title"));
+		Assert.Equal("narrativeChatPanel", Player.topPanel());
+		Assert.Equal("Waffles", Player.textAt("narrativeChatPanel/Chat/Top/Title"));
 		Assert.Equal(0, messagesShown());
 		FrameLoop.Run(1f);
 		Assert.Equal(1, messagesShown());
@@ -106,7 +82,7 @@ public sealed class MetaJobTests : Scene
 
 		Player.tap("narrativeChatPanel");
 		Assert.False(MenuController.panelIsShowing("narrativeChatPanel"));
-		Assert.Equal("LocalNotificationPermission", topPanel());
+		Assert.Equal("LocalNotificationPermission", Player.topPanel());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
@@ -119,7 +95,7 @@ public sealed class MetaJobTests : Scene
 		Player.tap("OptionsButton");
 		Player.tap("LanguageButton");
 		Player.tap("French");
-		Assert.Equal("Langue : français", textAt("OptionsLanguageMenu/Frame/CurrentLanguage"));
+		Assert.Equal("Langue : français", Player.textAt("OptionsLanguageMenu/Frame/CurrentLanguage"));
 		Assert.Contains(log, line => line.StartsWith("[Analytics] EVENT_LANGUAGE_UPDATED") && line.Contains("language=French"));
 
 		restart();
@@ -178,7 +154,7 @@ public sealed class MetaJobTests : Scene
 		restart();
 		boot();
 		FrameLoop.Run(2f);
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 		Assert.DoesNotContain(log, line => line.StartsWith("[DeepLinkController] GUID extracted"));
 
 		LevelController.instance.levelWasCompleted(LevelController.instance.levelWithNumber(2), 0);
@@ -189,13 +165,13 @@ public sealed class MetaJobTests : Scene
 		Player.tap("openButton");
 		FrameLoop.Run(3f);
 		Player.tap("claimButton");
-		Assert.Equal("SupportRedeemPanel", topPanel());
-		Assert.Equal("Your gift has arrived!", textAt("SupportRedeemPanel/Frame/Content"));
+		Assert.Equal("SupportRedeemPanel", Player.topPanel());
+		Assert.Equal("Your gift has arrived!", Player.textAt("SupportRedeemPanel/Frame/Content"));
 		Assert.Equal(500, PlaytimeOverseer.instance.coinCount);
 		Assert.False(PlayerPrefs.HasKey("mightyurl"));
 		FrameLoop.Run(1f);
 		Player.tap("SupportRedeemPanel");
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
@@ -214,17 +190,17 @@ public sealed class MetaJobTests : Scene
 
 		rateMe.showRateMe(15);
 		FrameLoop.Run(1f);
-		Assert.Equal("RateOurGamePanel", topPanel());
+		Assert.Equal("RateOurGamePanel", Player.topPanel());
 		Assert.False(rateMe.canShowRatePanelAfterLevelWin(15));
 		Player.tap("RateOurGamePanel/Frame/YesButton");
 		Assert.Contains("[Application] OpenURL https://www.example.com/piffle/review", log);
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 		Assert.True(rateMe.shouldRewardUser());
 
 		Application.DeliverPause(true);
 		Application.DeliverPause(false);
 		FrameLoop.Run(1f);
-		Assert.Equal("ChestOpenPanel", topPanel());
+		Assert.Equal("ChestOpenPanel", Player.topPanel());
 		Assert.False(rateMe.shouldRewardUser());
 
 		restart();
@@ -242,13 +218,13 @@ public sealed class MetaJobTests : Scene
 		LevelController.instance.levelWasCompleted(fifteen, fifteen.scoreNeededForStar(3));
 		RateMeController.instance.showRateMe(15);
 		Player.tap("RateOurGamePanel/Frame/NoButton");
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 		Assert.DoesNotContain(log, line => line.StartsWith("[Application] OpenURL"));
 
 		Application.DeliverPause(true);
 		Application.DeliverPause(false);
 		FrameLoop.Run(1f);
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 		restart();
 		boot();
 		Assert.False(RateMeController.instance.canShowRatePanelAfterLevelWin(15));
@@ -268,9 +244,9 @@ public sealed class MetaJobTests : Scene
 		Player.tap("openButton");
 		FrameLoop.Run(3f);
 		Player.tap("claimButton");
-		Assert.Equal("LocalNotificationPermission", topPanel());
+		Assert.Equal("LocalNotificationPermission", Player.topPanel());
 		Player.tap("LocalNotificationPermission/Frame/YesButton");
-		Assert.Equal("MapPanel", topPanel());
+		Assert.Equal("MapPanel", Player.topPanel());
 
 		Application.DeliverPause(true);
 		FrameLoop.Run(0.5f);
@@ -291,7 +267,7 @@ public sealed class MetaJobTests : Scene
 		Assert.Contains(log, line => line.StartsWith("[AnalyticsController] Booted, sending analytics: True"));
 		Player.startLevel(2);
 		Assert.Contains(log, line => line.StartsWith("[Analytics] EVENT_LEVEL_START") && line.Contains("level_id=2"));
-		Player.play(Player.lowest, levelEnded);
+		Player.play(Player.lowest, Player.levelEnded);
 		Assert.Contains(log, line => line.StartsWith("[Analytics] EVENT_LEVEL_CONCLUDE") && line.Contains("level_id=2") && line.Contains("result=" + (MenuController.panelIsShowing("GameSuccessPanel") ? "W" : "L")));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}

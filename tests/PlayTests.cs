@@ -4,11 +4,6 @@ using Xunit;
 
 public sealed class PlayTests : Scene
 {
-	static bool levelEnded()
-	{
-		return MenuController.panelIsShowing("GameSuccessPanel") || MenuController.panelIsShowing("GameFailPanel");
-	}
-
 	static Vector3 highest(BlockLayout[] blocks)
 	{
 		return blocks.OrderByDescending(b => b.transform.position.y).First().transform.position;
@@ -24,7 +19,7 @@ public sealed class PlayTests : Scene
 	{
 		boot();
 		Assert.True(MenuController.panelIsShowing("OnboardingV3Panel"));
-		Player.play(Player.lowest, levelEnded);
+		Player.play(Player.lowest, Player.levelEnded);
 
 		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
 		Assert.False(MenuController.panelIsShowing("OnboardingV3Panel"));
@@ -52,7 +47,7 @@ public sealed class PlayTests : Scene
 		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 30f);
 		Assert.True(!target.gameObject.activeInHierarchy || target.currentHitPoints < hitPoints);
 
-		Player.play(Player.lowest, levelEnded);
+		Player.play(Player.lowest, Player.levelEnded);
 		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
 		Assert.True(LevelController.instance.starForLevel(2, MapController.instance.mapID(), 1));
 		Assert.True(unlocked(3));
@@ -61,7 +56,7 @@ public sealed class PlayTests : Scene
 		Player.tap("GameSuccessPanel/Frame/MapButton");
 		Assert.True(MenuController.panelIsShowing("MapPanel"));
 		Player.startLevel(2);
-		Player.play(highest, levelEnded);
+		Player.play(highest, Player.levelEnded);
 		Assert.True(MenuController.panelIsShowing("GameFailPanel"));
 		Assert.Equal(lives - 1, LifeController.instance.livesLeft);
 		Assert.Equal(0, FrameLoop.exceptionCount);

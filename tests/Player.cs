@@ -20,6 +20,21 @@ static class Player
 		FrameLoop.Run(0.5f);
 	}
 
+	public static string textAt(string path)
+	{
+		return Taps.find(path).GetComponent<UnityEngine.UI.Text>().text;
+	}
+
+	public static string topPanel()
+	{
+		return MenuController.instance.currentPanels().First().name;
+	}
+
+	public static bool levelEnded()
+	{
+		return MenuController.panelIsShowing("GameSuccessPanel") || MenuController.panelIsShowing("GameFailPanel");
+	}
+
 	public static bool shows(string path)
 	{
 		return Taps.find(path) != null;

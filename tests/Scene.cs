@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-// Each test starts from an empty scene, a new clock and a player with no saved state.
+// Each test starts from an empty scene, a new clock and a player with no saved state, and keeps what the game logs.
 public abstract class Scene : IDisposable
 {
 	readonly string dataPath = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+	protected readonly List<string> log = new List<string>();
+	protected readonly List<string> errors = new List<string>();
 
 	protected Scene()
 	{
+		Application.logMessageReceived += record;
 		FrameLoop.Reset();
 		UnityEngine.Random.InitState(1);
 		Application.persistentDataPath = dataPath;
@@ -48,8 +52,18 @@ public abstract class Scene : IDisposable
 		PlayerPrefs.Reload();
 	}
 
+	void record(string message, string stackTrace, LogType type)
+	{
+		log.Add(message);
+		if (type == LogType.Error)
+		{
+			errors.Add(message);
+		}
+	}
+
 	public virtual void Dispose()
 	{
+		Application.logMessageReceived -= record;
 		FrameLoop.Reset();
 		if (Directory.Exists(dataPath))
 		{

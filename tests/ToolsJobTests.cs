@@ -7,33 +7,10 @@ using Xunit;
 
 public sealed class ToolsJobTests : Scene
 {
-	readonly List<string> log = new List<string>();
-
-	public ToolsJobTests()
-	{
-		Application.logMessageReceived += record;
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= record;
-		base.Dispose();
-	}
-
-	void record(string message, string stackTrace, LogType type)
-	{
-		log.Add(message);
-	}
-
 	static void back()
 	{
 		Input.DeliverKeyUp(KeyCode.Escape);
 		FrameLoop.Run(0.5f);
-	}
-
-	static string text(string path)
-	{
-		return Taps.find(path).GetComponent<Text>().text;
 	}
 
 	[Fact]
@@ -49,7 +26,7 @@ public sealed class ToolsJobTests : Scene
 
 		back();
 		Assert.True(MenuController.panelIsShowing("AreYouSure"));
-		Assert.Equal("Are you sure you want to quit?", text("AreYouSure/Frame/Content"));
+		Assert.Equal("Are you sure you want to quit?", Player.textAt("AreYouSure/Frame/Content"));
 		back();
 		Assert.False(MenuController.panelIsShowing("AreYouSure"));
 
@@ -74,7 +51,7 @@ public sealed class ToolsJobTests : Scene
 		Assert.True(LevelController.instance.levelIsUnlocked(20, map));
 		Assert.True(LevelController.instance.starForLevel(19, map, 1));
 		Assert.False(LevelController.instance.starForLevel(19, map, 2));
-		Assert.Equal("one star up to level: 20", text("DebugPanel/Frame/UnlockLotsButton/Label"));
+		Assert.Equal("one star up to level: 20", Player.textAt("DebugPanel/Frame/UnlockLotsButton/Label"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
@@ -108,18 +85,18 @@ public sealed class ToolsJobTests : Scene
 		restart();
 		EditorScene.build();
 		FrameLoop.RunUntil(() => MenuController.panelIsShowing("LevelEditorBuildPanel"), 20f);
-		Assert.Equal("LEVEL NAME: [main_1]", text("LevelEditorBuildPanel/LevelNameLabel"));
+		Assert.Equal("LEVEL NAME: [main_1]", Player.textAt("LevelEditorBuildPanel/LevelNameLabel"));
 
 		Player.tap("LevelEditorBuildPanel/LoadButton");
 		Assert.True(EditorInput.choose("LoadLevelPanel/Frame/LevelDropdown", "2"));
 		Player.tap("LoadLevelPanel/Frame/YesButton");
-		Assert.Equal("LEVEL NAME: [main_2]", text("LevelEditorBuildPanel/LevelNameLabel"));
-		Assert.Equal("[PR] l2_0", text("LevelSets/Content/SetTemplate(Clone)/Label"));
-		Assert.StartsWith("Score Min - Average: ", text("LevelEditorBuildPanel/ScoreLabel"));
+		Assert.Equal("LEVEL NAME: [main_2]", Player.textAt("LevelEditorBuildPanel/LevelNameLabel"));
+		Assert.Equal("[PR] l2_0", Player.textAt("LevelSets/Content/SetTemplate(Clone)/Label"));
+		Assert.StartsWith("Score Min - Average: ", Player.textAt("LevelEditorBuildPanel/ScoreLabel"));
 		Assert.Null(Taps.find("Problems/Problem(Clone)"));
 
 		Player.tap("Info/Details/ROWS [3] detail/Increase");
-		Assert.Equal("ERROR: The level needs 12 rows but its sets give 11", text("Problems/Problem(Clone)"));
+		Assert.Equal("ERROR: The level needs 12 rows but its sets give 11", Player.textAt("Problems/Problem(Clone)"));
 		Player.tap("Info/Details/ROWS [3] detail/Decrease");
 		Assert.Null(Taps.find("Problems/Problem(Clone)"));
 

@@ -172,12 +172,10 @@ namespace UnityEngine
     {
         readonly GameObject other;
 
-        internal Collision2D(Collider2D collider, Collider2D otherCollider, Rigidbody2D rigidbody, Vector2 relativeVelocity, ContactPoint2D contact)
+        internal Collision2D(Collider2D collider, Rigidbody2D rigidbody, Vector2 relativeVelocity, ContactPoint2D contact)
         {
             other = ReferenceEquals(rigidbody, null) ? collider.gameObject : rigidbody.gameObject;
             this.collider = collider;
-            this.otherCollider = otherCollider;
-            this.rigidbody = rigidbody;
             this.relativeVelocity = relativeVelocity;
             contacts = new[] { contact };
         }
@@ -193,8 +191,6 @@ namespace UnityEngine
         }
 
         public Collider2D collider { get; }
-        public Collider2D otherCollider { get; }
-        public Rigidbody2D rigidbody { get; }
         public Vector2 relativeVelocity { get; }
         public ContactPoint2D[] contacts { get; }
     }
@@ -202,11 +198,9 @@ namespace UnityEngine
     public partial struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
         public Vector2 centroid { get; internal set; }
         public float distance { get; internal set; }
-        public float fraction { get; internal set; }
     }
 
     public static partial class Physics2D
@@ -269,11 +263,6 @@ namespace UnityEngine
                 ignoredLayers[layer1] &= ~(1 << layer2);
                 ignoredLayers[layer2] &= ~(1 << layer1);
             }
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return (ignoredLayers[layer1] & (1 << layer2)) != 0;
         }
 
         internal static void register(Collider2D c)
@@ -586,8 +575,8 @@ namespace UnityEngine
             }
             else
             {
-                toA = new Collision2D(k.b, k.a, k.bodyB, k.relativeVelocity, new ContactPoint2D(k.point, k.normal));
-                toB = new Collision2D(k.a, k.b, k.bodyA, -k.relativeVelocity, new ContactPoint2D(k.point, -k.normal));
+                toA = new Collision2D(k.b, k.bodyB, k.relativeVelocity, new ContactPoint2D(k.point, k.normal));
+                toB = new Collision2D(k.a, k.bodyA, -k.relativeVelocity, new ContactPoint2D(k.point, -k.normal));
             }
             messages.Add(new Message { name = name, self = k.a, body = k.bodyA, argument = toA });
             messages.Add(new Message { name = name, self = k.b, body = k.bodyB, argument = toB });
@@ -652,7 +641,7 @@ namespace UnityEngine
                 {
                     if (bestDistance > 0f || separation < bestSeparation)
                     {
-                        best = new RaycastHit2D { collider = c, point = point, normal = normal, centroid = origin, distance = 0f, fraction = 0f };
+                        best = new RaycastHit2D { collider = c, normal = normal, centroid = origin, distance = 0f };
                         bestDistance = 0f;
                         bestSeparation = separation;
                     }
@@ -662,7 +651,7 @@ namespace UnityEngine
                 if (dir != Vector2.zero && c.shape.cast(origin, radius, dir, Math.Min(distance, bestDistance), out t, out normal) && t < bestDistance)
                 {
                     Vector2 centroid = origin + dir * t;
-                    best = new RaycastHit2D { collider = c, point = centroid - normal * radius, normal = normal, centroid = centroid, distance = t, fraction = distance > 0f ? t / distance : 0f };
+                    best = new RaycastHit2D { collider = c, normal = normal, centroid = centroid, distance = t };
                     bestDistance = t;
                 }
             }

@@ -4,7 +4,6 @@ using UnityEngine;
 public sealed class TreasureItem : MonoBehaviourThatPools
 {
     public List<GameObject> treasureVisuals = new List<GameObject>();
-    public SimpleAnimator noteAnimator;
     public float popUpSpeed = 6f;
     public float gravity = 30f;
     public float maxFallSpeed = 25f;
@@ -35,10 +34,6 @@ public sealed class TreasureItem : MonoBehaviourThatPools
             {
                 treasureVisuals[ii].SetActive(treasureVisuals[ii].name == theTreasure.ToString());
             }
-        }
-        if (noteAnimator != null)
-        {
-            noteAnimator.stopAndMoveToFront();
         }
 
         SingletonMono<PlaytimeOverseer>.instance.registerFallingTreasure(this);

@@ -40,10 +40,7 @@ public static class BootScene
 		make("LifeController").AddComponent<LifeController>();
 		make("PushNotificationController").AddComponent<PushNotificationController>();
 		AchievementController achievements = make("AchievementController").AddComponent<AchievementController>();
-		GameObject handlerPrefabs = make("AchievementHandlerPrefabs", achievements.transform);
-		handlerPrefabs.SetActive(false);
-		achievements.handlerPrefabs.Add(make("CountBlocks", handlerPrefabs.transform).AddComponent<AchievementHandlerCountBlocks>());
-		achievements.handlerPrefabs.Add(make("CountIngredients", handlerPrefabs.transform).AddComponent<AchievementHandlerCountIngredients>());
+		buildAchievementHandlers(achievements);
 		make("HintsController").AddComponent<HintsController>();
 		make("LocalNotificationController").AddComponent<LocalNotificationController>();
 		make("SpecialOfferController").AddComponent<SpecialOfferController>();
@@ -105,6 +102,67 @@ public static class BootScene
 		return bootstrapper;
 	}
 
+	// The handler prefabs, one a behaviour key of Config/Achievements.txt; the configured ones count a boost, block types or a notification.
+	static void buildAchievementHandlers(AchievementController achievements)
+	{
+		GameObject prefabs = make("AchievementHandlerPrefabs", achievements.transform);
+		prefabs.SetActive(false);
+		T handler<T>(string key) where T : AchievementHandler
+		{
+			T prefab = make(key, prefabs.transform).AddComponent<T>();
+			achievements.handlerPrefabs.Add(prefab);
+			return prefab;
+		}
+		handler<AchievementHandlerCountBlocks>("CountBlocks");
+		handler<AchievementHandlerCountIngredients>("CountIngredients");
+		handler<AchievementHandlerCountPatterns>("CountPatterns");
+		handler<AchievementHandlerCountCraftedPiffles>("CountCraftedPiffles");
+		handler<AchievementHandlerCountPineapples>("CountPineapples");
+		handler<AchievementHandlerPowerupActivated>("CountPowerupActivated");
+		handler<AchievementHandlerRandomizerActivated>("CountRandomizerActivated");
+		void boost(string key, BoostType boostType)
+		{
+			AchievementHandlerCountBoosts counter = handler<AchievementHandlerCountBoosts>(key);
+			counter.boostBehaviourKey = key;
+			counter.trackedBoost = boostType;
+		}
+		boost("CountSuperPiffle", BoostType.superPiffle);
+		boost("CountBounceVision", BoostType.bounceVision);
+		boost("CountCanOfPiffles", BoostType.canOfPiffles);
+		void blocks(string key, params BlockType[] blockTypes)
+		{
+			AchievementHandlerCountBlockTypes counter = handler<AchievementHandlerCountBlockTypes>(key);
+			counter.blockTypeBehaviourKey = key;
+			counter.validBlockTypes = new List<BlockType>(blockTypes);
+		}
+		blocks("CountPinatas", BlockType.pinata);
+		blocks("CountIceBlocks", BlockType.iceRolling, BlockType.iceLeftRight);
+		blocks("CountBoomBlocks", BlockType.bombSquare, BlockType.bombHorizontal, BlockType.bombVertical);
+		blocks("CountOozeBlocks", BlockType.ooze);
+		blocks("CountShatterBlocks", BlockType.scatter);
+		blocks("CountChangelingBlocks", BlockType.polymorph);
+		blocks("CountKnockBlocks", BlockType.knock);
+		blocks("CountIceCubes", BlockType.rotating);
+		blocks("CountArmoredBlocks", BlockType.armouredAngle, BlockType.armouredSquareOneSide, BlockType.armouredSquareTwoSides);
+		void notes(string key, string notificationName, string noteFilter = null)
+		{
+			AchievementHandlerCountNotifications counter = handler<AchievementHandlerCountNotifications>(key);
+			counter.notificationBehaviourKey = key;
+			counter.notificationName = notificationName;
+			counter.noteFilter = noteFilter;
+		}
+		notes("CountRows", "ClearedSolidRowCountChanged");
+		notes("CountThreeStarLevels", "LevelWasThreeStared");
+		notes("CountMallets", "MalletWasUsed");
+		notes("CountShufflers", "ShufflerWasUsed");
+		notes("CountBombs", "BombDidLaunch");
+		notes("CountFreezes", "FreezeWasUsed");
+		notes("CountStarChests", "RewardChestOpened", "star");
+		notes("CountMapChests", "RewardChestOpened", "map");
+		notes("CountDailyGifts", "FreeDailyGiftClaimed");
+		notes("CountStickers", "StickerUnlocked");
+	}
+
 	static Transform buildMenu()
 	{
 		GameObject menu = make("MenuCanvas", null, true);
@@ -120,7 +178,7 @@ public static class BootScene
 		SceneObjects.view("Bars/BottomBar", menu.transform);
 
 		CloseButton closeButton = make("CloseButton", menu.transform, true).AddComponent<CloseButton>();
-		closeButton.closeButton = make("Close", closeButton.transform, true);
+		closeButton.closeButton = make("CloseButton", closeButton.transform, true);
 		closeButton.closeButton.SetActive(false);
 		closeButton.closeButton.AddComponent<Button>().onClick.AddPersistentListener(closeButton, "closeButtonWasPressed", null);
 		closeButton.pauseButton = topBar.pauseButton.gameObject;

@@ -208,7 +208,7 @@ public sealed class EconomyJobTests : Scene
 		Player.tap("MiniShopPanel/Scroll/Content/NormalButton(Clone)");
 		Assert.True(MenuController.panelIsShowing("PurchaseError"));
 		Player.tap("PurchaseError");
-		Player.tap("CloseButton/Close");
+		Player.tap("CloseButton/CloseButton");
 		Assert.False(MenuController.panelIsShowing("MiniShopPanel"));
 		Assert.Equal(coinsBefore, coins);
 		Assert.False(MenuController.panelIsShowing("SpecialOfferPanel"));

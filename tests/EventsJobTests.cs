@@ -121,7 +121,7 @@ public sealed class EventsJobTests : Scene
 		Assert.True(MenuController.panelIsShowing("ThreeStageEventBuyIn"));
 		Player.tap("ThreeStageEventBuyIn/Frame/BuyButton");
 		Assert.True(MenuController.panelIsShowing("MiniShopPanel"));
-		Player.tap("CloseButton/Close");
+		Player.tap("CloseButton/CloseButton");
 		PlaytimeOverseer.instance.awardCoins(100, false, "test");
 		Player.tap("ThreeStageEventBuyIn/Frame/BuyButton");
 		Assert.True(MenuController.panelIsShowing("ThreeStageEventStart"));

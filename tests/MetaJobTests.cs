@@ -27,7 +27,7 @@ public sealed class MetaJobTests : Scene
 	{
 		UnityEngine.Random.InitState(2);
 		bootToMap(1);
-		AchievementHandler blocks = AchievementController.instance.handlerWithID("achievement_blocks_1");
+		AchievementHandler blocks = AchievementController.instance.handlerWithID("piffle_achievement_blocks_1");
 		blocks.incrementCounter(99);
 		GameObject badge = SingletonMono<BottomBar>.instance.progressBadge;
 		Assert.False(badge.activeSelf);
@@ -47,8 +47,8 @@ public sealed class MetaJobTests : Scene
 		int coins = PlaytimeOverseer.instance.coinCount;
 		Player.tap("ProgressButton");
 		Assert.Equal("ProgressPanel", Player.topPanel());
-		Assert.Equal("Block Breaker", Player.textAt("achievement_blocks_1/Title"));
-		Player.tap("achievement_blocks_1/CollectButtonParent/Collect");
+		Assert.Equal("Block Breaker", Player.textAt("piffle_achievement_blocks_1/Title"));
+		Player.tap("piffle_achievement_blocks_1/CollectButtonParent/Collect");
 		Assert.Equal("ChestOpenPanel", Player.topPanel());
 		Player.tap("openButton");
 		FrameLoop.Run(3f);
@@ -57,10 +57,27 @@ public sealed class MetaJobTests : Scene
 		Assert.Equal("ProgressPanel", Player.topPanel());
 		Assert.Equal(coins + 50, PlaytimeOverseer.instance.coinCount);
 		Assert.True(blocks.isCompleteAndCollected());
-		Assert.True(AchievementController.instance.handlerWithID("achievement_blocks_2").isActive());
-		Assert.Equal("Block Smasher", Player.textAt("achievement_blocks_2/Title"));
-		Assert.Equal("of 1000", Player.textAt("achievement_blocks_2/Count/OfTotal"));
+		Assert.True(AchievementController.instance.handlerWithID("piffle_achievement_blocks_2").isActive());
+		Assert.Equal("Block Smasher", Player.textAt("piffle_achievement_blocks_2/Title"));
+		Assert.Equal("of 1000", Player.textAt("piffle_achievement_blocks_2/Count/OfTotal"));
 		Assert.False(badge.activeSelf);
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
+	public void aMapChestCountsTowardTheMapChestAchievementOnlyAndClearedRowsCountAsManyAsWereCleared()
+	{
+		bootToMap(5);
+		AchievementController achievements = AchievementController.instance;
+		Player.tap("MapChestButton-[5]");
+		Player.tap("openButton");
+		FrameLoop.Run(3f);
+		Player.tap("claimButton");
+		Assert.True(achievements.handlerWithID("piffle_achievement_mapchest_1").needsToBeCollected());
+		Assert.Equal(0, achievements.handlerWithID("piffle_achievement_starchest_1").count());
+
+		NotificationServer.instance.postNotification("ClearedSolidRowCountChanged", 3);
+		Assert.Equal(3, achievements.handlerWithID("piffle_achievement_rows_1").count());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

@@ -34,6 +34,9 @@ public sealed class ToolsJobTests : Scene
 		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
 		back();
 		Assert.True(MenuController.panelIsShowing("PausePanel"));
+		back();
+		Assert.False(MenuController.panelIsShowing("PausePanel"));
+		Assert.True(FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 5f));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

@@ -87,7 +87,7 @@ public sealed class EconomyJobTests : Scene
 			Assert.True(MenuController.panelIsShowing("FreeGiftPanel"));
 			Dictionary<string, int> before = holdings();
 			UnityEngine.Random.InitState(seed);
-			Player.tap("Crate4");
+			Player.tap("CrateButton4");
 			Dictionary<string, int> after = holdings();
 			string granted = after.Keys.Single(id => after[id] != before[id]);
 			FreeGiftCrateButton shown = Taps.find("ClaimCrateParent").GetComponentInChildren<FreeGiftCrateButton>();

@@ -71,9 +71,7 @@ public sealed class EventsJobTests : Scene
 		int coins = PlaytimeOverseer.instance.coinCount;
 		Player.tap("EventMapSpring/Levels/MapChestButton-[5]/MapChestButton-[5]");
 		Assert.True(MenuController.panelIsShowing("ChestOpenPanel"));
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 		Assert.Equal(coins + 150, PlaytimeOverseer.instance.coinCount);
 		Assert.True(EventsController.instance.isStickerUnlocked("springsun"));
 
@@ -101,9 +99,7 @@ public sealed class EventsJobTests : Scene
 
 		Player.tap("GameSuccessPanel/Frame/MapButton");
 		Assert.True(MenuController.panelIsShowing("ChestOpenPanel"));
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 		FrameLoop.Run(1f);
 		Assert.True(MenuController.panelIsShowing("EventsListPanel"));
 		Assert.True(inventory() > before);
@@ -149,9 +145,7 @@ public sealed class EventsJobTests : Scene
 		int coins = PlaytimeOverseer.instance.coinCount;
 		Player.tap("ThreeStageEventSuccess/Frame/ContinueButton");
 		Assert.True(MenuController.panelIsShowing("ChestOpenPanel"));
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 		Assert.True(PlaytimeOverseer.instance.coinCount >= coins + 200);
 		Assert.False(EventsController.instance.timedEventMetaWithId("discoparty").isEventVisibleInList());
 		Assert.Equal(0, FrameLoop.exceptionCount);

@@ -50,9 +50,7 @@ public sealed class MetaJobTests : Scene
 		Assert.Equal("Block Breaker", Player.textAt("piffle_achievement_blocks_1/Title"));
 		Player.tap("piffle_achievement_blocks_1/CollectButtonParent/Collect");
 		Assert.Equal("ChestOpenPanel", Player.topPanel());
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 
 		Assert.Equal("ProgressPanel", Player.topPanel());
 		Assert.Equal(coins + 50, PlaytimeOverseer.instance.coinCount);
@@ -61,23 +59,12 @@ public sealed class MetaJobTests : Scene
 		Assert.Equal("Block Smasher", Player.textAt("piffle_achievement_blocks_2/Title"));
 		Assert.Equal("of 1000", Player.textAt("piffle_achievement_blocks_2/Count/OfTotal"));
 		Assert.False(badge.activeSelf);
-		Assert.Equal(0, FrameLoop.exceptionCount);
-	}
 
-	[Fact]
-	public void aMapChestCountsTowardTheMapChestAchievementOnlyAndClearedRowsCountAsManyAsWereCleared()
-	{
-		bootToMap(5);
-		AchievementController achievements = AchievementController.instance;
-		Player.tap("MapChestButton-[5]");
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
-		Assert.True(achievements.handlerWithID("piffle_achievement_mapchest_1").needsToBeCollected());
-		Assert.Equal(0, achievements.handlerWithID("piffle_achievement_starchest_1").count());
-
+		// rows cleared at once count as many as were cleared
+		AchievementHandler rows = AchievementController.instance.handlerWithID("piffle_achievement_rows_1");
+		int rowsCleared = rows.count();
 		NotificationServer.instance.postNotification("ClearedSolidRowCountChanged", 3);
-		Assert.Equal(3, achievements.handlerWithID("piffle_achievement_rows_1").count());
+		Assert.Equal(rowsCleared + 3, rows.count());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 
@@ -136,9 +123,7 @@ public sealed class MetaJobTests : Scene
 
 			redeemer.redeemCustomerSupportCode("PIFFLE-COINS", statuses.Add);
 			FrameLoop.RunUntil(() => MenuController.panelIsShowing("ChestOpenPanel"), 20f);
-			Player.tap("openButton");
-			FrameLoop.Run(3f);
-			Player.tap("claimButton");
+			Player.openChest();
 			Assert.Equal(new[] { SupportCodeStatus.success }, statuses);
 			Assert.Equal(coins + 250, PlaytimeOverseer.instance.coinCount);
 
@@ -179,9 +164,7 @@ public sealed class MetaJobTests : Scene
 		boot();
 		Assert.Contains("[DeepLinkController] GUID extracted: PIFFLE-SORRY", log);
 		FrameLoop.RunUntil(() => MenuController.panelIsShowing("ChestOpenPanel"), 20f);
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 		Assert.Equal("SupportRedeemPanel", Player.topPanel());
 		Assert.Equal("Your gift has arrived!", Player.textAt("SupportRedeemPanel/Frame/Content"));
 		Assert.Equal(500, PlaytimeOverseer.instance.coinCount);
@@ -258,9 +241,7 @@ public sealed class MetaJobTests : Scene
 		Assert.DoesNotContain(log, line => line.StartsWith("[NotificationManager] Scheduled"));
 
 		Player.tap("MapChestButton-[5]");
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 		Assert.Equal("LocalNotificationPermission", Player.topPanel());
 		Player.tap("LocalNotificationPermission/Frame/YesButton");
 		Assert.Equal("MapPanel", Player.topPanel());

@@ -91,13 +91,14 @@ public sealed class PlayTests : Scene
 
 		Player.tap("MapChestButton-[5]");
 		Assert.True(MenuController.panelIsShowing("ChestOpenPanel"));
-		Player.tap("openButton");
-		FrameLoop.Run(3f);
-		Player.tap("claimButton");
+		Player.openChest();
 
 		Assert.False(MenuController.panelIsShowing("ChestOpenPanel"));
 		Assert.Equal(coins + 100, PlaytimeOverseer.instance.coinCount);
 		Assert.True(unlocked(6));
+		// the chest counts toward the map chest achievement, not the star chest one
+		Assert.True(AchievementController.instance.handlerWithID("piffle_achievement_mapchest_1").needsToBeCollected());
+		Assert.Equal(0, AchievementController.instance.handlerWithID("piffle_achievement_starchest_1").count());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

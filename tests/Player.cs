@@ -47,6 +47,13 @@ static class Player
 		tap("playButton");
 	}
 
+	public static void openChest()
+	{
+		tap("openButton");
+		FrameLoop.Run(3f);
+		tap("claimButton");
+	}
+
 	public static BlockLayout[] blocks()
 	{
 		return PlaytimeOverseer.instance.GetComponent<ProceduralBlockPool>().activeBlocks.Where(b => b != null && b.gameObject.activeInHierarchy).ToArray();

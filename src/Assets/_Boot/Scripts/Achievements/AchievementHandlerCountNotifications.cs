@@ -8,7 +8,7 @@ using UnityEngine;
 
 public sealed class AchievementHandlerCountNotifications : AchievementHandler
 {
-  // What archivement behaviour key?
+  // What achievement behaviour key?
   [Header("Configuration")]
   public string notificationBehaviourKey;
 

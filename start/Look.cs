@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-// What the screen shows: the panels, each active text under the top panel and the bars, and on the playfield Piffle and the blocks with their numbers.
+// What the screen shows: the panels, each active text under the top panel and the bars, on the map its level buttons, chests and narrative buttons, and on the playfield Piffle and the blocks with their numbers.
 public static class Look
 {
 	public static void print()
@@ -22,6 +22,10 @@ public static class Look
 				texts(bar.transform);
 			}
 		}
+		if (MenuController.panelIsShowing("MapPanel"))
+		{
+			map();
+		}
 		PlaytimeOverseer overseer = UnityEngine.Object.FindObjectOfType<PlaytimeOverseer>();
 		ProceduralBlockPool pool = overseer == null ? null : overseer.GetComponent<ProceduralBlockPool>();
 		if (pool == null || !MenuController.panelIsShowing("GameViewDelegate"))
@@ -34,6 +38,20 @@ public static class Look
 		{
 			Vector3 p = block.transform.position;
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[look] block {0} at ({1:0.##}, {2:0.##}): {3}", block.blockType, p.x, p.y, block.controller.currentHitPoints));
+		}
+	}
+
+	static void map()
+	{
+		foreach (LevelButton level in UnityEngine.Object.FindObjectsOfType<LevelButton>().Where(b => b.gameObject.activeInHierarchy).OrderBy(b => b.levelNumber))
+		{
+			Console.WriteLine("[look] " + level.theButton.name + ": " + (level.levelButtonDisabled.activeSelf ? "locked" : "open, " + level.stars.Count(s => s.starOn.activeSelf) + " stars"));
+		}
+		foreach (NarrativeMapButton button in UnityEngine.Object.FindObjectsOfType<NarrativeMapButton>().Where(b => b.gameObject.activeInHierarchy).OrderBy(b => b.unlockAfterLevel))
+		{
+			MapChestButton chest = button as MapChestButton;
+			string state = chest == null ? (button.buttonIcon.activeSelf ? "open" : "locked") : chest.openChest.activeSelf ? "opened" : chest.readyChest.activeSelf ? "ready" : "locked";
+			Console.WriteLine("[look] " + button.name + ": " + state);
 		}
 	}
 

@@ -10,7 +10,8 @@ using UnityEngine;
 //   open <url>                     the game is opened by a link, as the phone's native side hands it over, then resumed
 //   wait <seconds>                 let time run
 //   panels                         the panels showing, top first
-//   look                           what the screen shows: panels, texts of the top panel and the bars, the blocks on the playfield
+//   look                           what the screen shows: panels, texts of the top panel and the bars, the map's buttons, the blocks on the playfield
+// The start ends at the end of the input, or when the game quits (Application.Quit).
 // With the argument "editor" it loads the level editor's scene instead, which also reads:
 //   choose <dropdown> <entry>      pick a dropdown's entry;  type <input field> <text>   type text into an input field
 //   dragonto <object> <target>     drag an object onto another;  export   print the level in the baked format
@@ -45,13 +46,14 @@ public static class Program
 			switch (words[0])
 			{
 				case "tap":
-					if (words.Length >= 4)
+					float x, y;
+					if (words.Length >= 4 && isNumber(words[words.Length - 2], out x) && isNumber(words[words.Length - 1], out y))
 					{
-						Taps.tap(words[1], new Vector2(number(words[2]), number(words[3])));
+						Taps.tap(string.Join(" ", words, 1, words.Length - 3), new Vector2(x, y));
 					}
 					else
 					{
-						Taps.tap(words[1]);
+						Taps.tap(string.Join(" ", words, 1, words.Length - 1));
 					}
 					FrameLoop.Run(0.5f);
 					break;
@@ -60,7 +62,13 @@ public static class Program
 					FrameLoop.Run(0.5f);
 					break;
 				case "key":
-					Input.DeliverKeyUp((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+					KeyCode key;
+					if (!Enum.TryParse(words[1], out key) || !Enum.IsDefined(typeof(KeyCode), key))
+					{
+						Console.WriteLine("[start] unknown key " + words[1]);
+						break;
+					}
+					Input.DeliverKeyUp(key);
 					FrameLoop.Run(0.5f);
 					break;
 				case "pause":
@@ -108,6 +116,11 @@ public static class Program
 					Console.WriteLine("[start] unknown command " + words[0]);
 					break;
 			}
+			if (Application.isQuitting)
+			{
+				Console.WriteLine("[start] the app quit");
+				break;
+			}
 		}
 		PlayerPrefs.Save();
 		return FrameLoop.exceptionCount == 0 ? 0 : 1;
@@ -116,5 +129,10 @@ public static class Program
 	static float number(string word)
 	{
 		return float.Parse(word, CultureInfo.InvariantCulture);
+	}
+
+	static bool isNumber(string word, out float value)
+	{
+		return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 	}
 }

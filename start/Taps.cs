@@ -1,8 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
-// The touch screen: a tap or a drag on an object shown on screen reaches its pointer and drag handlers, as Unity's input module would deliver them.
+// The touch screen: a tap or a drag on an object shown on screen reaches its pointer and drag handlers, as Unity's input module would deliver them;
+// a panel with a full-screen backdrop takes the touches meant for the panels below it, the map, the playfield and the bars (which stay on top
+// of the screens that the bottom bar opens, BackButtonHandler's main menu type panels).
 public static class Taps
 {
 	public static GameObject find(string path)
@@ -45,8 +48,38 @@ public static class Taps
 		return tap(target, screenPoint);
 	}
 
+	static readonly string[] barScreens = { "CraftingPanel", "ShopPanel", "EventsListPanel", "ProgressPanel" };
+
+	public static PanelMover coveredBy(GameObject target)
+	{
+		var panels = MenuController.instance.currentPanels();
+		PanelMover own = target.GetComponentInParent<PanelMover>();
+		int below = own == null ? (target.GetComponentInParent<CloseButton>() == null ? panels.Count - 1 : 0) : panels.IndexOf(own);
+		bool inBar = own == null && (target.GetComponentInParent<TopBar>() != null || target.GetComponentInParent<BottomBar>() != null);
+		return panels.Take(below).Where(panel => !inBar || !barScreens.Contains(panel.name)).FirstOrDefault(panel => new[] { panel.transform }.Concat(panel.transform.Cast<Transform>()).Any(t =>
+		{
+			Graphic graphic = t.GetComponent<Graphic>();
+			RectTransform rect = t as RectTransform;
+			return graphic != null && graphic.isActiveAndEnabled && graphic.raycastTarget && rect != null && rect.rect.width >= 1080f && rect.rect.height >= 1920f;
+		}));
+	}
+
+	static bool covered(GameObject target)
+	{
+		PanelMover cover = coveredBy(target);
+		if (cover != null)
+		{
+			Debug.Log("[start] " + target.name + " is covered by " + cover.name);
+		}
+		return cover != null;
+	}
+
 	public static bool tap(GameObject target, Vector2 screenPoint)
 	{
+		if (covered(target))
+		{
+			return false;
+		}
 		var pointer = new PointerEventData(EventSystem.current) { position = screenPoint, pressPosition = screenPoint, pointerPress = target };
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
 		ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);
@@ -59,6 +92,10 @@ public static class Taps
 		if (target == null)
 		{
 			Debug.Log("[start] nothing to drag at " + path);
+			return false;
+		}
+		if (covered(target))
+		{
 			return false;
 		}
 		drag(target, from, to);

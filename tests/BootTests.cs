@@ -35,11 +35,16 @@ public sealed class BootTests : Scene
 	}
 
 	[Fact]
-	public void bootAfterTheFirstPlaythroughAsksForTheMap()
+	public void bootAfterTheFirstPlaythroughAsksForTheMapWithTheSavedCoins()
 	{
-		bootToMap();
+		boot();
+		GameStateController.unlockItem(GameStateLocks.firstLevelTutorialComplete);
+		PlaytimeOverseer.instance.awardCoins(200, false, "test");
+		restart();
+		boot();
 		Assert.False(MenuController.panelIsShowing("OnboardingV3Panel"));
 		Assert.Equal("MapPanel", MenuController.instance.currentPanels().Single().name);
+		Assert.Equal("200", Player.textAt("CoinCountDisplay/Coins"));
 	}
 
 	sealed class SlowBooter : BootableMonoBehaviour

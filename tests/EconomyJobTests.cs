@@ -156,13 +156,14 @@ public sealed class EconomyJobTests : Scene
 		});
 		Assert.True(MenuController.panelIsShowing("CraftingIntroPanel"));
 		Player.tap("ContinueButton");
-		Player.tap("BottomBar/NavButtons/CraftingButton");
+		Player.tap("CopyParent/CraftingButton(Clone)");
 		Assert.True(MenuController.panelIsShowing("CraftingPatternUnlockPanel"));
 		CraftingPattern stripes = CraftingController.instance.patternWithID("stripes");
 		Assert.True(stripes.isUnlocked());
 		Assert.Equal(2, count("feather"));
 		Assert.Equal(1, count("shell"));
 
+		PlayfieldHighlightPanel.hidePanel();
 		Player.tap("CraftingPatternUnlockPanel/Frame/ClaimButton");
 		Assert.True(MenuController.panelIsShowing("CraftingPanel"));
 		Player.tap("CreateButton(Clone)");

@@ -160,6 +160,7 @@ public sealed class EventsJobTests : Scene
 		Player.tap("PlayEventButton_discoparty");
 		EventsController.instance.setThreeStageProgress(1);
 		EventsController.addThreeStageReward("coins:25");
+		Player.tap("CloseButton/CloseButton");
 		Player.tap("BottomBar/NavButtons/MapButton");
 		openEvents();
 		Player.tap("PlayEventButton_discoparty");

@@ -37,14 +37,27 @@ public sealed class MenuTests : Scene
 		PanelMover shown = MenuController.instance.currentPanels().First();
 		Assert.Equal("AreYouSure", shown.name);
 		Assert.Equal("OK", textOf(shown.gameObject, "Frame/Content"));
-		Assert.Equal("Yes", textOf(shown.gameObject, "Frame/YesButton/Label"));
+		Assert.Equal("Yes", textOf(shown.gameObject, "Frame/yes/Label"));
 
-		Assert.True(Taps.tap("AreYouSure/Frame/YesButton"));
+		Assert.True(Taps.tap("AreYouSure/Frame/yes"));
 		FrameLoop.Run(1f);
 		Assert.True(saidYes);
 		Assert.False(MenuController.panelIsShowing("AreYouSure"));
 		Assert.False(shown.gameObject.activeSelf);
 		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
+	public void aTapOnAnObjectUnderACoveringPanelChangesNothing()
+	{
+		bootToMap(1);
+		AreYouSurePopup.showAreYouSure("menu_ok");
+		FrameLoop.Run(1f);
+		Assert.False(Taps.tap("Level2/LevelButton-[2]"));
+		FrameLoop.Run(1f);
+		Assert.Equal("AreYouSure", Player.topPanel());
+		Assert.False(MenuController.panelIsShowing("LevelDetailPanel"));
+		Assert.Contains("[start] LevelButton-[2] is covered by AreYouSure", log);
 	}
 
 	[Fact]
@@ -54,11 +67,11 @@ public sealed class MenuTests : Scene
 		AreYouSurePopup.showAreYouSure("menu_ok");
 		FrameLoop.Run(1f);
 		GameObject panel = MenuController.instance.panelWithName("AreYouSure").gameObject;
-		Assert.Equal("No", textOf(panel, "Frame/NoButton/Label"));
+		Assert.Equal("No", textOf(panel, "Frame/no/Label"));
 
 		LocalizationController.instance.userRequestLanguageChange(SystemLanguage.French);
 		FrameLoop.Run(0.1f);
-		Assert.Equal("Non", textOf(panel, "Frame/NoButton/Label"));
+		Assert.Equal("Non", textOf(panel, "Frame/no/Label"));
 
 		restart();
 		BootScene.build();
@@ -114,10 +127,10 @@ public sealed class MenuTests : Scene
 
 		LocalizationController.instance.userRequestLanguageChange(SystemLanguage.French);
 		FrameLoop.Run(0.1f);
-		Assert.Equal("Non", textOf(panel, "Frame/NoButton/Label"));
+		Assert.Equal("Non", textOf(panel, "Frame/no/Label"));
 		LocalizationController.instance.userRequestLanguageChange(SystemLanguage.Japanese);
 		FrameLoop.Run(0.1f);
 		Assert.Equal(SystemLanguage.English, LocalizationController.instance.currentLanguage);
-		Assert.Equal("No", textOf(panel, "Frame/NoButton/Label"));
+		Assert.Equal("No", textOf(panel, "Frame/no/Label"));
 	}
 }

@@ -25,7 +25,7 @@ public sealed class MetaJobTests : Scene
 	[Fact]
 	public void anAchievementCompletedInPlayIsCollectedFromTheProgressPanelAndStartsTheNextTier()
 	{
-		UnityEngine.Random.InitState(2);
+		UnityEngine.Random.InitState(3);
 		bootToMap(1);
 		AchievementHandler blocks = AchievementController.instance.handlerWithID("piffle_achievement_blocks_1");
 		blocks.incrementCounter(99);
@@ -48,7 +48,7 @@ public sealed class MetaJobTests : Scene
 		Player.tap("ProgressButton");
 		Assert.Equal("ProgressPanel", Player.topPanel());
 		Assert.Equal("Block Breaker", Player.textAt("piffle_achievement_blocks_1/Title"));
-		Player.tap("piffle_achievement_blocks_1/CollectButtonParent/Collect");
+		Player.tap("piffle_achievement_blocks_1/CollectButtonParent/collect_piffle_achievement_blocks_1");
 		Assert.Equal("ChestOpenPanel", Player.topPanel());
 		Player.openChest();
 

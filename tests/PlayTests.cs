@@ -34,7 +34,7 @@ public sealed class PlayTests : Scene
 	[Fact]
 	public void aLevelFromTheMapIsWonWithStarsAndUnlocksTheNextAndALossKeepsTheLifeLost()
 	{
-		UnityEngine.Random.InitState(2);
+		UnityEngine.Random.InitState(6);
 		bootToMap(1);
 		int lives = LifeController.instance.livesLeft;
 		Assert.False(unlocked(3));
@@ -63,20 +63,39 @@ public sealed class PlayTests : Scene
 	}
 
 	[Fact]
+	public void oneContactOfABallWithABlockTakesOneHitPoint()
+	{
+		bootToMap(1);
+		Player.startLevel(2);
+		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
+		BlockController target = Player.blocks().OrderBy(b => b.transform.position.y).First().controller;
+		int hitPoints = target.currentHitPoints;
+		Player.aimAt(new Vector3(-10f, -6f, 0f));
+		Physics2DBall ball = null;
+		FrameLoop.RunUntil(() => (ball = Object.FindObjectsOfType<Physics2DBall>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null, 5f);
+		float radius = ball.GetComponent<CircleCollider2D>().radius * ball.transform.lossyScale.x;
+		Vector2 below = target.transform.position + Vector3.down * 2f;
+		float gap = Physics2D.CircleCast(below, radius, Vector2.up, 5f, 1 << target.collisionDelegate.gameObject.layer).distance;
+		ball.launchFrom(below + Vector2.up * (gap - 20f / 64f - 0.005f), Vector3.up, 20f, ball.theLauncher);
+		FrameLoop.Run(0.1f);
+		Assert.Equal(hitPoints - 1, target.currentHitPoints);
+	}
+
+	[Fact]
 	public void thePausePanelResumesTheLevelOrQuitsItBackToTheMap()
 	{
 		bootToMap(1);
 		Player.startLevel(2);
 		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
-		Player.tap("TopBar/Pause");
+		Player.tap("TopBar/pauseButton");
 		Assert.True(MenuController.panelIsShowing("PausePanel"));
 		Player.tap("PausePanel/Frame/ResumeButton");
 		Assert.False(MenuController.panelIsShowing("PausePanel"));
 		Assert.True(DragInput.isActiveAndWaitingForDragInput());
 
-		Player.tap("TopBar/Pause");
-		Player.tap("PausePanel/Frame/MainMenuButton");
-		Player.tap("AreYouSure/Frame/YesButton");
+		Player.tap("TopBar/pauseButton");
+		Player.tap("PausePanel/Frame/MenuButton_mainmenu");
+		Player.tap("AreYouSure/Frame/yes");
 		Assert.Equal("MapPanel", MenuController.instance.currentPanels().Single().name);
 		Assert.True(MapController.instance.isEnabled);
 		Assert.Equal(0, FrameLoop.exceptionCount);

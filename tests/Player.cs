@@ -78,7 +78,7 @@ static class Player
 			return false;
 		}
 		string tip = Taps.find("PlayfieldHighlightPanel").GetComponentsInChildren<UnityEngine.UI.Text>().Aggregate("", (all, t) => all + t.text);
-		string button = tip.Contains("faster") ? "BottomBar/MagnetButton" : shows("BottomClickToContinue/continue") ? "BottomClickToContinue/continue" : shows("AnywhereButton") ? "AnywhereButton" : null;
+		string button = tip.Contains("faster") ? "CopyParent/MagnetButton(Clone)" : shows("BottomClickToContinue/continue") ? "BottomClickToContinue/continue" : shows("AnywhereButton") ? "AnywhereButton" : null;
 		if (button == null)
 		{
 			return false;

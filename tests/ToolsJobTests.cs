@@ -34,6 +34,10 @@ public sealed class ToolsJobTests : Scene
 		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
 		back();
 		Assert.True(MenuController.panelIsShowing("PausePanel"));
+		Player.tap("PausePanel/Frame/MenuButton_mainmenu");
+		back();
+		Assert.False(MenuController.panelIsShowing("AreYouSure"));
+		Assert.Equal("PausePanel", Player.topPanel());
 		back();
 		Assert.False(MenuController.panelIsShowing("PausePanel"));
 		Assert.True(FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 5f));
@@ -47,6 +51,7 @@ public sealed class ToolsJobTests : Scene
 		string map = MapController.instance.mapID();
 		Assert.False(LevelController.instance.levelIsUnlocked(20, map));
 
+		EnvironmentController.addEnvironmentValueForKey("YES", "showDebugButtons");
 		Player.tap("OptionsButton");
 		Player.tap("DebugButton");
 		Player.tap("DebugPanel/Frame/UnlockLotsButton");
@@ -64,6 +69,7 @@ public sealed class ToolsJobTests : Scene
 		bootToMap(1);
 		// the bot's -betterAim argument: its random throws may lose the onboarding level, which the onboarding script does not retry
 		EnvironmentController.addEnvironmentValueForKey("YES", "betterAim");
+		EnvironmentController.addEnvironmentValueForKey("YES", "showDebugButtons");
 		Player.tap("OptionsButton");
 		Player.tap("DebugButton");
 		Player.tap("DebugPanel/Frame/RunAllTestsButton");
@@ -76,6 +82,10 @@ public sealed class ToolsJobTests : Scene
 		Assert.Contains(log, m => m.StartsWith("TRYING ACTION:[mapButton] on gameSuccessPanel"));
 		Assert.True(GameStateController.itemIsUnlocked(GameStateLocks.firstLevelTutorialComplete));
 		Assert.False(AutotestController.isTestbot());
+		AchievementHandler mallets = AchievementController.instance.handlerWithID("piffle_achievement_mallets_1");
+		int used = mallets.count();
+		NotificationServer.instance.postNotification("MalletWasUsed");
+		Assert.Equal(used + 1, mallets.count());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

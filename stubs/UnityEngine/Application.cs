@@ -84,7 +84,7 @@ namespace UnityEngine
             }
         }
 
-        static void sendToAll(string message, bool value)
+        static void sendToAll(string message, object value)
         {
             foreach (GameObject go in GameObject.allObjects.ToArray())
             {
@@ -114,6 +114,7 @@ namespace UnityEngine
                 }
             }
             quitting?.Invoke();
+            sendToAll("OnApplicationQuit", null);
             PlayerPrefs.Save();
             isQuitting = true;
         }

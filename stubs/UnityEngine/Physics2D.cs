@@ -487,17 +487,17 @@ namespace UnityEngine
                 }
                 return;
             }
-            record(c, o, false, point, normal, relative);
-            if (separation >= r)
+            float approach = Vector2.Dot(relative, normal);
+            if (separation >= r && approach >= 0f)
             {
                 return;
             }
-            float depth = r - separation;
+            record(c, o, false, point, normal, relative);
+            float depth = Math.Max(r - separation, 0f);
             if (mutual)
             {
                 move(body, normal * (depth * 0.5f));
                 move(other, normal * (-depth * 0.5f));
-                float approach = Vector2.Dot(relative, normal);
                 if (approach < 0f)
                 {
                     body.m_Velocity -= normal * approach;

@@ -13,7 +13,7 @@ public sealed class TopBar : SingletonMono<TopBar>
 
 	public SimpleAnimator navAnimator;
 
-	private bool navIsShowing = true;
+	private bool navIsShowing;
 
 	public static void setPauseInteractiveState(bool isInteractive)
 	{

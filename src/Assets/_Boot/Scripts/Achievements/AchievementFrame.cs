@@ -53,6 +53,7 @@ public sealed class AchievementFrame : MonoBehaviour
   {
     myAchievement = theAchievement;
     gameObject.name = theAchievement.info.achievementID;
+    nameCollectButton();
     
     title.text = myAchievement.localizedTitle();
     description.text = myAchievement.localizedFlavor();
@@ -115,7 +116,7 @@ public sealed class AchievementFrame : MonoBehaviour
 
   public void nameCollectButton()
   {
-
+    collectButtonParent.GetComponentInChildren<Button>(true).name = "collect_" + myAchievement.info.achievementID;
   }
 
   public void collectButtonWasPressed()

@@ -106,13 +106,8 @@ public sealed class NotificationServer
     {
         foreach (var pair in observations)
         {
-            for (int i = 0; i < pair.Value.Count; i++)
-            {
-                pair.Value[i].removed = true;
-            }
+            pair.Value.RemoveAll(observation => observation.removed = observation.observer == null);
         }
-
-        observations.Clear();
     }
 
     private void addObservation(GameObject observer, string name, Observation observation)

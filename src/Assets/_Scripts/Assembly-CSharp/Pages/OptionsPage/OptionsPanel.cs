@@ -18,6 +18,8 @@ public sealed class OptionsPanel : MonoBehaviour
 
     public GameObject compassButton;
 
+    public GameObject debugButton;
+
     public GameObject controlButton;
     public Text controlLabel;
 
@@ -76,6 +78,7 @@ public sealed class OptionsPanel : MonoBehaviour
 
         updateControlButton();
         updateCompassButton();
+        debugButton.SetActive(EnvironmentController.boolForKey("showDebugButtons", false));
 
         setButtonSpacing();
     }

@@ -112,4 +112,27 @@ public sealed class ToolsJobTests : Scene
 		Assert.Equal("l2_0", levelLine.Last());
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
+
+	[Fact]
+	public void aLevelSavedUnderANewNameIsListedAndLoadedAtTheEditorsNextStart()
+	{
+		EditorScene.build();
+		Player.tap("LevelEditorBuildPanel/SaveAsButton");
+		EditorInput.type("InputDialog/Frame/InputField", "7b");
+		Player.tap("InputDialog/Frame/YesButton");
+		restart();
+		EditorScene.build();
+		try
+		{
+			Player.tap("LevelEditorBuildPanel/LoadButton");
+			Assert.True(EditorInput.choose("LoadLevelPanel/Frame/LevelDropdown", "7b"));
+			Player.tap("LoadLevelPanel/Frame/YesButton");
+			Assert.Equal("LEVEL NAME: [main_7b]", Player.textAt("LevelEditorBuildPanel/LevelNameLabel"));
+		}
+		finally
+		{
+			LevelEditorBuildPanel.deleteLevel("7b");
+		}
+		Assert.False(LevelController.instance.levelWithNameExists("7b"));
+	}
 }

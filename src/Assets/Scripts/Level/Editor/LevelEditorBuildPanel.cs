@@ -316,7 +316,7 @@ public sealed class LevelEditorBuildPanel : MonoBehaviour {
 
         myLevel.mapId = mapID;
 
-        saveLevel(myLevel, name, reparse);
+        bakeLevel(myLevel, name);
     }
 
     public static void saveLevel(LevelMeta theLevel, string withName, bool reparse = false) {
@@ -327,7 +327,18 @@ public sealed class LevelEditorBuildPanel : MonoBehaviour {
         saveLevelContent(alt, withName);
     }
 
+    static string resourcesBakedPath(string fileName) {
+        return Path.Combine(Application.dataPath, "Resources", "baked", fileName);
+    }
+
     public static void saveLevelContent(string textContent, string levelName) {
+        SystemHelper.saveStringToFile(textContent, resourcesBakedPath(levelSaveName(levelName)));
+    }
+
+    static void refreshLevels() {
+        foreach(LevelMeta level in LevelController.instance.allLevels()) {
+            LevelController.instance.unloadLevel(level.itemID);
+        }
     }
 
     #endregion Saving
@@ -461,6 +472,11 @@ public sealed class LevelEditorBuildPanel : MonoBehaviour {
     #region Saving and Baking Level Logic
 
     public static void saveBakeToResources(string textContent, string levelName, bool refresh = true) {
+        SystemHelper.saveStringToFile(textContent, resourcesBakedPath(levelBakeName(levelName)));
+
+        if(refresh) {
+            refreshLevels();
+        }
     }
 
     public static void swapLevelsWithAlts(string sourceID, string destID, bool refresh = true) {
@@ -590,6 +606,12 @@ public sealed class LevelEditorBuildPanel : MonoBehaviour {
     }
 
     public static void deleteLevel(string levelName, bool refresh = true) {
+        File.Delete(resourcesBakedPath(levelBakeName(levelName)));
+        File.Delete(resourcesBakedPath(levelSaveName(levelName)));
+
+        if(refresh) {
+            refreshLevels();
+        }
     }
 
     public void bakeLevelButtonWasPressed() {

@@ -33,6 +33,7 @@ public sealed class LoadLevelPanel : MonoBehaviour
         failAction = data["cancelAction"] as Action;
 
         levelIDs.Clear();
+        loadLevelsOfMap(PlayerPrefs.GetString("LevelEditorLastMapViewed", string.Empty));
         List<LevelMeta> levels = SingletonMono<LevelController>.instance.allLevels();
         for (int i = 0; i < levels.Count; i++)
         {
@@ -49,6 +50,24 @@ public sealed class LoadLevelPanel : MonoBehaviour
         if (lastIndex >= 0)
         {
             levelDropdown.value = lastIndex;
+        }
+    }
+
+    static void loadLevelsOfMap(string mapID)
+    {
+        LevelController levelController = SingletonMono<LevelController>.instance;
+        string[] revisions = { null, "a", "b", "c" };
+        int highest = levelController.highestAvailableLevel(mapID);
+        for (int i = 1; i <= highest; i++)
+        {
+            foreach (string revision in revisions)
+            {
+                string levelID = LevelMeta.compoundLevelID(i, revision, mapID);
+                if (levelController.levelWithNameExists(levelID))
+                {
+                    levelController.levelWithName(levelID);
+                }
+            }
         }
     }
 

@@ -163,10 +163,10 @@ public sealed class EconomyJobTests : Scene
 		Assert.Equal(2, count("feather"));
 		Assert.Equal(1, count("shell"));
 
-		PlayfieldHighlightPanel.hidePanel();
-		Player.tap("CraftingPatternUnlockPanel/Frame/ClaimButton");
-		Assert.True(MenuController.panelIsShowing("CraftingPanel"));
-		Player.tap("CreateButton(Clone)");
+		Input.DeliverKeyUp(KeyCode.Escape);
+		FrameLoop.Run(1f);
+		Player.tap("BottomBar/NavButtons/CraftingButton");
+		Player.tap("CopyParent/CreateButton(Clone)");
 		Assert.True(MenuController.panelIsShowing("PatternCreatePanel"));
 		Player.tap("YesButton");
 		FrameLoop.RunUntil(() => !MenuController.panelIsShowing("PatternCreatePanel"), 5f);

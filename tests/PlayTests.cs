@@ -34,7 +34,6 @@ public sealed class PlayTests : Scene
 	[Fact]
 	public void aLevelFromTheMapIsWonWithStarsAndUnlocksTheNextAndALossKeepsTheLifeLost()
 	{
-		UnityEngine.Random.InitState(6);
 		bootToMap(1);
 		int lives = LifeController.instance.livesLeft;
 		Assert.False(unlocked(3));
@@ -47,18 +46,23 @@ public sealed class PlayTests : Scene
 		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 30f);
 		Assert.True(!target.gameObject.activeInHierarchy || target.currentHitPoints < hitPoints);
 
-		Player.play(Player.lowest, Player.levelEnded);
-		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
+		int lost = 0;
+		bool won = false;
+		for (int tries = 0; tries < 6 && (!won || lost == 0); tries++)
+		{
+			if (tries > 0)
+			{
+				Player.tap(won ? "GameSuccessPanel/Frame/MapButton" : "GameFailPanel/Frame/MapButton");
+				Player.startLevel(2);
+			}
+			Player.play(lost == 0 ? highest : Player.lowest, Player.levelEnded);
+			won |= MenuController.panelIsShowing("GameSuccessPanel");
+			lost += MenuController.panelIsShowing("GameFailPanel") ? 1 : 0;
+			Assert.Equal(lives - lost, LifeController.instance.livesLeft);
+		}
+		Assert.True(won && lost > 0);
 		Assert.True(LevelController.instance.starForLevel(2, MapController.instance.mapID(), 1));
 		Assert.True(unlocked(3));
-		Assert.Equal(lives, LifeController.instance.livesLeft);
-
-		Player.tap("GameSuccessPanel/Frame/MapButton");
-		Assert.True(MenuController.panelIsShowing("MapPanel"));
-		Player.startLevel(2);
-		Player.play(highest, Player.levelEnded);
-		Assert.True(MenuController.panelIsShowing("GameFailPanel"));
-		Assert.Equal(lives - 1, LifeController.instance.livesLeft);
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

@@ -44,6 +44,9 @@ static class Player
 	{
 		tap("Level" + level + "/LevelButton-[" + level + "]");
 		Assert.True(MenuController.panelIsShowing("LevelDetailPanel"));
+		while (followTips())
+		{
+		}
 		tap("playButton");
 	}
 

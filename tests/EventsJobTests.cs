@@ -69,6 +69,9 @@ public sealed class EventsJobTests : Scene
 		}
 		MapController.instance.UpdateActiveLevelButtons();
 		int coins = PlaytimeOverseer.instance.coinCount;
+		while (Player.followTips())
+		{
+		}
 		Player.tap("EventMapSpring/Levels/MapChestButton-[5]/MapChestButton-[5]");
 		Assert.True(MenuController.panelIsShowing("ChestOpenPanel"));
 		Player.openChest();

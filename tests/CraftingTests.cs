@@ -46,4 +46,16 @@ public sealed class CraftingTests : Scene
 		Assert.Equal(2, count("leaf"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
+
+	[Fact]
+	public void aCraftingTabShowsOnlyItsOwnList()
+	{
+		bootToMap(8);
+		Player.tap("BottomBar/NavButtons/CraftingButton");
+		Assert.True(Player.shows("Patterns/PatternsScroll"));
+		Assert.False(Player.shows("IngredientsScroll"));
+		Player.tap("IngredientsButton");
+		Assert.True(Player.shows("Ingredients/IngredientsScroll"));
+		Assert.False(Player.shows("PatternsScroll"));
+	}
 }

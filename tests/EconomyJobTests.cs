@@ -118,7 +118,8 @@ public sealed class EconomyJobTests : Scene
 			FreeGiftPanel.showFreeGift();
 			FrameLoop.Run(0.5f);
 		}
-		Assert.Equal(new[] { "boost", "coins", "infinitelives", "ingredient", "powerup" }, kinds.OrderBy(k => k));
+		Assert.Equal(new[] { "boost", "coins", "ingredient", "powerup" }, kinds.OrderBy(k => k));
+		Assert.DoesNotContain(errors, e => e.Contains("[FreeGiftCrateButton]"));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 using Xunit;
 
 public sealed class LifeTests : Scene
@@ -32,5 +33,35 @@ public sealed class LifeTests : Scene
 		bootControllers();
 		Assert.Equal(1, LifeController.instance.livesLeft);
 		Assert.True(LifeController.hasLivesLeft());
+	}
+
+	[Fact]
+	public void withNoLivesPlayShowsTheRefillThatCoinsBuyAndWithTooFewCoinsTheMiniShop()
+	{
+		bootToMap(1);
+		PlaytimeOverseer.instance.awardCoins(150, false, "test");
+		for (int i = 0; i < 5; i++)
+		{
+			LifeController.removeLife();
+		}
+		Player.startLevel(2);
+		Assert.Equal("100", Player.textAt("RefillPanel/Frame/RefillButton/Cost"));
+		Player.tap("RefillButton");
+		Assert.Equal(5, LifeController.instance.livesLeft);
+		Assert.Equal(50, PlaytimeOverseer.instance.coinCount);
+		FrameLoop.Run(1f);
+		Player.tap("RefillAwardPanel");
+		Assert.Equal("LevelDetailPanel", Player.topPanel());
+
+		for (int i = 0; i < 5; i++)
+		{
+			LifeController.removeLife();
+		}
+		Player.tap("playButton");
+		Player.tap("RefillButton");
+		Assert.Equal("MiniShopPanel", Player.topPanel());
+		Assert.Equal(0, LifeController.instance.livesLeft);
+		Assert.Equal(50, PlaytimeOverseer.instance.coinCount);
+		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 }

@@ -156,6 +156,28 @@ public sealed class PlayTests : Scene
 	}
 
 	[Fact]
+	public void afterThreeLossesInARowTheFailPanelOffersTheStarterPackWhosePurchaseAnswersUnpaid()
+	{
+		bootToMap(1);
+		for (int tries = 0; tries < 8 && !MenuController.panelIsShowing("PurchaseError"); tries++)
+		{
+			Player.startLevel(2);
+			Player.play(highest, Player.levelEnded);
+			if (MenuController.panelIsShowing("GameSuccessPanel"))
+			{
+				Player.tap("GameSuccessPanel/Frame/MapButton");
+				continue;
+			}
+			bool offered = PlaytimeOverseer.instance.loseStreak >= 3;
+			Assert.Equal(offered, Player.shows("GameFailPanel/Frame/StarterPack"));
+			Assert.Equal(!offered, Player.shows("GameFailPanel/Frame/Hint"));
+			Player.tap(offered ? "GameFailPanel/Frame/StarterPack" : "GameFailPanel/Frame/MapButton");
+		}
+		Assert.True(MenuController.panelIsShowing("PurchaseError"));
+		Assert.Equal(0, FrameLoop.exceptionCount);
+	}
+
+	[Fact]
 	public void starsComeFromTheLevelsScoreThresholdsAndABeatenLevelKeepsAtLeastOne()
 	{
 		bootControllers();

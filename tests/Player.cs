@@ -100,7 +100,7 @@ static class Player
 			{
 				continue;
 			}
-			if (DragInput.isActiveAndWaitingForDragInput() && !MenuController.panelIsShowing("PlayfieldHighlightPanel"))
+			if (DragInput.isActiveAndWaitingForDragInput() && (topPanel() == "GameViewDelegate" || topPanel() == "OnboardingV3Panel"))
 			{
 				aimAt(aim(blocks()));
 				turns++;

@@ -72,10 +72,10 @@ public sealed class CraftingPanel : MonoBehaviour
         patternsPanelMover.gameObject.SetActive(false);
 
         if (ingredientGroup == null)
-            ingredientGroup = ingredientsScrollRect.GetComponentInChildren<GridLayoutGroup>();
+            ingredientGroup = ingredientsScrollRect.GetComponentInChildren<GridLayoutGroup>(true);
 
         if (patternsGroup == null)
-            patternsGroup = patternsScrollRect.GetComponentInChildren<GridLayoutGroup>();
+            patternsGroup = patternsScrollRect.GetComponentInChildren<GridLayoutGroup>(true);
 
         if (GameStateController.itemIsLocked(GameStateLocks.firstIngredient))
         {

@@ -50,23 +50,18 @@ public static class Taps
 
 	static readonly string[] barScreens = { "CraftingPanel", "ShopPanel", "EventsListPanel", "ProgressPanel" };
 
-	public static PanelMover coveredBy(GameObject target)
+	static bool covered(GameObject target)
 	{
 		var panels = MenuController.instance.currentPanels();
 		PanelMover own = target.GetComponentInParent<PanelMover>();
 		int below = own == null ? (target.GetComponentInParent<CloseButton>() == null ? panels.Count - 1 : 0) : panels.IndexOf(own);
 		bool inBar = own == null && (target.GetComponentInParent<TopBar>() != null || target.GetComponentInParent<BottomBar>() != null);
-		return panels.Take(below).Where(panel => !inBar || !barScreens.Contains(panel.name)).FirstOrDefault(panel => new[] { panel.transform }.Concat(panel.transform.Cast<Transform>()).Any(t =>
+		PanelMover cover = panels.Take(below).Where(panel => !inBar || !barScreens.Contains(panel.name)).FirstOrDefault(panel => new[] { panel.transform }.Concat(panel.transform.Cast<Transform>()).Any(t =>
 		{
 			Graphic graphic = t.GetComponent<Graphic>();
 			RectTransform rect = t as RectTransform;
 			return graphic != null && graphic.isActiveAndEnabled && graphic.raycastTarget && rect != null && rect.rect.width >= 1080f && rect.rect.height >= 1920f;
 		}));
-	}
-
-	static bool covered(GameObject target)
-	{
-		PanelMover cover = coveredBy(target);
 		if (cover != null)
 		{
 			Debug.Log("[start] " + target.name + " is covered by " + cover.name);

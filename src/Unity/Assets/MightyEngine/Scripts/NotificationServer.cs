@@ -106,7 +106,7 @@ public sealed class NotificationServer
     {
         foreach (var pair in observations)
         {
-            pair.Value.RemoveAll(observation => observation.removed = observation.observer == null);
+            pair.Value.RemoveAll(observation => observation.observer == null);
         }
     }
 

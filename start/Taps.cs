@@ -56,17 +56,20 @@ public static class Taps
 		PanelMover own = target.GetComponentInParent<PanelMover>();
 		int below = own == null ? (target.GetComponentInParent<CloseButton>() == null ? panels.Count - 1 : 0) : panels.IndexOf(own);
 		bool inBar = own == null && (target.GetComponentInParent<TopBar>() != null || target.GetComponentInParent<BottomBar>() != null);
-		PanelMover cover = panels.Take(below).Where(panel => !inBar || !barScreens.Contains(panel.name)).FirstOrDefault(panel => new[] { panel.transform }.Concat(panel.transform.Cast<Transform>()).Any(t =>
-		{
-			Graphic graphic = t.GetComponent<Graphic>();
-			RectTransform rect = t as RectTransform;
-			return graphic != null && graphic.isActiveAndEnabled && graphic.raycastTarget && rect != null && rect.rect.width >= 1080f && rect.rect.height >= 1920f;
-		}));
+		PanelMover cover = panels.Take(below).Where(panel => !inBar || !barScreens.Contains(panel.name)).FirstOrDefault(panel => new[] { panel.transform }.Concat(panel.transform.Cast<Transform>()).Any(isBackdrop));
 		if (cover != null)
 		{
 			Debug.Log("[start] " + target.name + " is covered by " + cover.name);
 		}
 		return cover != null;
+	}
+
+	// A full-screen graphic that takes raycasts.
+	static bool isBackdrop(Transform t)
+	{
+		Graphic graphic = t.GetComponent<Graphic>();
+		RectTransform rect = t as RectTransform;
+		return graphic != null && graphic.isActiveAndEnabled && graphic.raycastTarget && rect != null && rect.rect.width >= 1080f && rect.rect.height >= 1920f;
 	}
 
 	public static bool tap(GameObject target, Vector2 screenPoint)

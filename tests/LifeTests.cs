@@ -36,15 +36,29 @@ public sealed class LifeTests : Scene
 	}
 
 	[Fact]
-	public void withNoLivesPlayShowsTheRefillThatCoinsBuyAndWithTooFewCoinsTheMiniShop()
+	public void withNoLivesPlayShowsTheRefillFreeTheFirstTimeThenBoughtWithCoinsAndWithTooFewCoinsTheMiniShop()
 	{
 		bootToMap(1);
-		PlaytimeOverseer.instance.awardCoins(150, false, "test");
+		int coins = PlaytimeOverseer.instance.coinCount;
 		for (int i = 0; i < 5; i++)
 		{
 			LifeController.removeLife();
 		}
 		Player.startLevel(2);
+		Assert.Equal("Free", Player.textAt("RefillPanel/Frame/RefillButton/Cost"));
+		Player.tap("RefillButton");
+		Assert.Equal(5, LifeController.instance.livesLeft);
+		Assert.Equal(coins, PlaytimeOverseer.instance.coinCount);
+		Assert.True(GameStateController.itemIsUnlocked(GameStateLocks.lifeRefillFirstTime));
+		FrameLoop.Run(1f);
+		Player.tap("RefillAwardPanel");
+
+		PlaytimeOverseer.instance.awardCoins(150 - coins, false, "test");
+		for (int i = 0; i < 5; i++)
+		{
+			LifeController.removeLife();
+		}
+		Player.tap("playButton");
 		Assert.Equal("100", Player.textAt("RefillPanel/Frame/RefillButton/Cost"));
 		Player.tap("RefillButton");
 		Assert.Equal(5, LifeController.instance.livesLeft);

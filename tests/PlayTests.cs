@@ -23,6 +23,8 @@ public sealed class PlayTests : Scene
 
 		Assert.True(MenuController.panelIsShowing("GameSuccessPanel"));
 		Assert.False(MenuController.panelIsShowing("OnboardingV3Panel"));
+		Assert.Contains("[ONBOARDINGv3] teachObjective", log);
+		Assert.DoesNotContain(log, m => m.StartsWith("[OnboardingV3Panel]"));
 		Assert.True(GameStateController.itemIsUnlocked(GameStateLocks.firstLevelTutorialComplete));
 		Assert.Equal(0, FrameLoop.exceptionCount);
 

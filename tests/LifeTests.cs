@@ -53,7 +53,7 @@ public sealed class LifeTests : Scene
 		FrameLoop.Run(1f);
 		Player.tap("RefillAwardPanel");
 
-		PlaytimeOverseer.instance.awardCoins(150 - coins, false, "test");
+		PlaytimeOverseer.instance.awardCoins(150, false, "test");
 		for (int i = 0; i < 5; i++)
 		{
 			LifeController.removeLife();
@@ -62,7 +62,7 @@ public sealed class LifeTests : Scene
 		Assert.Equal("100", Player.textAt("RefillPanel/Frame/RefillButton/Cost"));
 		Player.tap("RefillButton");
 		Assert.Equal(5, LifeController.instance.livesLeft);
-		Assert.Equal(50, PlaytimeOverseer.instance.coinCount);
+		Assert.Equal(coins + 50, PlaytimeOverseer.instance.coinCount);
 		FrameLoop.Run(1f);
 		Player.tap("RefillAwardPanel");
 		Assert.Equal("LevelDetailPanel", Player.topPanel());
@@ -75,7 +75,7 @@ public sealed class LifeTests : Scene
 		Player.tap("RefillButton");
 		Assert.Equal("MiniShopPanel", Player.topPanel());
 		Assert.Equal(0, LifeController.instance.livesLeft);
-		Assert.Equal(50, PlaytimeOverseer.instance.coinCount);
+		Assert.Equal(coins + 50, PlaytimeOverseer.instance.coinCount);
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 }

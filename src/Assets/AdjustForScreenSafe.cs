@@ -62,8 +62,8 @@ public sealed class AdjustForScreenSafe : MonoBehaviour
 
 	void SetRect(RectTransform theRect, float left, float top, float right, float bottom)
 	{
-		theRect.offsetMin = theRect.offsetMin + new Vector2(left, top);
-		theRect.offsetMax = theRect.offsetMax + new Vector2(-right, -top);
+		theRect.offsetMin = new Vector2(left, bottom);
+		theRect.offsetMax = new Vector2(-right, -top);
 	}
 
 	void ResetRect(RectTransform theRect)

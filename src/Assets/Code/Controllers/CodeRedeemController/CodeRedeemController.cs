@@ -285,6 +285,7 @@ public sealed class CodeRedeemController : MonoBehaviour
 	void handleServerError( WWW theWWW )
 	{
 		Debug.LogError("[CodeRedeemController] [REDEEM]: Got error from the server: " + theWWW.error );
+		tryExecuteCompletionAction( SupportCodeStatus.failed );
 	}
 	
 	IEnumerator waitForResponse(WWW www, Action<WWW> onSuccess, Action<WWW> onFailure)
@@ -298,7 +299,7 @@ public sealed class CodeRedeemController : MonoBehaviour
 			MDebug.Log("[CodeRedeemController] TIMEOUT: " + timeout );
 		}
 		
-		if (!string.IsNullOrEmpty(www.error)) {
+		if (!www.isDone || !string.IsNullOrEmpty(www.error)) {
 			onFailure(www);
 		} else {
 			onSuccess(www);

@@ -38,10 +38,10 @@ public sealed class LootDropTableController
         }
 
         LootDropTable table;
-        if (!tables.TryGetValue(tableName, out table))
+        if (!tables.TryGetValue(tableName.ToLower(), out table))
         {
             table = new LootDropTable();
-            tables[tableName] = table;
+            tables[tableName.ToLower()] = table;
         }
 
         table.addEntry(itemID, weight);

@@ -96,7 +96,7 @@ public sealed class ThreeStageEventStart : MonoBehaviour
 			if (myEvent.isEventAvailableToPlay() && finishesInTimerText != null)
 			{
 				TimeSpan timeSpan = myEvent.timeTillEnd();
-				finishesInTimerText.text = LocalizationController.stringForKey("events_timer_format").Replace("<1>", timeSpan.TotalHours.ToString("00")).Replace("<2>", timeSpan.Minutes.ToString("00")).Replace("<3>", timeSpan.Seconds.ToString("00"));
+				finishesInTimerText.text = LocalizationController.stringForKey("events_timer_format").Replace("<1>", ((int)timeSpan.TotalHours).ToString("00")).Replace("<2>", timeSpan.Minutes.ToString("00")).Replace("<3>", timeSpan.Seconds.ToString("00"));
 			}
 			yield return wait;
 		}

@@ -260,6 +260,8 @@ public sealed class EventsJobTests : Scene
 
 		Assert.Equal("2d 03:04", TimedEventMeta.getTimerString(new TimeSpan(2, 3, 4, 5)));
 		Assert.Equal("3:04:05", TimedEventMeta.getTimerString(new TimeSpan(3, 4, 5)));
+		Assert.Equal("2d 13:00", TimedEventMeta.getTimerString(new TimeSpan(2, 13, 0, 0)));
+		Assert.Equal("1:40:00", TimedEventMeta.getTimerString(new TimeSpan(1, 40, 0)));
 	}
 
 	static int inventory()

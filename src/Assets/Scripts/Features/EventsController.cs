@@ -415,11 +415,11 @@ public class TimedEventMeta : System.IComparable {
     public static string getTimerString(System.TimeSpan time) {
         if (time.TotalHours >= 24) {
             string format = LocalizationController.stringForKey("events_timer_format_with_day");
-            return format.Replace("<1>", time.TotalDays.ToString("0")).Replace("<2>", time.Hours.ToString("00")).Replace("<3>", time.Minutes.ToString("00"));
+            return format.Replace("<1>", time.Days.ToString("0")).Replace("<2>", time.Hours.ToString("00")).Replace("<3>", time.Minutes.ToString("00"));
         }
         else {
             string format = LocalizationController.stringForKey("events_timer_format");
-            return format.Replace("<1>", time.TotalHours.ToString("0")).Replace("<2>", time.Minutes.ToString("00")).Replace("<3>", time.Seconds.ToString("00"));
+            return format.Replace("<1>", ((int)time.TotalHours).ToString("0")).Replace("<2>", time.Minutes.ToString("00")).Replace("<3>", time.Seconds.ToString("00"));
         }
     }
 

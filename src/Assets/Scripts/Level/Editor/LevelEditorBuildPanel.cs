@@ -101,8 +101,8 @@ public sealed class LevelEditorBuildPanel : MonoBehaviour {
         
         string lastLevelLoaded = PlayerPrefs.GetString("LevelEditorLastLevelLoaded", "1");
 
-        levelAlt = LevelController.revisionComponentOfID(lastLevelLoaded);
         changeMap(LevelController.mapComponentOfID(lastLevelLoaded));
+        levelAlt = LevelController.revisionComponentOfID(lastLevelLoaded);
 
         levelIndex = LevelController.numberComponentOfID(lastLevelLoaded);
 
@@ -1144,7 +1144,7 @@ public sealed class LevelEditorBuildPanel : MonoBehaviour {
 
         if(newNum != myLevel.levelNumber) {
             myLevel.levelNumber = newNum;
-            myLevel.itemID = newNum.ToString();
+            myLevel.itemID = LevelMeta.compoundLevelID(newNum, levelAlt, mapID);
 
             levelIndex = newNum;
             refreshLevelDisplay();

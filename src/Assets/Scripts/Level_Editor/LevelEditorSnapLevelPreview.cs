@@ -186,6 +186,7 @@ public sealed class LevelEditorSnapLevelPreview: MonoBehaviour {
 
     LevelEditorSetSnapPreview newSet = this.nextSetSnap();
     newSet.setLevelSet(levelSetID, 1, false);
+    this.totalSnapHeight += newSet.snapHeight;
     int setIndex = this.activeSets.IndexOf(this.selectedSet);
     if (setIndex + 1 >= this.activeSets.Count) {
       //add to the end
@@ -219,6 +220,7 @@ public sealed class LevelEditorSnapLevelPreview: MonoBehaviour {
 
     LevelEditorSetSnapPreview newSet = this.nextSetSnap();
     newSet.setLevelSet(levelSetID, 1, false);
+    this.totalSnapHeight += newSet.snapHeight;
     int setIndex = this.activeSets.IndexOf(this.selectedSet);
 
     this.activeSets.Insert(setIndex, newSet);
@@ -240,7 +242,9 @@ public sealed class LevelEditorSnapLevelPreview: MonoBehaviour {
       return;
     }
 
+    this.totalSnapHeight -= this.selectedSet.snapHeight;
     this.selectedSet.setLevelSet(levelSetID, 1, false);
+    this.totalSnapHeight += this.selectedSet.snapHeight;
 
     this.LevelSetWasDeselected();
     this.SendMessageUpwards("levelSetsDidChange");

@@ -337,7 +337,7 @@ public sealed class LevelMeta : IExportable
             withName = itemID;
         }
 
-        this.mapId = LevelController.mapComponentOfID(withName);
+        string mapId = LevelController.mapComponentOfID(withName);
         withName = LevelController.configIDComponentsOfID(withName);
 
         if (string.IsNullOrEmpty(mapId))

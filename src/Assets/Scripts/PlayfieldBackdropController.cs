@@ -33,6 +33,9 @@ public sealed class PlayfieldBackdropController : MonoBehaviour
 		NotificationServer.instance.removeObserver(gameObject, "ThemeDidChange");
 		NotificationServer.instance.removeObserver(gameObject, "DocBlockDarkenTheme");
 		NotificationServer.instance.removeObserver(gameObject, "SwapFrameSortingLayer");
+		NotificationServer.instance.removeObserver(gameObject, "turnOnDiscoPartyEffects");
+		NotificationServer.instance.removeObserver(gameObject, "turnOnGalacticEffects");
+		NotificationServer.instance.removeObserver(gameObject, "LevelDidEnd");
 	}
 
 	public void resetTheme()

@@ -252,6 +252,14 @@ public sealed class DragInput : SingletonMono<DragInput>, IBeginDragHandler, IDr
         else
         {
             svgCollector.raycastTarget = false;
+
+            if (aimingSound != null)
+            {
+                SoundController.stopLoopingEvent(aimingSound.CurrentKey);
+                aimingSound = null;
+            }
+
+            dragEnded = true;
         }
 
         if (doLookForInput)

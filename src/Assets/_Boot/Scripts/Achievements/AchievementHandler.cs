@@ -179,7 +179,7 @@ public class AchievementHandler : MonoBehaviour
       return;
     }
 
-    float progress = (float)basicCounter / (float)goalCount();
+    float progress = (float)basicCounter / (float)goalCount() * 100f;
     info.progress = progress;
   }
 

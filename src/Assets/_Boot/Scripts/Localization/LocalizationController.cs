@@ -44,7 +44,7 @@ public sealed class LocalizationController : SingletonMono<LocalizationControlle
 		{
 			startLanguage = systemLanguageFromString(PlayerPrefs.GetString(languagePrefsKey));
 		}
-		if (startLanguage != SystemLanguage.Unknown && !supportedLanguages.Contains(startLanguage))
+		if (startLanguage == SystemLanguage.Unknown ? PlayerPrefs.GetString(languagePrefsKey) != SystemLanguage.Unknown.ToString() : !supportedLanguages.Contains(startLanguage))
 		{
 			startLanguage = fallbackLanguage;
 		}

@@ -578,8 +578,8 @@ public sealed class AutotestProofBot : IScriptableAutotest
         {
             List<AchievementHandler> cheevos = new List<AchievementHandler>(3);
             cheevos.Add(achievements[i]);
-            cheevos.Add(achievements[i + 1]);
-            cheevos.Add(achievements[i + 2]);
+            if (i + 1 < achievements.Count) cheevos.Add(achievements[i + 1]);
+            if (i + 2 < achievements.Count) cheevos.Add(achievements[i + 2]);
 
             this.addAction("ProgressPanel", standardDelay * 0.2f, () =>
             {
@@ -591,7 +591,7 @@ public sealed class AutotestProofBot : IScriptableAutotest
                 AchievementFrame af = null;
                 for (int p = 0; p < context.childCount; p ++)
                 {
-                    if (remaining >= 3)
+                    if (remaining >= cheevos.Count)
                     {
                         context.GetChild(p).gameObject.SetActive(false);
                     }
@@ -1803,7 +1803,6 @@ public sealed class AutotestProofBot : IScriptableAutotest
 
         while (shop.deactivateTopShopButton())
         {
-            shop.deactivateTopShopButton();
             yield return new WaitForSeconds(0.1f);
             AutotestController.screenCapture();
             yield return null;

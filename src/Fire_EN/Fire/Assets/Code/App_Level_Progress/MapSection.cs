@@ -124,13 +124,13 @@ public sealed class MapSection : MonoBehaviour {
 	// note: these positions are set at runtime after layout
 	public void moveRightEdgeTo(Vector3 position) {
 		var diff = rightEdge.position - transform.position;
-		var newPosition = position + diff;
+		var newPosition = position - diff;
 		transform.position = newPosition;
 	}
 
 	public void moveLeftEdgeTo(Vector3 position) {
 		var diff = leftEdge.position - transform.position;
-		var newPosition = position + diff;
+		var newPosition = position - diff;
 		transform.position = newPosition;
 	}
 

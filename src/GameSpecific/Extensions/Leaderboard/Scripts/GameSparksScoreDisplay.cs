@@ -19,6 +19,8 @@ public sealed class GameSparksScoreDisplay : MonoBehaviour
             return;
         }
 
+        gameObject.SetActive(true);
+
         if (rankLabel != null)
         {
             rankLabel.text = entry.Rank > 0 ? entry.Rank.ToString() : "-";

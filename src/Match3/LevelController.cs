@@ -451,7 +451,7 @@ public sealed class LevelController : SingletonMono<LevelController>
 
     public void worldDidComplete(WorldMeta world)
     {
-        this.completedWorldIDs.Add(world.worldID);
+        this.completedWorldIDs.Add(world.worldID.ToLower());
         this.saveState();
 
         NotificationServer.instance.postNotification("WorldCompleted", world);
@@ -846,7 +846,7 @@ public sealed class LevelController : SingletonMono<LevelController>
                 this.revisionCompleteCounts[levelCompleted.levelID] = 1;
             }
         }
-        else
+        else if (levelCompleted.isMainMap())
         {
             // overwrite the level if it was previously completed
             int index = levelNumber - 1;

@@ -56,9 +56,9 @@ public sealed class ProceduralBlockPool : MonoBehaviour
         {
             layout = Instantiate(prefab, transform, false);
             layout.name = prefab.name;
-            layout.gameObject.SetActive(true);
             prefabForBlock[layout] = prefab;
         }
+        layout.gameObject.SetActive(true);
 
         layout.blockType = blockType;
         layout.rowIndex = 0;

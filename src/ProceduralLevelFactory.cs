@@ -912,9 +912,10 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
 
             if (theBlock.rowIndex < rowsPresented)
             {
+                System.Action deathCallback = playerDeath;
                 AnimationHelper.playAfterDelay(this, advanceDelay, () =>
                 {
-                    theBlock.advanceOntoPlayer(advanceTime, playerDeath);
+                    theBlock.advanceOntoPlayer(advanceTime, deathCallback);
                 });
                 advanceDelay += advanceDelayTime;
             }
@@ -1291,8 +1292,20 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
 
                 for(int jj  = 0; jj < itemsToMove; jj++)
                 {
+                    BlockLayout restoredLayout = availableBlocks[jj];
+                    for (int kk = 0; kk < totalActiveRows; kk++)
+                    {
+                        rowClearCheckersActive[kk].removeBlock(restoredLayout);
+                    }
+                    restoredLayout.appearAtColumn(myStoredPosX[jj]);
+                    restoredLayout.rowIndex = rowsPresented - myStoredPosY[jj];
                     availableBlocks[jj].rowInPlayfield = myStoredPosY[jj];
                     availableBlocks[jj].columnSpawnedIn = myStoredPosX[jj];
+                    restoredLayout.controller.transform.position = worldPosition(myStoredPosX[jj], myStoredPosY[jj]);
+                    if (restoredLayout.rowIndex >= 0 && restoredLayout.rowIndex < totalActiveRows)
+                    {
+                        rowClearCheckersActive[restoredLayout.rowIndex].addBlock(restoredLayout);
+                    }
                 }
 
                 if (shuffleLoopAttempts <= shufflerLoopAttemptsBeforeBailing)

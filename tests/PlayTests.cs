@@ -59,7 +59,11 @@ public sealed class PlayTests : Scene
 			}
 			Player.play(lost == 0 ? highest : Player.lowest, Player.levelEnded);
 			won |= MenuController.panelIsShowing("GameSuccessPanel");
-			lost += MenuController.panelIsShowing("GameFailPanel") ? 1 : 0;
+			if (MenuController.panelIsShowing("GameFailPanel"))
+			{
+				lost++;
+				Assert.StartsWith("Character_Death", Object.FindObjectOfType<CharacterAnimator>().animatorController.currentState);
+			}
 			Assert.Equal(lives - lost, LifeController.instance.livesLeft);
 		}
 		Assert.True(won && lost > 0);

@@ -318,7 +318,7 @@ public sealed class AutotestScriptController : SingletonMono<AutotestScriptContr
 		if (!hasBooted)
 			this.bootstrap ();
 
-		if (testCount > maxTestCount)
+		if (testCount >= maxTestCount)
 		{
 			MDebug.LogGreen("ENDING SCRIPTED TESTING");
 			MDebug.LogGreen("MAX TEST COUNT: " + maxTestCount);

@@ -116,7 +116,7 @@ using UnityEngine;
 
    public string numberExponent()
    {
-      int maxExponent = numberTuples.Count - 2;
+      int maxExponent = (numberTuples.Count - 1) * 3;
       return "x10e" + maxExponent;
    }
 

@@ -13,7 +13,7 @@ public sealed class LevelEditorLevelExporter
 
         if(trim == true)
         {
-            LevelEditorProblemFinder.trimLevelSets(theLevel, 3);
+            LevelEditorProblemFinder.trimLevelSets(cloned, 3);
         }
 
         StringBuilder theBuilder = new StringBuilder(50);
@@ -143,7 +143,7 @@ public sealed class LevelEditorSummary
         mcs.Remove("none");
         foreach (string mech in mcs)
         {
-            if(mech == "spinner" || mech == "powerUp" || mech == "direction")
+            if(mech == "spinner" || mech == "powerup" || mech == "direction")
             {
                 mods.Add(mech);
             }

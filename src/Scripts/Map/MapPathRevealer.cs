@@ -124,7 +124,7 @@ public sealed class MapPathRevealer : MonoBehaviour
 			        }
 		        }
 
-		        if (nodesToEnable.Count > 1) 
+		        if (nodesToEnable.Count > 0) 
 		        { 
 			        for (var nodeIndex = 0; nodeIndex < nodesToEnable.Count; ++nodeIndex) 
 			        {

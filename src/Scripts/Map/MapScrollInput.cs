@@ -282,7 +282,7 @@ public sealed class MapScrollInput : MonoBehaviour, IBeginDragHandler, IDragHand
 
         centerScroller.objectToPutInCenter = objectToPutInCenter;
 
-        centerScroller.centerPoint = transform;
+        centerScroller.centerPoint = centerPoint;
 
         centerScroller.setDirection(true);
 

@@ -37,6 +37,7 @@ public sealed class SimpleAnimationMoveToPositionWithCurveType : SimpleAnimation
 		}
 		currentDirectionForward = forward;
 		animationCurveToUse = SingletonMono<AnimationHelper>.instance.curveWithType(forwardMovementCurve);
+		offsetCached = false;
 		if (!forward && playsReverse)
 		{
 			animationCurveToUse = SingletonMono<AnimationHelper>.instance.curveWithType(reverseMovementCurve);

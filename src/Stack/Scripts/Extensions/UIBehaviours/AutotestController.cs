@@ -186,7 +186,7 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 						SystemLanguage systemLanguage = LocalizationController.systemLanguageFromString(text);
 						SingletonMono<LocalizationController>.instance.setLanguage(systemLanguage, false);
 				}
-				bool unfoundLogsError = MathfExtensions.parseBool(findCommandArg("-showLocErrors", "NO"), false);
+				bool unfoundLogsError = MathfExtensions.parseBool(findCommandArg("showLocErrors", "NO"), false);
 				SingletonMono<LocalizationController>.instance.unfoundLogsError = unfoundLogsError;
 				string text2 = findCommandArg("visionType", "none");
 				if (!string.Equals(text2, "none", StringComparison.OrdinalIgnoreCase))

@@ -117,7 +117,7 @@ public sealed class MTimer {
     {
         elapsed += deltaTime;
 
-        if (elapsed < effectiveDuration)
+        if (elapsed < effectiveDuration || effectiveDuration <= 0)
         {
             return;
         }

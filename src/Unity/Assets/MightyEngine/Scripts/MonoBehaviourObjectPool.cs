@@ -159,9 +159,9 @@ public sealed class MonoBehaviourObjectPool
 
 		foreach( var pair in activeItems)
 		{
-			for ( int i = 0; i < pair.Value.Count; i++)
+			for ( int i = pair.Value.Count - 1; i >= 0; i--)
 			{
-				enqueuePoolItem(pair.Value[i]);
+				returnObject(pair.Value[i]);
 			}
 		}
 
@@ -177,9 +177,9 @@ public sealed class MonoBehaviourObjectPool
 
         foreach (var pair in activeItems)
         {
-            for (int i = 0; i < pair.Value.Count; i++)
+            for (int i = pair.Value.Count - 1; i >= 0; i--)
             {
-                if (pair.Value[i].gameObject.activeSelf)
+                if (!pair.Value[i].gameObject.activeSelf)
                 {
                     returnObject(pair.Value[i]);
                 }

@@ -25,7 +25,7 @@ public sealed class ObjectFactory : SingletonMono<ObjectFactory> {
             {
                 if (listOfPrefabs[i].name.ToLower() == objectKey.ToLower())
                 {
-                    GameObject prefab = prefabWithName(objectKey);
+                    GameObject prefab = listOfPrefabs[i];
                     GameObject returnValue = (GameObject)GameObject.Instantiate(prefab);
                     returnValue.name = prefab.name;
                     returnValue.SetActive(true);

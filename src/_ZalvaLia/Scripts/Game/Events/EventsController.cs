@@ -189,6 +189,8 @@ public sealed class EventsController : SingletonMono<EventsController>
             if (!string.Equals(timedEvents[i].eventId, theEvent.eventId,StringComparison.OrdinalIgnoreCase))
                 continue;
             
+            dailyChallengeEvents.Remove(timedEvents[i]);
+            dailySeededEvents.Remove(timedEvents[i]);
             timedEvents.RemoveAt(i);
             break;
         }

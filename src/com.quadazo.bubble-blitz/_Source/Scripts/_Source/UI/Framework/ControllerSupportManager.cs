@@ -231,7 +231,7 @@ public sealed class ControllerSupportManager : SingletonMono<ControllerSupportMa
 			}
 			else if (PlayerActions.LastInputType == BindingSourceType.MouseBindingSource)
 			{
-				newInputType = InputType.Touch;
+				newInputType = InputType.Mouse;
 			}
 			else if (PlayerActions.LastInputType == BindingSourceType.DeviceBindingSource)
 			{

@@ -148,6 +148,12 @@ public sealed class StarChestDisplay : MonoBehaviour
 		{
 			// daily challenges don't grant stars.
 			UpdateDisplay(starCountBeforeAward + starsToAward, true);
+
+			if (completion != null)
+			{
+				completion.Invoke(false);
+			}
+
 			yield break;
 		}
 		

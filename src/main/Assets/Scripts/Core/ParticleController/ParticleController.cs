@@ -318,6 +318,11 @@ public sealed class ParticleController : SingletonMono<ParticleController>
             return null;
         }
 
+        if (SingletonMono<ParticleController>.instance.setUpEvent(particleKey) == null)
+        {
+            return null;
+        }
+
         UIParticleCamera theCam = SingletonMono<ParticleController>.instance.nextUIParticleCamera();
         theCam.prepareForParticles(particleDestinationImage);
         string poolID = SingletonMono<ParticleController>.instance.playParticleEventAtSource(particleKey, theCam.centerSource, 0, 

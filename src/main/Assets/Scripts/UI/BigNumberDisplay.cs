@@ -69,7 +69,11 @@ public sealed class BigNumberDisplay : MonoBehaviour
 
         if (valueLabel != null)
         {
-            valueLabel.text = valueLabelAlone.text = fldToString.digits();
+            valueLabel.text = fldToString.digits();
+            if (valueLabelAlone != null)
+            {
+                valueLabelAlone.text = valueLabel.text;
+            }
         }
         if (numberNameLabel != null)
         {

@@ -202,7 +202,9 @@ public sealed class BallLauncher : MonoBehaviour {
 
     private void cleanUpCapturedBalls() {
         for (int i = 0; i < capturedBalls.Count; i++) {
-            poolQueue.Enqueue(capturedBalls[i]);
+            if (!poolQueue.Contains(capturedBalls[i])) {
+                poolQueue.Enqueue(capturedBalls[i]);
+            }
             capturedBalls[i].goToThePool();
         }
 

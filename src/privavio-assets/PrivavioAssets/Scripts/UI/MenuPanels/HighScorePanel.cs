@@ -25,8 +25,10 @@ public class HighScorePanel : MonoBehaviour {
 	SVGAsset svgToShow;
 
 	public static void showHighScoreShare(int score, int levelNumber, Action completion = null) {
-		if (!EnvironmentController.boolForKey("enable high score share popup") && completion != null) {
-			completion();
+		if (!EnvironmentController.boolForKey("enable high score share popup")) {
+			if (completion != null) {
+				completion();
+			}
 			return;
 		}
 		var data = new Dictionary<string, object>();

@@ -43,7 +43,7 @@ public sealed class CraftingPatternComparer : IComparer<CraftingPattern>
 				return 1;
 			}
 			bool flag = x.rarity <= y.rarity;
-			return (!flag) ? 1 : -1;
+			return (x.rarity == y.rarity) ? 0 : ((!flag) ? 1 : -1);
 		}
 	}
 }

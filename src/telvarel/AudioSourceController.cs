@@ -39,6 +39,7 @@ public sealed class AudioSourceController : MonoBehaviour
 	{
 		if (mySource.isPlaying)
 		{
+			StopAllCoroutines();
 			AnimationHelper.lerpMe(this, time, (lerpValue) =>
 			{
 				mySource.volume = Mathf.Lerp(VolumeAtFull, finalVolume, lerpValue);
@@ -59,6 +60,7 @@ public sealed class AudioSourceController : MonoBehaviour
 	{
 		if (mySource.isPlaying)
 		{
+			StopAllCoroutines();
 			// add a little wind down time to the duck
 			float startVolume = mySource.volume;
 			AnimationHelper.lerpMe(this, time, (lerpValue) =>

@@ -21,6 +21,7 @@ public static class MetaScene
 		make("ShareController", root.transform).AddComponent<ShareController>();
 		ShareCamera share = make("ShareCamera", root.transform).AddComponent<ShareCamera>();
 		share.theCamera = share.gameObject.AddComponent<Camera>();
+		share.theCamera.orthographic = true;
 		share.theCamera.orthographicSize = 5f;
 		RectTransform canvas = rect("ShareCanvas", share.transform, 1024f);
 		canvas.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;

@@ -12,6 +12,7 @@ namespace UnityEngine
         [SerializeField] RenderTexture m_TargetTexture;
         float fixedAspect = -1f;
 
+        public bool orthographic { get; set; }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }

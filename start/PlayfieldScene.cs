@@ -36,6 +36,7 @@ public static class PlayfieldScene
 
 		Camera camera = make("GameCamera", root).AddComponent<Camera>();
 		camera.transform.localPosition = new Vector3(0f, 0f, -10f);
+		camera.orthographic = true;
 		camera.orthographicSize = 16f;
 		camera.gameObject.AddComponent<GameCamera>().theCamera = camera;
 

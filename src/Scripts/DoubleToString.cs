@@ -94,7 +94,7 @@ using UnityEngine;
       if (tuple < 100)
          numberTuples.Add (nonZeroLeadTuples[tuple]);
       else
-         numberTuples.Add(allTuples[(int)tuple]);
+         numberTuples.Add(allTuples[tuple]);
    }
 
    void addTuple (double theNumber)

@@ -19,16 +19,16 @@ public sealed class SVGDigitDisplay : MonoBehaviour
 
 	public void setNumber(int theNumber)
 	{
-		int num = theNumber;
+		int remaining = theNumber;
 		if (theNumber > 999)
 		{
-			num = 999;
+			remaining = 999;
 		}
 		if (theNumber < 0)
 		{
-			num = 0;
+			remaining = 0;
 		}
-		if (num == 0)
+		if (remaining == 0)
 		{
 			svgHundreds.gameObject.SetActive(false);
 			svgTens.gameObject.SetActive(false);
@@ -37,8 +37,8 @@ public sealed class SVGDigitDisplay : MonoBehaviour
 		}
 		if (theNumber >= 100)
 		{
-			int digit = num / 100;
-			num -= digit * 100;
+			int digit = remaining / 100;
+			remaining -= digit * 100;
 			svgHundreds.gameObject.SetActive(true);
 			setDigit(svgHundreds, digit);
 		}
@@ -48,18 +48,18 @@ public sealed class SVGDigitDisplay : MonoBehaviour
 		}
 		if (theNumber >= 10)
 		{
-			int num2 = num / 10;
-			num -= num2 * 10;
+			int tensDigit = remaining / 10;
+			remaining -= tensDigit * 10;
 			svgTens.gameObject.SetActive(true);
-			setDigit(svgTens, num2);
+			setDigit(svgTens, tensDigit);
 		}
 		else
 		{
 			svgTens.gameObject.SetActive(false);
 		}
-		int num3 = num;
+		int onesDigit = remaining;
 		svgOnes.gameObject.SetActive(true);
-		setDigit(svgOnes, num3);
+		setDigit(svgOnes, onesDigit);
 	}
 
 	private void setDigit(SVGRenderer renderer, int digit)

@@ -29,28 +29,28 @@ public sealed class SVGSizer2D : MonoBehaviour
 		}
 		Vector3 eulerAngles = myTransform.eulerAngles;
 		myTransform.eulerAngles = Vector3.zero;
-		Vector3 one = Vector3.one;
-		myTransform.localScale = one;
+		Vector3 scale = Vector3.one;
+		myTransform.localScale = scale;
 		Bounds bounds = theSVG.meshRenderer.bounds;
-		float num = height / bounds.size.y;
-		float num2 = width / bounds.size.x;
+		float heightScale = height / bounds.size.y;
+		float widthScale = width / bounds.size.x;
 		if (preserveAspect)
 		{
 			if (bounds.size.x <= bounds.size.y)
 			{
-				one *= num;
+				scale *= heightScale;
 			}
 			else
 			{
-				one *= num2;
+				scale *= widthScale;
 			}
 		}
 		else
 		{
-			one.x *= num2;
-			one.y *= num;
+			scale.x *= widthScale;
+			scale.y *= heightScale;
 		}
-		myTransform.localScale = one;
+		myTransform.localScale = scale;
 		myTransform.eulerAngles = eulerAngles;
 	}
 }

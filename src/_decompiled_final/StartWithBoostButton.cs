@@ -84,14 +84,14 @@ public sealed class StartWithBoostButton : MonoBehaviour
 		}
 		if (theTypes.Contains(boostType))
 		{
-			bool flag = EnvironmentController.boolForKey("boost recommendations are icons", false);
+			bool showAsIcon = EnvironmentController.boolForKey("boost recommendations are icons", false);
 			if ((UnityEngine.Object)recommendedParent != null)
 			{
-				recommendedParent.SetActive(!flag);
+				recommendedParent.SetActive(!showAsIcon);
 			}
 			if ((UnityEngine.Object)recommendedIconParent != null)
 			{
-				recommendedIconParent.SetActive(flag);
+				recommendedIconParent.SetActive(showAsIcon);
 			}
 		}
 		else
@@ -237,16 +237,16 @@ public sealed class StartWithBoostButton : MonoBehaviour
 		countLabel.gameObject.SetActive(false);
 		AnimationHelper.lerpMe(this, toggleAnimationTime, delegate(float lerpValue)
 		{
-			Vector3 one = Vector3.one;
-			one *= SingletonMono<AnimationHelper>.instance.curveWithType(toggleTickOnCurve).Evaluate(lerpValue);
-			toggledOnTick.transform.localScale = one;
+			Vector3 tickScale = Vector3.one;
+			tickScale *= SingletonMono<AnimationHelper>.instance.curveWithType(toggleTickOnCurve).Evaluate(lerpValue);
+			toggledOnTick.transform.localScale = tickScale;
 			if ((UnityEngine.Object)glow != null)
 			{
-				glow.transform.localScale = one;
+				glow.transform.localScale = tickScale;
 			}
-			Vector3 one2 = Vector3.one;
-			one2 *= SingletonMono<AnimationHelper>.instance.curveWithType(iconPopCurve).Evaluate(lerpValue);
-			icon.transform.localScale = one2;
+			Vector3 iconScale = Vector3.one;
+			iconScale *= SingletonMono<AnimationHelper>.instance.curveWithType(iconPopCurve).Evaluate(lerpValue);
+			icon.transform.localScale = iconScale;
 		}, delegate
 		{
 			if (isToggledOn)
@@ -274,9 +274,9 @@ public sealed class StartWithBoostButton : MonoBehaviour
 		icon.transform.localScale = Vector3.one;
 		AnimationHelper.lerpMe(this, toggleAnimationTime * 0.25f, delegate(float lerpValue)
 		{
-			Vector3 one = Vector3.one;
-			one *= SingletonMono<AnimationHelper>.instance.curveWithType(toggleTickOffCurve).Evaluate(lerpValue);
-			toggledOnTick.transform.localScale = one;
+			Vector3 tickScale = Vector3.one;
+			tickScale *= SingletonMono<AnimationHelper>.instance.curveWithType(toggleTickOffCurve).Evaluate(lerpValue);
+			toggledOnTick.transform.localScale = tickScale;
 		}, delegate
 		{
 			countLabel.gameObject.SetActive(true);

@@ -24,8 +24,8 @@ public sealed class ThreeStageEventBuyInPanel : MonoBehaviour
 
 	public void panelWillMoveIn()
 	{
-		int num = EnvironmentController.intForKey("three stage event entry coin cost");
-		coinCost.text = num.ToString();
+		int entryCoinCost = EnvironmentController.intForKey("three stage event entry coin cost");
+		coinCost.text = entryCoinCost.ToString();
 		StartCoroutine(updateDisplay());
 		progressBar.updateDisplay(false, null, null);
 	}
@@ -53,8 +53,8 @@ public sealed class ThreeStageEventBuyInPanel : MonoBehaviour
 
 	private void trySpendCoins(bool isReturningFromShop = false)
 	{
-		int num = EnvironmentController.intForKey("three stage event entry coin cost");
-		if (SingletonMono<PlaytimeOverseer>.instance.useCoins(num))
+		int entryCoinCost = EnvironmentController.intForKey("three stage event entry coin cost");
+		if (SingletonMono<PlaytimeOverseer>.instance.useCoins(entryCoinCost))
 		{
 			MenuController.popUI();
 			myEvent.playerDidPayEntryFee();

@@ -52,15 +52,15 @@ public sealed class LoadEventTestGrid : MonoBehaviour
 	private void showEvents()
 	{
 		buttonPool.reset();
-		List<string> list = SingletonMono<EventsController>.instance.allEventIds();
-		for (int i = 0; i < list.Count; i++)
+		List<string> eventIds = SingletonMono<EventsController>.instance.allEventIds();
+		for (int i = 0; i < eventIds.Count; i++)
 		{
-			LoadEventTestButton loadEventTestButton = buttonPool.nextItem();
-			loadEventTestButton.showThing(list[i]);
-			loadEventTestButton.transform.SetAsLastSibling();
-			LoadEventTestButton loadEventTestButton2 = buttonPool.nextItem();
-			loadEventTestButton2.showThingActivation(list[i]);
-			loadEventTestButton2.transform.SetAsLastSibling();
+			LoadEventTestButton eventButton = buttonPool.nextItem();
+			eventButton.showThing(eventIds[i]);
+			eventButton.transform.SetAsLastSibling();
+			LoadEventTestButton activationButton = buttonPool.nextItem();
+			activationButton.showThingActivation(eventIds[i]);
+			activationButton.transform.SetAsLastSibling();
 		}
 	}
 
@@ -73,15 +73,15 @@ public sealed class LoadEventTestGrid : MonoBehaviour
 		{
 			return;
 		}
-		int num = 1;
-		string levelID = LevelMeta.compoundLevelID(num, null, timedEventMeta.eventIdForLevelConfig);
+		int levelNumber = 1;
+		string levelID = LevelMeta.compoundLevelID(levelNumber, null, timedEventMeta.eventIdForLevelConfig);
 		while (SingletonMono<LevelController>.instance.levelWithNameExists(levelID))
 		{
 			LoadEventTestButton loadEventTestButton = buttonPool.nextItem();
-			loadEventTestButton.showThingLevel(LevelMeta.compoundLevelID(num, null, timedEventMeta.eventId));
+			loadEventTestButton.showThingLevel(LevelMeta.compoundLevelID(levelNumber, null, timedEventMeta.eventId));
 			loadEventTestButton.transform.SetAsLastSibling();
-			num++;
-			levelID = LevelMeta.compoundLevelID(num, null, timedEventMeta.eventIdForLevelConfig);
+			levelNumber++;
+			levelID = LevelMeta.compoundLevelID(levelNumber, null, timedEventMeta.eventIdForLevelConfig);
 		}
 	}
 }

@@ -92,12 +92,12 @@ public sealed class MapAvatar : MonoBehaviour
 
 	private void MapSectionsUpdated()
 	{
-		int num = SingletonMono<LevelController>.instance.highestLevelUnlocked();
-		if (highestLevelButton == null && num == 2)
+		int highestLevel = SingletonMono<LevelController>.instance.highestLevelUnlocked();
+		if (highestLevelButton == null && highestLevel == 2)
 		{
 			return;
 		}
-		if (highestLevelButton != null && num != lastLevelId)
+		if (highestLevelButton != null && highestLevel != lastLevelId)
 		{
 			return;
 		}
@@ -111,7 +111,7 @@ public sealed class MapAvatar : MonoBehaviour
 		StopAllCoroutines();
 		avatar.gameObject.SetActive(true);
 		isTravelling = false;
-		lastLevelId = num;
+		lastLevelId = highestLevel;
 		lastLevelButton = highestLevelButton;
 		targetTransform = highestLevelButton.transform;
 		NotificationServer.instance.postNotification("MapAvatarHasStopped");
@@ -191,7 +191,7 @@ public sealed class MapAvatar : MonoBehaviour
 
 	public void avatarWasPressed()
 	{
-		GameObject gameObject = highLevelButton();
-		gameObject.SendMessage("levelButtonWasPressed", SendMessageOptions.DontRequireReceiver);
+		GameObject highestButton = highLevelButton();
+		highestButton.SendMessage("levelButtonWasPressed", SendMessageOptions.DontRequireReceiver);
 	}
 }

@@ -77,14 +77,14 @@ public sealed class ThreeStageEventStart : MonoBehaviour
 				SingletonMono<PlaytimeOverseer>.instance.addStartBoost(boostButtons[i].boostType);
 			}
 		}
-		string text = EnvironmentController.stringForKey("three stage event map");
-		int num = myEvent.threeStageProgress();
-		num++;
-		string keyName = "three stage event level " + num;
+		string mapName = EnvironmentController.stringForKey("three stage event map");
+		int stageNumber = myEvent.threeStageProgress();
+		stageNumber++;
+		string keyName = "three stage event level " + stageNumber;
 		myEvent.markEventDirty();
-		int num2 = EnvironmentController.intForKey(keyName, 0);
-		MDebug.LogPink("load level: " + text + " " + num2);
-		MapPanel.tryStartLevel(num2, null, text);
+		int levelNumber = EnvironmentController.intForKey(keyName, 0);
+		MDebug.LogPink("load level: " + mapName + " " + levelNumber);
+		MapPanel.tryStartLevel(levelNumber, null, mapName);
 		NotificationServer.instance.postNotification("turnOnDiscoPartyEffects");
 	}
 

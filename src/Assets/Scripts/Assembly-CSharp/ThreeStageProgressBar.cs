@@ -30,16 +30,16 @@ public sealed class ThreeStageProgressBar : MonoBehaviour
 		if (!(blinkyBar == null))
 		{
 			StopAllCoroutines();
-			int num = EventsController.threeStageProgress();
-			if (num > 2)
+			int stageProgress = EventsController.threeStageProgress();
+			if (stageProgress > 2)
 			{
 				updateBlinkyAmount(0f);
 			}
-			else if (num == 2)
+			else if (stageProgress == 2)
 			{
 				animateBlinkyBar(stage2Fill, 1f, 0.65f);
 			}
-			else if (num == 1)
+			else if (stageProgress == 1)
 			{
 				animateBlinkyBar(stage1Fill, stage2Fill, 0.65f);
 			}
@@ -184,7 +184,7 @@ public sealed class ThreeStageProgressBar : MonoBehaviour
 
 	private void updateColourAmount(float alpha)
 	{
-		Vector3 vector = Vector3.Lerp(Vector3.Lerp(originalFillColorRGB, Vector3.one, 0.75f), originalFillColorRGB, alpha);
-		fillBar.color = new Color(vector.x, vector.y, vector.z);
+		Vector3 fillColorRGB = Vector3.Lerp(Vector3.Lerp(originalFillColorRGB, Vector3.one, 0.75f), originalFillColorRGB, alpha);
+		fillBar.color = new Color(fillColorRGB.x, fillColorRGB.y, fillColorRGB.z);
 	}
 }

@@ -166,12 +166,12 @@ public sealed class LevelButton : MonoBehaviour
         }
     }
 
-    public void setLevelNumber(int num)
+    public void setLevelNumber(int newLevelNumber)
     {
-        this.levelNumber = num;
-        this.levelNumberLabel.text = num.ToString();
+        this.levelNumber = newLevelNumber;
+        this.levelNumberLabel.text = newLevelNumber.ToString();
         
-        this.name = "LevelButton-[" + num + "]";
+        this.name = "LevelButton-[" + newLevelNumber + "]";
         this.levelNumberLabelLocked.text = levelNumberLabel.text;
         this.theButton.name = this.name;
     }

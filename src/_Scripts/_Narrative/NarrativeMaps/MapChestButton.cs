@@ -40,17 +40,17 @@ public sealed class MapChestButton : NarrativeMapButton
 			theButton = buttonIcon.GetComponent<UnityEngine.UI.Button>();
 			theButton.name = base.name;
 		}
-		bool flag = true;
+		bool chestIsOpen = true;
 		NarrativeHolder narrativeHolder = SingletonMono<NarrativeController>.instance.mapChestForLevel(unlockAfterLevel, SingletonMono<MapController>.instance.mapID());
 		if (narrativeHolder != null)
 		{
-			flag = narrativeHolder.narrativeHasBeenSeen();
+			chestIsOpen = narrativeHolder.narrativeHasBeenSeen();
 		}
-		showChest(flag, isUnlocked);
-		bool flag2 = isUnlocked && !flag;
-		theButton.enabled = flag2;
-		buttonIcon.SetActive(flag2);
-		buttonDisabledIcon.SetActive(!flag2);
+		showChest(chestIsOpen, isUnlocked);
+		bool canOpenChest = isUnlocked && !chestIsOpen;
+		theButton.enabled = canOpenChest;
+		buttonIcon.SetActive(canOpenChest);
+		buttonDisabledIcon.SetActive(!canOpenChest);
 	}
 
 	private void showChest(bool isOpen, bool isUnlocked)

@@ -13,8 +13,8 @@ public sealed class BottomBar : SingletonMono<BottomBar>
 	{
 		if (EnvironmentController.boolForKey("depth meter enabled", false))
 		{
-			float num = (float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height;
-			if (num > 0.7f)
+			float aspectRatio = (float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height;
+			if (aspectRatio > 0.7f)
 			{
 				SingletonMono<BottomBar>.instance.depthMeter = SingletonMono<BottomBar>.instance.depthMeterVert;
 				SingletonMono<BottomBar>.instance.depthMeterHoriz.transform.parent.gameObject.SetActive(false);
@@ -303,20 +303,20 @@ public sealed class BottomBar : SingletonMono<BottomBar>
 
 	private void bootGameButtons()
 	{
-		int num = this.powerupButtons.Length;
-		for (int i = 0; i < num; i++)
+		int buttonCount = this.powerupButtons.Length;
+		for (int i = 0; i < buttonCount; i++)
 		{
-			bool flag = this.powerupButtons[i].boot();
-			if (!flag)
+			bool didBoot = this.powerupButtons[i].boot();
+			if (!didBoot)
 			{
 				return;
 			}
 		}
-		List<PlayerPowerupButton> list = new List<PlayerPowerupButton>(this.powerupButtons);
-		list.Sort((PlayerPowerupButton a, PlayerPowerupButton b) => a.myPowerup.levelUnlocked.CompareTo(b.myPowerup.levelUnlocked));
-		for (int j = 0; j < num; j++)
+		List<PlayerPowerupButton> sortedButtons = new List<PlayerPowerupButton>(this.powerupButtons);
+		sortedButtons.Sort((PlayerPowerupButton a, PlayerPowerupButton b) => a.myPowerup.levelUnlocked.CompareTo(b.myPowerup.levelUnlocked));
+		for (int j = 0; j < buttonCount; j++)
 		{
-			list[j].transform.SetSiblingIndex(j + 1);
+			sortedButtons[j].transform.SetSiblingIndex(j + 1);
 		}
 		this.hasBootedGameButtons = true;
 	}
@@ -416,22 +416,22 @@ public sealed class BottomBar : SingletonMono<BottomBar>
 		this.animatorToIndexMapping = new Dictionary<SimpleAnimator, int>();
 		SingletonMono<BottomBar>.instance.navIsShowing = false;
 		SingletonMono<BottomBar>.instance.bottomNavAnimator.moveToFront();
-		Button component = this.shopButtonAnimator.GetComponentsInParent<Button>(true)[0];
-		this.navButtons.Add(component);
-		Button component2 = this.mapButtonAnimator.GetComponentsInParent<Button>(true)[0];
-		this.navButtons.Add(component2);
-		Button component3 = this.progressButtonAnimator.GetComponentsInParent<Button>(true)[0];
-		this.navButtons.Add(component3);
-		Button component4 = this.eventsButtonAnimator.GetComponentsInParent<Button>(true)[0];
-		this.navButtons.Add(component4);
-		Button component5 = this.craftingButtonAnimator.GetComponentsInParent<Button>(true)[0];
-		this.navButtons.Add(component5);
+		Button shopNavButton = this.shopButtonAnimator.GetComponentsInParent<Button>(true)[0];
+		this.navButtons.Add(shopNavButton);
+		Button mapNavButton = this.mapButtonAnimator.GetComponentsInParent<Button>(true)[0];
+		this.navButtons.Add(mapNavButton);
+		Button progressNavButton = this.progressButtonAnimator.GetComponentsInParent<Button>(true)[0];
+		this.navButtons.Add(progressNavButton);
+		Button eventsNavButton = this.eventsButtonAnimator.GetComponentsInParent<Button>(true)[0];
+		this.navButtons.Add(eventsNavButton);
+		Button craftingNavButton = this.craftingButtonAnimator.GetComponentsInParent<Button>(true)[0];
+		this.navButtons.Add(craftingNavButton);
 		this.navButtons.Sort((Button b1, Button b2) => b1.transform.GetSiblingIndex().CompareTo(b2.transform.GetSiblingIndex()));
-		this.animatorToIndexMapping.Add(this.shopButtonAnimator, this.navButtons.IndexOf(component));
-		this.animatorToIndexMapping.Add(this.mapButtonAnimator, this.navButtons.IndexOf(component2));
-		this.animatorToIndexMapping.Add(this.progressButtonAnimator, this.navButtons.IndexOf(component3));
-		this.animatorToIndexMapping.Add(this.eventsButtonAnimator, this.navButtons.IndexOf(component4));
-		this.animatorToIndexMapping.Add(this.craftingButtonAnimator, this.navButtons.IndexOf(component5));
+		this.animatorToIndexMapping.Add(this.shopButtonAnimator, this.navButtons.IndexOf(shopNavButton));
+		this.animatorToIndexMapping.Add(this.mapButtonAnimator, this.navButtons.IndexOf(mapNavButton));
+		this.animatorToIndexMapping.Add(this.progressButtonAnimator, this.navButtons.IndexOf(progressNavButton));
+		this.animatorToIndexMapping.Add(this.eventsButtonAnimator, this.navButtons.IndexOf(eventsNavButton));
+		this.animatorToIndexMapping.Add(this.craftingButtonAnimator, this.navButtons.IndexOf(craftingNavButton));
 	}
 
 	public void animateMapButton()
@@ -479,8 +479,8 @@ public sealed class BottomBar : SingletonMono<BottomBar>
 
 	public void activeMapButtonWasPressed()
 	{
-		int num = SingletonMono<LevelController>.instance.highestLevelUnlocked();
-		SingletonMono<MapController>.instance.scrollToLevelIndex(num, false, false);
+		int highestLevel = SingletonMono<LevelController>.instance.highestLevelUnlocked();
+		SingletonMono<MapController>.instance.scrollToLevelIndex(highestLevel, false, false);
 	}
 
 	public void mapButtonWasPressed()
@@ -573,13 +573,13 @@ public sealed class BottomBar : SingletonMono<BottomBar>
 			this.timeOfNextEventsCheck = Time.time + 1f;
 			return;
 		}
-		bool flag = SingletonMono<EventsController>.instance.eventIsActive();
-		if (flag || CloudTime.IsReady())
+		bool isEventActive = SingletonMono<EventsController>.instance.eventIsActive();
+		if (isEventActive || CloudTime.IsReady())
 		{
-			bool flag2 = true;
-			this.eventsButton.gameObject.SetActive(flag2);
+			bool showEventsButton = true;
+			this.eventsButton.gameObject.SetActive(showEventsButton);
 			this.timeOfNextEventsCheck = 3.40282347E+38f;
-			if (flag2)
+			if (showEventsButton)
 			{
 				this.eventsBadge.SetActive(this.shouldEventCalloutBadgeBeShowing());
 			}

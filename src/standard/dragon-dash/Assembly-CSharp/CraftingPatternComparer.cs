@@ -42,8 +42,8 @@ public sealed class CraftingPatternComparer : IComparer<CraftingPattern>
 			{
 				return 1;
 			}
-			bool flag = x.rarity <= y.rarity;
-			return (x.rarity == y.rarity) ? 0 : ((!flag) ? 1 : -1);
+			bool xHasLowerRarity = x.rarity <= y.rarity;
+			return (x.rarity == y.rarity) ? 0 : ((!xHasLowerRarity) ? 1 : -1);
 		}
 	}
 }

@@ -278,10 +278,10 @@ public sealed class Physics2DBall : MonoBehaviour
 			{
 				if (this.hasMadeMovementCheck)
 				{
-					float num = Vector3.Distance(base.transform.position, this.prevBouncePosition);
-					if (num < SingletonMono<PlaytimeOverseer>.instance.levelBuilder.blockSize)
+					float distanceSinceLastBounce = Vector3.Distance(base.transform.position, this.prevBouncePosition);
+					if (distanceSinceLastBounce < SingletonMono<PlaytimeOverseer>.instance.levelBuilder.blockSize)
 					{
-						MDebug.LogError(string.Format("[Physics2DBall] piffle travelled less than a block size [{0}] since last bounce. bounce count = [{1}] Returning the ball now", num, this._bounceCount), null);
+						MDebug.LogError(string.Format("[Physics2DBall] piffle travelled less than a block size [{0}] since last bounce. bounce count = [{1}] Returning the ball now", distanceSinceLastBounce, this._bounceCount), null);
 						SingletonMono<PlaytimeOverseer>.instance.returnRogueBall(this);
 					}
 				}
@@ -299,10 +299,10 @@ public sealed class Physics2DBall : MonoBehaviour
 		}
 		this.scalar.localScale = Vector3.one;
 		this.scalarBounceScaleXY.SetInitialScale(Vector3.one);
-		BlockController componentInParent = collisionObject.transform.GetComponentInParent<BlockController>();
+		BlockController hitBlock = collisionObject.transform.GetComponentInParent<BlockController>();
 		if (this.BallType == BallType.super)
 		{
-			if (componentInParent != null)
+			if (hitBlock != null)
 			{
 				this.piffleBallEffectAnimator.SetTrigger("superPiffleHit");
 			}
@@ -380,9 +380,9 @@ public sealed class Physics2DBall : MonoBehaviour
 		{
 			return;
 		}
-		float num = (base.transform.position.y - this.lastY) / Time.deltaTime;
+		float yVelocity = (base.transform.position.y - this.lastY) / Time.deltaTime;
 		this.lastY = base.transform.position.y;
-		this.lastYVelo = Mathf.Lerp(this.lastYVelo, num, 0.1f);
+		this.lastYVelo = Mathf.Lerp(this.lastYVelo, yVelocity, 0.1f);
 		if (Mathf.Abs(this.lastYVelo) < 0.01f)
 		{
 			this.velocityCountdown -= Time.deltaTime;
@@ -444,8 +444,8 @@ public sealed class Physics2DBall : MonoBehaviour
 		{
 			this.rotateScalarTowardsDirection();
 		}
-		float num2 = Mathf.Abs(base.transform.position.x + base.transform.position.y);
-		if (num2 > 30f)
+		float positionSum = Mathf.Abs(base.transform.position.x + base.transform.position.y);
+		if (positionSum > 30f)
 		{
 			SingletonMono<PlaytimeOverseer>.instance.returnRogueBall(this);
 		}
@@ -453,10 +453,10 @@ public sealed class Physics2DBall : MonoBehaviour
 
 	private void rotateScalarTowardsDirection()
 	{
-		Vector3 vector = this.myRigidBody.velocity.normalized;
-		vector.z = 0f;
-		float d = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
-		this.scalar.rotation = Quaternion.Euler(0f, 0f, d - 90f);
+		Vector3 direction = this.myRigidBody.velocity.normalized;
+		direction.z = 0f;
+		float angleDegrees = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+		this.scalar.rotation = Quaternion.Euler(0f, 0f, angleDegrees - 90f);
 	}
 
 	public bool hasAccelerated()
@@ -534,9 +534,9 @@ public sealed class Physics2DBall : MonoBehaviour
 
 	public void pauseBalls(object note)
 	{
-		bool flag = (bool)note;
-		this.ballIsPaused = flag;
-		if (flag)
+		bool isPaused = (bool)note;
+		this.ballIsPaused = isPaused;
+		if (isPaused)
 		{
 			this.spin(false);
 			this.currentVelocity = this.myRigidBody.velocity;

@@ -29,14 +29,14 @@ public sealed class OptionsVideoPanel : MonoBehaviour
 	{
 		if (!Application.isEditor && !AutotestController.isTestbot())
 		{
-			int @int = PlayerPrefs.GetInt("Graphics_ResolutionWidth", Screen.width);
-			int int2 = PlayerPrefs.GetInt("Graphics_ResolutionHeight", Screen.height);
-			bool flag = PlayerPrefs.GetInt("Graphics_Fullscreen", (!Screen.fullScreen) ? 0 : 1) == 1;
-			bool flag2 = PlayerPrefs.GetInt("Graphics_VSync", 1) > 0;
-			int int3 = PlayerPrefs.GetInt("Graphics_AntiAliasing", QualitySettings.antiAliasing);
-			Screen.SetResolution(@int, int2, flag);
-			QualitySettings.vSyncCount = ((!flag2) ? 0 : 1);
-			QualitySettings.antiAliasing = int3;
+			int resolutionWidth = PlayerPrefs.GetInt("Graphics_ResolutionWidth", Screen.width);
+			int resolutionHeight = PlayerPrefs.GetInt("Graphics_ResolutionHeight", Screen.height);
+			bool isFullscreen = PlayerPrefs.GetInt("Graphics_Fullscreen", (!Screen.fullScreen) ? 0 : 1) == 1;
+			bool vSyncEnabled = PlayerPrefs.GetInt("Graphics_VSync", 1) > 0;
+			int antiAliasing = PlayerPrefs.GetInt("Graphics_AntiAliasing", QualitySettings.antiAliasing);
+			Screen.SetResolution(resolutionWidth, resolutionHeight, isFullscreen);
+			QualitySettings.vSyncCount = ((!vSyncEnabled) ? 0 : 1);
+			QualitySettings.antiAliasing = antiAliasing;
 			NotificationServer.instance.postNotification("ScreenResolutionChanged", null, null);
 		}
 	}

@@ -58,21 +58,21 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		public static void screenCapture(string context = null)
 		{
-				string text = currentPanelName();
-				string text2 = LocalizationController.languageCodeForSystemLanguage(SingletonMono<LocalizationController>.instance.currentLanguage);
-				string arg = string.Format("{0}_{1}", text2, text);
-				string text3 = SingletonMono<AutotestScriptController>.instance.currentTestID();
+				string panelName = currentPanelName();
+				string languageCode = LocalizationController.languageCodeForSystemLanguage(SingletonMono<LocalizationController>.instance.currentLanguage);
+				string captureName = string.Format("{0}_{1}", languageCode, panelName);
+				string testId = SingletonMono<AutotestScriptController>.instance.currentTestID();
 				if (context != null)
 				{
-						string arg2 = arg;
-						arg = string.Format("{0}_{1}", arg2, context);
+						string baseName = captureName;
+						captureName = string.Format("{0}_{1}", baseName, context);
 				}
-				else if (text3 != null)
+				else if (testId != null)
 				{
-						string arg3 = arg;
-						arg = string.Format("{0}_{1}", arg3, text3);
+						string baseName = captureName;
+						captureName = string.Format("{0}_{1}", baseName, testId);
 				}
-				if (SingletonMono<AutotestController>.instance.screenCaptureAction != null)SingletonMono<AutotestController>.instance.screenCaptureAction(arg.Replace(" ", "_"));
+				if (SingletonMono<AutotestController>.instance.screenCaptureAction != null)SingletonMono<AutotestController>.instance.screenCaptureAction(captureName.Replace(" ", "_"));
 		}
 
 		public static void performTestAction(AutotestAction theAction)
@@ -103,8 +103,8 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 				MWebDebug.SetGameName("Piffle");
 				if (isTestbot())
 				{
-						string text = findCommandArg("reportMemory", "NO");
-						if (MathfExtensions.parseBool(text, false))
+						string reportMemoryArg = findCommandArg("reportMemory", "NO");
+						if (MathfExtensions.parseBool(reportMemoryArg, false))
 						{
 								StartCoroutine(reportMemoryLoop());
 						}
@@ -133,12 +133,12 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		public void checkLanguage()
 		{
-				string text = findCommandArg("language", string.Empty);
-				if (text.Length == 0)
+				string languageArg = findCommandArg("language", string.Empty);
+				if (languageArg.Length == 0)
 				{
 						return;
 				}
-				SystemLanguage systemLanguage = LocalizationController.systemLanguageFromString(text);
+				SystemLanguage systemLanguage = LocalizationController.systemLanguageFromString(languageArg);
 				if (LocalizationController.isCurrentLanguage(systemLanguage))
 				{
 						return;
@@ -148,15 +148,15 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		public static string findCommandArg(string argKey, string defaultArg)
 		{
-				string text = BuildTimeConfig.runTimeArgForFlag(string.Format("-{0}", argKey), null);
-				if (text != null)
+				string runTimeArg = BuildTimeConfig.runTimeArgForFlag(string.Format("-{0}", argKey), null);
+				if (runTimeArg != null)
 				{
-						return text;
+						return runTimeArg;
 				}
-				string text2 = EnvironmentController.stringForKey(argKey, null);
-				if (text2 != null)
+				string environmentArg = EnvironmentController.stringForKey(argKey, null);
+				if (environmentArg != null)
 				{
-						return text2;
+						return environmentArg;
 				}
 				return defaultArg;
 		}
@@ -176,49 +176,49 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 				AutotestScreenCapture autotestScreenCapture = UnityEngine.Object.FindObjectOfType<AutotestScreenCapture>();
 				if (autotestScreenCapture != null)
 				{
-						float within_zeroOne = MathfExtensions.parseFloat(findCommandArg("screenCaptureScale", "0.5"), 0f);
-						autotestScreenCapture.captureResolutionScale = within_zeroOne;
+						float captureScale = MathfExtensions.parseFloat(findCommandArg("screenCaptureScale", "0.5"), 0f);
+						autotestScreenCapture.captureResolutionScale = captureScale;
 				}
 				useAssistedAiming = MathfExtensions.parseBool(findCommandArg("betterAim", "NO"), false);
-				string text = findCommandArg("language", string.Empty);
-				if (text.Length > 0)
+				string languageArg = findCommandArg("language", string.Empty);
+				if (languageArg.Length > 0)
 				{
-						SystemLanguage systemLanguage = LocalizationController.systemLanguageFromString(text);
+						SystemLanguage systemLanguage = LocalizationController.systemLanguageFromString(languageArg);
 						SingletonMono<LocalizationController>.instance.setLanguage(systemLanguage, false);
 				}
 				bool unfoundLogsError = MathfExtensions.parseBool(findCommandArg("showLocErrors", "NO"), false);
 				SingletonMono<LocalizationController>.instance.unfoundLogsError = unfoundLogsError;
-				string text2 = findCommandArg("visionType", "none");
-				if (!string.Equals(text2, "none", StringComparison.OrdinalIgnoreCase))
+				string visionTypeArg = findCommandArg("visionType", "none");
+				if (!string.Equals(visionTypeArg, "none", StringComparison.OrdinalIgnoreCase))
 				{
-						VisionType visionType = DebugColorblindButton.visionTypeFromString(text2);
+						VisionType visionType = DebugColorblindButton.visionTypeFromString(visionTypeArg);
 						PlayerPrefs.SetInt("AutotestController_lastVision", (int)visionType);
 						if ((int)visionType != 0)
 						{
 								DebugColorblindButton.setColorblindMode(visionType);
 						}
 				}
-				bool flag = MathfExtensions.parseBool(findCommandArg("rotateVisionMode", "NO"), false);
-				if (flag)
+				bool rotateVisionMode = MathfExtensions.parseBool(findCommandArg("rotateVisionMode", "NO"), false);
+				if (rotateVisionMode)
 				{
-						int num = PlayerPrefs.GetInt("AutotestController_lastVision", 4);
-						num++;
-						if (num > 3)
+						int nextVision = PlayerPrefs.GetInt("AutotestController_lastVision", 4);
+						nextVision++;
+						if (nextVision > 3)
 						{
-								num = 0;
+								nextVision = 0;
 						}
-						PlayerPrefs.SetInt("AutotestController_lastVision", num);
-						DebugColorblindButton.setColorblindMode((VisionType)num);
+						PlayerPrefs.SetInt("AutotestController_lastVision", nextVision);
+						DebugColorblindButton.setColorblindMode((VisionType)nextVision);
 				}
-				float within_zeroOne2 = MathfExtensions.parseFloat(findCommandArg("timeScale", "1"), 0f);
-				if (!Mathf.Approximately(within_zeroOne2, 1f))
+				float timeScale = MathfExtensions.parseFloat(findCommandArg("timeScale", "1"), 0f);
+				if (!Mathf.Approximately(timeScale, 1f))
 				{
-						TimeController.setNormalTimeScale(within_zeroOne2);
+						TimeController.setNormalTimeScale(timeScale);
 						TimeController.setTimeToNormal();
 				}
 				tapOnAdOffers = MathfExtensions.parseBool(findCommandArg("tapOnAds", "NO"), false);
-				string a = findCommandArg("control", "reverse");
-				if (string.Equals(a, "forward", StringComparison.OrdinalIgnoreCase))
+				string controlArg = findCommandArg("control", "reverse");
+				if (string.Equals(controlArg, "forward", StringComparison.OrdinalIgnoreCase))
 				{
 						DragInput.UseForwardControlStyle = true;
 				}
@@ -243,8 +243,8 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 		{
 				handleAnyCommandLineArgs();
 				checkForTallPhoneOverlay();
-				string text = findCommandArg("soak", "NO");
-				if (MathfExtensions.parseBool(text, false))
+				string soakArg = findCommandArg("soak", "NO");
+				if (MathfExtensions.parseBool(soakArg, false))
 				{
 						mode = AutotestMode.autoplay;
 						return;
@@ -255,15 +255,15 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		private void addReleaseBuildDisplay()
 		{
-				GameObject gameObject = new GameObject("ReleaseDisplay", new Type[]
+				GameObject releaseDisplayObject = new GameObject("ReleaseDisplay", new Type[]
 				{
 						typeof(RectTransform),
 						typeof(CanvasRenderer),
 						typeof(Text),
 						typeof(NicerOutline)
 				});
-				gameObject.layer = 5;
-				RectTransform rectTransform = gameObject.GetComponent<RectTransform>();
+				releaseDisplayObject.layer = 5;
+				RectTransform rectTransform = releaseDisplayObject.GetComponent<RectTransform>();
 				rectTransform.parent = SingletonMono<MenuController>.instance.screenSafeController.transform;
 				rectTransform.localRotation = Quaternion.identity;
 				rectTransform.localScale = Vector3.one;
@@ -273,16 +273,16 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 				rectTransform.sizeDelta = new Vector2(350f, 70f);
 				rectTransform.pivot = Vector2.zero;
 				rectTransform.SetAsLastSibling();
-				releaseDisplayText = gameObject.GetComponent<Text>();
+				releaseDisplayText = releaseDisplayObject.GetComponent<Text>();
 				releaseDisplayText.text = "RELEASE " + EnvironmentController.stringForKey("bundleVersion", null);
 				releaseDisplayText.font = SingletonMono<LocalizationController>.instance.currentLanguageFont();
 				releaseDisplayText.fontSize = 30;
 				releaseDisplayText.alignment = TextAnchor.LowerLeft;
 				releaseDisplayText.color = Color.red;
 				releaseDisplayText.raycastTarget = false;
-				NicerOutline component = gameObject.GetComponent<NicerOutline>();
-				component.effectColor = Color.black;
-				component.effectDistance = new Vector2(1.5f, -1.5f);
+				NicerOutline outline = releaseDisplayObject.GetComponent<NicerOutline>();
+				outline.effectColor = Color.black;
+				outline.effectDistance = new Vector2(1.5f, -1.5f);
 		}
 
 		private void logActionNotification(string notificationKey)
@@ -493,14 +493,14 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		public AutotestTask highestPriorityTask()
 		{
-				List<PanelMover> list = SingletonMono<MenuController>.instance.currentPanels();
-				for (int index = 0; index < list.Count; ++index)
+				List<PanelMover> panels = SingletonMono<MenuController>.instance.currentPanels();
+				for (int index = 0; index < panels.Count; ++index)
 				{
-						AutotestTask component = list[index].GetComponentInChildren<AutotestTask>();
-						if (component == null) continue;
-						GameObject gameObject = component.gameObject;
-						if (!gameObject.activeInHierarchy) continue;
-						return component;
+						AutotestTask panelTask = panels[index].GetComponentInChildren<AutotestTask>();
+						if (panelTask == null) continue;
+						GameObject taskObject = panelTask.gameObject;
+						if (!taskObject.activeInHierarchy) continue;
+						return panelTask;
 				}
 				return defaultTask;
 		}
@@ -564,12 +564,12 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		public Button getButton(string buttonName, bool logError = false)
 		{
-				string text = buttonName.ToLower();
-				Button[] array = UnityEngine.Object.FindObjectsOfType<Button>();
+				string lowerButtonName = buttonName.ToLower();
+				Button[] allButtons = UnityEngine.Object.FindObjectsOfType<Button>();
 				sameNamedButtons.Clear();
-				foreach (Button button in array)
+				foreach (Button button in allButtons)
 				{
-						if (!(button.name.ToLower() == text))
+						if (!(button.name.ToLower() == lowerButtonName))
 						{
 								continue;
 						}
@@ -587,22 +587,22 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 
 		public static List<Button> currentlyAvailableButtons(GameObject source)
 		{
-				Button[] componentsInChildren = source.GetComponentsInChildren<Button>();
-				Button[] componentsInChildren2 = SingletonMono<TopBar>.instance.GetComponentsInChildren<Button>();
-				Button[] componentsInChildren3 = SingletonMono<BottomBar>.instance.GetComponentsInChildren<Button>();
-				List<Button> list = new List<Button>(componentsInChildren.Length + componentsInChildren2.Length + componentsInChildren3.Length);
-				list.AddRange(componentsInChildren);
-				list.AddRange(componentsInChildren2);
-				list.AddRange(componentsInChildren3);
+				Button[] sourceButtons = source.GetComponentsInChildren<Button>();
+				Button[] topBarButtons = SingletonMono<TopBar>.instance.GetComponentsInChildren<Button>();
+				Button[] bottomBarButtons = SingletonMono<BottomBar>.instance.GetComponentsInChildren<Button>();
+				List<Button> buttons = new List<Button>(sourceButtons.Length + topBarButtons.Length + bottomBarButtons.Length);
+				buttons.AddRange(sourceButtons);
+				buttons.AddRange(topBarButtons);
+				buttons.AddRange(bottomBarButtons);
 				if (SingletonMono<CloseButton>.instance.closeButton.activeInHierarchy)
 				{
-						list.Add(SingletonMono<CloseButton>.instance.closeButton.GetComponent<Button>());
+						buttons.Add(SingletonMono<CloseButton>.instance.closeButton.GetComponent<Button>());
 				}
 				if (SingletonMono<CloseButton>.instance.pauseButton.activeInHierarchy)
 				{
-						list.Add(SingletonMono<CloseButton>.instance.pauseButton.GetComponent<Button>());
+						buttons.Add(SingletonMono<CloseButton>.instance.pauseButton.GetComponent<Button>());
 				}
-				return list;
+				return buttons;
 		}
 
 		public bool buttonIsShowing(string buttonName, bool checkParentCanvasGroup = false)
@@ -614,8 +614,8 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 				}
 				if (checkParentCanvasGroup)
 				{
-						CanvasGroup componentInParent = button.GetComponentInParent<CanvasGroup>();
-						if (componentInParent != null && componentInParent.alpha == 0f)
+						CanvasGroup parentCanvasGroup = button.GetComponentInParent<CanvasGroup>();
+						if (parentCanvasGroup != null && parentCanvasGroup.alpha == 0f)
 						{
 								return false;
 						}

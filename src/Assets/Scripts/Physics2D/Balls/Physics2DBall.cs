@@ -455,7 +455,7 @@ public sealed class Physics2DBall : MonoBehaviour
 	{
 		Vector3 direction = this.myRigidBody.velocity.normalized;
 		direction.z = 0f;
-		float angleDegrees = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+		float angleDegrees = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 		this.scalar.rotation = Quaternion.Euler(0f, 0f, angleDegrees - 90f);
 	}
 

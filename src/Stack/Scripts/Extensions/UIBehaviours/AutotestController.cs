@@ -64,13 +64,11 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 				string testId = SingletonMono<AutotestScriptController>.instance.currentTestID();
 				if (context != null)
 				{
-						string baseName = captureName;
-						captureName = string.Format("{0}_{1}", baseName, context);
+						captureName = string.Format("{0}_{1}", captureName, context);
 				}
 				else if (testId != null)
 				{
-						string baseName = captureName;
-						captureName = string.Format("{0}_{1}", baseName, testId);
+						captureName = string.Format("{0}_{1}", captureName, testId);
 				}
 				if (SingletonMono<AutotestController>.instance.screenCaptureAction != null)SingletonMono<AutotestController>.instance.screenCaptureAction(captureName.Replace(" ", "_"));
 		}
@@ -498,8 +496,7 @@ public sealed class AutotestController : SingletonMono<AutotestController>
 				{
 						AutotestTask panelTask = panels[index].GetComponentInChildren<AutotestTask>();
 						if (panelTask == null) continue;
-						GameObject taskObject = panelTask.gameObject;
-						if (!taskObject.activeInHierarchy) continue;
+						if (!panelTask.gameObject.activeInHierarchy) continue;
 						return panelTask;
 				}
 				return defaultTask;

@@ -134,7 +134,7 @@ public sealed class InteractionPanel : MonoBehaviour, IPointerClickHandler
             if (SingletonMono<ControllerSupportManager>.instance.PlayerActions.Fire.WasPressed == true)
             {
                 MDebug.LogError("FIX ME!!!! CONTROLLER NEEDS A FIXIN!");
-                interactionAtPoint(GameCamera.camera().WorldToScreenPoint(controllerTargetReticleInstance.transform.position));
+                interactionAtPoint(GameCamera.worldToScreenPoint(controllerTargetReticleInstance.transform.position));
             }
         }
         

@@ -252,6 +252,12 @@ public sealed class MetaJobTests : Scene
 		Assert.True(scheduled.Length >= 5);
 		Assert.Contains(scheduled, line => line.Contains("level 6"));
 		Application.DeliverPause(false);
+
+		LevelController.instance.levelWasCompleted(LevelController.instance.levelWithNumber(19), 0);
+		Application.DeliverPause(true);
+		FrameLoop.Run(0.5f);
+		Assert.Contains(log.AsEnumerable().Reverse().TakeWhile(line => !line.StartsWith("[NotificationManager] Cancelled")), line => line.Contains("The event ends soon"));
+		Application.DeliverPause(false);
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
 

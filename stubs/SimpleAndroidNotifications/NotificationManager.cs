@@ -1,4 +1,4 @@
-// Stand-in for Simple Android Notifications (Assets.SimpleAndroidNotifications) (there is no Android notification tray here): notifications the game schedules are printed and kept until cancelled, none is ever shown, so none was ever tapped.
+// Stand-in for Simple Android Notifications (Assets.SimpleAndroidNotifications) (there is no Android notification tray here): notifications the game schedules are printed and kept until cancelled (a cancel prints how many it drops), none is ever shown, so none was ever tapped.
 using System;
 using System.Collections.Generic;
 using Assets.SimpleAndroidNotifications.Data;
@@ -19,6 +19,7 @@ namespace Assets.SimpleAndroidNotifications
 
         public static void CancelAll()
         {
+            Debug.Log("[NotificationManager] Cancelled " + scheduled.Count + " scheduled");
             scheduled.Clear();
         }
 

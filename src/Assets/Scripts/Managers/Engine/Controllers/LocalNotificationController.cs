@@ -217,6 +217,8 @@ public class LocalNotificationController : SingletonMono<LocalNotificationContro
     bool availableCr = CraftingController.instance != null && CraftingController.instance.areAnyPatternsAvailableForCrafting() && EnvironmentController.boolForKey("enableCraftingAvailableNotification", true);
     bool dailyChallengeComplete = EventsController.instance != null && EventsController.instance.isTodaysSeededPrizeComplete();
 
+    NotificationManager.CancelAll(); // Cancel all notifications first in case any are hanging around from the last time the user was in the game
+
     // Map event specific messages
     bool anyEvents = EventsController.instance != null && EventsController.instance.areAnyEventsVisibleInList() && EnvironmentController.boolForKey("enableEventNotifications", true);
     if (anyEvents)
@@ -230,8 +232,6 @@ public class LocalNotificationController : SingletonMono<LocalNotificationContro
         }
       }
     }
-
-    NotificationManager.CancelAll(); // Cancel all notifications first in case any are hanging around from the last time the user was in the game
 
     if (livesFull)
     {

@@ -42,6 +42,7 @@ public sealed class PlayTests : Scene
 		Player.startLevel(2);
 		Assert.Equal(lives - 1, LifeController.instance.livesLeft);
 		FrameLoop.RunUntil(DragInput.isActiveAndWaitingForDragInput, 10f);
+		Assert.True(Object.FindObjectOfType<DocBlockController>().gunTransform.localRotation == Quaternion.identity);
 		BlockController target = Player.blocks().OrderBy(b => b.transform.position.y).First().controller;
 		int hitPoints = target.currentHitPoints;
 		Player.aimAt(target.transform.position);

@@ -70,10 +70,9 @@ public sealed class DocBlockController : SingletonMono<DocBlockController>
 
     private void Start()
     {
+        gunLocalRotation = gunTransform.localRotation;
         cleanup(isFirstCall: true);
         DragInput.addStopDragEnableFunction(isDocBlockStoppingDragInputEnable);
-
-        gunLocalRotation = gunTransform.localRotation;
     }
 
     protected override void OnDestroy()

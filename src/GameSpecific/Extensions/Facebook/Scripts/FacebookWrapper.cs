@@ -297,7 +297,8 @@ public sealed class FacebookWrapper : SingletonMono<FacebookWrapper>, IPauseable
 			{
 				FB.API(composeUserQuery("scores?score=" + score.ToString()), Facebook.Unity.HttpMethod.POST, (IGraphResult result) =>
 				{
-					instance.playerScore.scoreValue = score;
+					if (instance.playerScore != null)
+						instance.playerScore.scoreValue = score;
 					scorePostCallback(result);
 				});
 				return;
@@ -309,7 +310,8 @@ public sealed class FacebookWrapper : SingletonMono<FacebookWrapper>, IPauseable
 				{
 					FB.API(composeUserQuery("scores?score=" + score.ToString()), Facebook.Unity.HttpMethod.POST, (IGraphResult result) =>
 					{
-						instance.playerScore.scoreValue = score;
+						if (instance.playerScore != null)
+							instance.playerScore.scoreValue = score;
 						scorePostCallback(result);
 					});
 				}

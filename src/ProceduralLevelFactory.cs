@@ -396,7 +396,8 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
             }
         }
 
-        if (countObjectivesAdded < objectivesToAdd)
+        bool anyRowCanTakeAnObjective = rowClearCheckersToCome.Exists(row => row.activeBlocks != null && row.activeBlocks.Exists(block => block.controller.treasure.treasureType() == BlockTreasureType.none && !isBlockValidForObjectiveType(block, objectiveBlockType)));
+        if (countObjectivesAdded < objectivesToAdd && anyRowCanTakeAnObjective)
         {
             addObjectivesToLevel(objectivesToAdd - countObjectivesAdded);
         }
@@ -457,7 +458,7 @@ public sealed class ProceduralLevelFactory : MonoBehaviour
             }
         }
 
-        if (countObjectivesRemoved < objectivesToRemove)
+        if (countObjectivesRemoved > 0 && countObjectivesRemoved < objectivesToRemove)
         {
             removeObjectivesFromLevel(objectivesToRemove - countObjectivesRemoved);
         }

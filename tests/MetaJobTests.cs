@@ -256,7 +256,7 @@ public sealed class MetaJobTests : Scene
 		LevelController.instance.levelWasCompleted(LevelController.instance.levelWithNumber(19), 0);
 		Application.DeliverPause(true);
 		FrameLoop.Run(0.5f);
-		Assert.Contains(log.AsEnumerable().Reverse().TakeWhile(line => !line.StartsWith("[NotificationManager] Cancelled")), line => line.Contains("The event ends soon"));
+		Assert.Contains(log.Skip(log.FindLastIndex(line => line.StartsWith("[NotificationManager] Cancelled"))), line => line.Contains("The event ends soon"));
 		Application.DeliverPause(false);
 		Assert.Equal(0, FrameLoop.exceptionCount);
 	}
